@@ -1,0 +1,797 @@
+using NetworkLib.Base;
+using NetworkLib.Interface;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using UnityEngine;
+namespace NetworkLib
+{
+    internal class BaseNetworkClass : MyMonoBehaviour
+    {
+        private const string LABEL = "[BaseNetowrkClass]";
+        private const string DEBUGKEY = "Network";
+        protected ViewManager viewManager;
+        protected INetworkingPeer networking;
+        protected BaseNetworkMono networkMono;
+        protected MyNetworkView myView;
+        protected GameObject networkObj;
+        private string currentLevelBuffer;
+        private int lastLevelPrefix;
+        internal bool isLevelLoading;
+        public event MyNetwork.NetworkEvent NetworkLevelLoaded;
+        public event MyNetwork.NetworkEventP PlayerLevelLoaded;
+        public BaseNetworkClass()
+        {
+        }
+        public virtual void Init(GameObject NetworkRoot, ViewManager viewManager, INetworkingPeer networking, BaseNetworkMono networkMono)
+        {
+            this.viewManager = viewManager;
+            this.networking = networking;
+            this.networkMono = networkMono;
+            this.networkObj = NetworkRoot;
+            MyNetworkView myNetworkView = NetworkRoot.AddComponent<MyNetworkView>();
+            myNetworkView.viewID = viewManager.ReservedSceneViewID(MyNetworkViewID.NetworkingMyRPCView);
+            this.myView = myNetworkView;
+            myNetworkView.msgClass = this;
+        }
+        public void InitSceneBuffer()
+        {
+            List<string> list = new List<string>();
+            foreach (KeyValuePair<string, List<MyNetworkView>> current in viewManager.GetSyncViewListByClassKey())
+            {
+                if (current.Value.Count == 0)
+                {
+                    list.Add(current.Key);
+                }
+            }
+            using (List<string>.Enumerator enumerator2 = list.GetEnumerator())
+            {
+                while (enumerator2.MoveNext())
+                {
+                    string current2 = enumerator2.Current;
+                    this.delSyncNetwork(current2);
+                }
+            }
+        }
+        public void ChangeNetworking(INetworkingPeer networking)
+        {
+            this.networking = networking;
+        }
+        public void bufferRPC(INetworkPlayer player, List<MyRPCBufferParams> rpcs)
+        {
+            MyByteStream myByteStream = new MyByteStream();
+            char c = 'e';
+            myByteStream.Serialize(ref c);
+            int count = rpcs.Count;
+            myByteStream.Serialize(ref count);
+            for (int i = 0; i < count; i++)
+            {
+                MyRPCBufferParams myRPCBufferParams = rpcs[i];
+                myByteStream.Serialize(ref myRPCBufferParams.methodName);
+                myByteStream.Serialize(ref myRPCBufferParams.ViewID);
+                myByteStream.Serialize(ref myRPCBufferParams.msg);
+                myByteStream.Serialize(ref myRPCBufferParams.sender);
+            }
+            this.myView.RPC("m", player, new object[]
+            {
+                myByteStream
+            });
+        }
+        public void execRPCBuffer(MyByteStream msg, INetworkMessageInfo info)
+        {
+            int num = 0;
+            msg.Serialize(ref num);
+            for (int i = 0; i < num; i++)
+            {
+                MyRPCBufferParams myRPCBufferParams = new MyRPCBufferParams(string.Empty, 0, null, null);
+                msg.Serialize(ref myRPCBufferParams.methodName);
+                msg.Serialize(ref myRPCBufferParams.ViewID);
+                msg.Serialize(ref myRPCBufferParams.msg);
+                msg.Serialize(ref myRPCBufferParams.sender);
+                object[] array = NetworkUtil.byteArrayToParameters(myRPCBufferParams.msg, network);
+                object[] args = (object[])array[0];
+                System.Type[] types = (System.Type[])array[1];
+                networking.doExecRPC(myRPCBufferParams.methodName, myRPCBufferParams.ViewID, false, MyRPCDelayMode.None, args, types, info);
+            }
+        }
+        public MyNetworkView Instantiate(int instanceID, Vector3 position, Quaternion rotation, int modelID, MyByteStream param, bool isDelay)
+        {
+            MyByteStream myByteStream = new MyByteStream();
+            char c = 'i';
+            myByteStream.Serialize(ref c);
+            myByteStream.Serialize(ref instanceID);
+            myByteStream.Serialize(ref position);
+            myByteStream.Serialize(ref rotation);
+            myByteStream.Serialize(ref modelID);
+            myByteStream.Serialize(ref param);
+            myByteStream.Serialize(ref isDelay);
+            INetworkPlayer myPlayer = this.network.MyPlayer;
+            myByteStream.Serialize(ref myPlayer);
+            IInstantiate instantiate = MyNetwork.InstantiateMasterLib[instanceID];
+            int viewNum = instantiate.ViewNum;
+            MyNetworkViewID[] array = new MyNetworkViewID[viewNum];
+            for (int i = 0; i < viewNum; i++)
+            {
+                MyNetworkViewID myNetworkViewID = this.viewManager.AllocateViewID();
+                array[i] = myNetworkViewID;
+                int internalID = myNetworkViewID.getInternalID();
+                myByteStream.Serialize(ref internalID);
+            }
+            this.myView.RPCMode("m", MyRPCMode.Others, MyRPCDelayMode.None, MyRPCSendMode.IsEqualLevel, new object[]
+            {
+                myByteStream
+            });
+            if (param != null)
+            {
+                param.changeReadWrite(this.network);
+            }
+            if (this.network.MyPlayer.isServer && this.network.IsServerClient)
+            {
+                if (this.network.serverRootObj == null)
+                {
+                    return null;
+                }
+                INetworkMessageInfo info = new BaseMessageInfo(this.network.MyPlayer, this.network.Time, this.network);
+                MyNetworkView myNetworkView = this.DoInstantiate(instanceID, position, rotation, modelID, param, array, info);
+                if (isDelay)
+                {
+                    this.networkMono.InstantiateEnqueue(myNetworkView.gameObject, info.timestamp);
+                }
+                if (param != null)
+                {
+                    param.readByteClear();
+                }
+                MyNetworkViewID[] viewIDList = this.viewManager.CloneInnnerView(array);
+
+                MyNetworkView myNetworkView2 = this.DoInstantiate(instanceID, position + this.network.serverObjVec, rotation, modelID, param, viewIDList, info);
+                myNetworkView2.transform.parent = this.network.serverRootObj.transform;
+                return myNetworkView2;
+            }
+            INetworkMessageInfo info2 = new BaseMessageInfo(this.network.MyPlayer, this.network.Time, this.network);
+            return this.DoInstantiate(instanceID, position, rotation, modelID, param, array, info2);
+        }
+        private void DoInstantiateID(MyByteStream stream, INetworkMessageInfo info)
+        {
+            int num = -1;
+            Vector3 position = Vector3.zero;
+            Quaternion rotation = Quaternion.identity;
+            int modelID = -1;
+            MyByteStream param = null;
+            INetworkPlayer owner = null;
+            bool isDelay = false;
+            stream.Serialize(ref num);
+            stream.Serialize(ref position);
+            stream.Serialize(ref rotation);
+            stream.Serialize(ref modelID);
+            stream.Serialize(ref param);
+            stream.Serialize(ref isDelay);
+            stream.Serialize(ref owner);
+            IInstantiate instantiate = MyNetwork.InstantiateMasterLib[num];
+            MyNetworkViewID[] array = new MyNetworkViewID[instantiate.ViewNum];
+            for (int i = 0; i < instantiate.ViewNum; i++)
+            {
+                int internalID = 0;
+                stream.Serialize(ref internalID);
+                MyNetworkViewID item = MyNetworkViewID.equalCreate(internalID, owner.ID, this.network);
+                array[i] = item;
+            }
+            MyNetworkView myNetworkView = this.DoInstantiate(num, position, rotation, modelID, param, array, info);
+            if (isDelay)
+            {
+                this.networkMono.InstantiateEnqueue(myNetworkView.gameObject, info.timestamp);
+            }
+        }
+        private MyNetworkView DoInstantiate(int instanceID, Vector3 position, Quaternion rotation, int modelID, MyByteStream param, MyNetworkViewID[] viewIDList, INetworkMessageInfo info)
+        {
+            IInstantiate instantiate = MyNetwork.InstantiateMasterLib[instanceID];
+            bool isCreateMy = !this.network.IsHost;
+            if (this.network.IsServerClient)
+            {
+                isCreateMy = !viewIDList[0].isInnnerServer;
+            }
+            MyNetworkView[] array = instantiate.CreateSyncObject(position, rotation, viewIDList, modelID, param, isCreateMy);
+            if (this.network.MyPlayer.isServer)
+            {
+                if (!viewIDList[0].isInnnerServer)
+                {
+                    MyNetworkView myNetworkView = array[0];
+                    myNetworkView.instanceID = instanceID;
+                    myNetworkView.modelID = modelID;
+                    myNetworkView.param = param;
+                    this.viewManager.AddInstantiateBuffer(myNetworkView);
+                }
+            }
+            MyNetworkView[] array2 = array;
+            for (int i = 0; i < array2.Length; i++)
+            {
+                MyNetworkView myNetworkView2 = array2[i];
+                myNetworkView2.OnMyNetworkInstantiate(info, array);
+            }
+            return array[0];
+        }
+        public GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, bool isDelay)
+        {
+            GameObject gameObject = (GameObject)Resources.Load(prefabName, typeof(GameObject));
+            if (gameObject == null)
+            {
+                return null;
+            }
+            MyNetworkView[] componentsInChildren = gameObject.GetComponentsInChildren<MyNetworkView>(true);
+            if (componentsInChildren.Length == 0)
+            {
+                componentsInChildren = new MyNetworkView[1];
+            }
+            MyByteStream myByteStream = new MyByteStream();
+            char c = 'p';
+            myByteStream.Serialize(ref c);
+            myByteStream.Serialize(ref prefabName);
+            myByteStream.Serialize(ref position);
+            myByteStream.Serialize(ref rotation);
+            myByteStream.Serialize(ref isDelay);
+            INetworkPlayer myPlayer = this.network.MyPlayer;
+            myByteStream.Serialize(ref myPlayer);
+            MyNetworkViewID[] array = new MyNetworkViewID[componentsInChildren.Length];
+            int num = componentsInChildren.Length;
+            myByteStream.Serialize(ref num);
+            for (int i = 0; i < num; i++)
+            {
+                MyNetworkViewID myNetworkViewID = this.viewManager.AllocateViewID();
+                array[i] = myNetworkViewID;
+                int internalID = myNetworkViewID.getInternalID();
+                myByteStream.Serialize(ref internalID);
+            }
+            this.myView.RPCMode("m", MyRPCMode.Others, MyRPCDelayMode.None, MyRPCSendMode.IsEqualLevel, new object[]
+            {
+                myByteStream
+            });
+            if (this.network.MyPlayer.isServer && this.network.IsServerClient)
+            {
+                if (this.network.serverRootObj == null)
+                {
+                    return null;
+                }
+                INetworkMessageInfo info = new BaseMessageInfo(this.network.MyPlayer, this.network.Time, this.network);
+                GameObject gameObject2 = this.DoInstantiate(prefabName, position, rotation, array, info);
+                if (isDelay)
+                {
+                    this.networkMono.InstantiateEnqueue(gameObject2, info.timestamp);
+                }
+                MyNetworkViewID[] viewIDList = this.viewManager.CloneInnnerView(array);
+                GameObject gameObject3 = this.DoInstantiate(prefabName, position + this.network.serverObjVec, rotation, viewIDList, info);
+                gameObject3.transform.parent = this.network.serverRootObj.transform;
+                return gameObject3;
+            }
+            INetworkMessageInfo info2 = new BaseMessageInfo(this.network.MyPlayer, this.network.Time, this.network);
+            return this.DoInstantiate(prefabName, position, rotation, array, info2);
+        }
+        private void DoInstantiate(MyByteStream stream, INetworkMessageInfo info)
+        {
+            string prefabName = string.Empty;
+            Vector3 position = Vector3.zero;
+            Quaternion rotation = Quaternion.identity;
+            INetworkPlayer owner = null;
+            int num = 0;
+            bool isDelay = false;
+            stream.Serialize(ref prefabName);
+            stream.Serialize(ref position);
+            stream.Serialize(ref rotation);
+            stream.Serialize(ref isDelay);
+            stream.Serialize(ref owner);
+            stream.Serialize(ref num);
+            MyNetworkViewID[] array = new MyNetworkViewID[num];
+            for (int i = 0; i < num; i++)
+            {
+                int internalID = 0;
+                stream.Serialize(ref internalID);
+                MyNetworkViewID item = MyNetworkViewID.equalCreate(internalID, owner.ID, this.network);
+                array[i] = item;
+            }
+            GameObject gameObject = this.DoInstantiate(prefabName, position, rotation, array, info);
+            if (isDelay)
+            {
+                this.networkMono.InstantiateEnqueue(gameObject, info.timestamp);
+            }
+        }
+        private GameObject DoInstantiate(string prefabName, Vector3 position, Quaternion rotation, MyNetworkViewID[] viewIDList, INetworkMessageInfo info)
+        {
+            GameObject gameObject = (GameObject)Resources.Load(prefabName, typeof(GameObject));
+            GameObject gameObject2 = (GameObject)UnityEngine.Object.Instantiate(gameObject, position, rotation);
+            MyNetworkView[] array = (MyNetworkView[])gameObject2.GetComponentsInChildren<MyNetworkView>();
+            if (array.Length == 0)
+            {
+                MyNetworkView myNetworkView = gameObject2.AddComponent<MyNetworkView>();
+                array = new MyNetworkView[]
+                {
+                    myNetworkView
+                };
+            }
+            for (int i = 0; i < array.Length; i++)
+            {
+                MyNetworkView myNetworkView2 = array[i];
+                myNetworkView2.viewID = viewIDList[i];
+            }
+            if (this.network.MyPlayer.isServer)
+            {
+                if (!viewIDList[0].isInnnerServer)
+                {
+                    MyNetworkView myNetworkView3 = array[0];
+                    myNetworkView3.prefabPath = prefabName;
+                    this.viewManager.AddInstantiateBuffer(myNetworkView3);
+                }
+            }
+            MyNetworkView[] array2 = array;
+            for (int j = 0; j < array2.Length; j++)
+            {
+                MyNetworkView myNetworkView4 = array2[j];
+                myNetworkView4.OnMyNetworkInstantiate(info, array);
+            }
+            return gameObject2;
+        }
+        public void Destroy(MyNetworkView view, bool isDelay, float time)
+        {
+            if (view.isDestroyed)
+            {
+                return;
+            }
+            if (time > 0f)
+            {
+                view.Destroy(time, isDelay);
+                return;
+            }
+            view.SetDestroy();
+            MyByteStream myByteStream = new MyByteStream();
+            char c = 'd';
+            myByteStream.Serialize(ref c);
+            int id = view.viewID.ID;
+            myByteStream.Serialize(ref id);
+            myByteStream.Serialize(ref isDelay);
+            this.myView.RPCMode("m", MyRPCMode.All, MyRPCDelayMode.None, MyRPCSendMode.IsEqualLevel, new object[]
+            {
+                myByteStream
+            });
+        }
+        private void DoDestroy(MyByteStream stream, INetworkMessageInfo info)
+        {
+            int id = 0;
+            bool isDelay = false;
+            stream.Serialize(ref id);
+            stream.Serialize(ref isDelay);
+            this.DoDestroy(id, isDelay, info);
+        }
+        internal void DoDestroy(int id, bool isDelay, INetworkMessageInfo info)
+        {
+            MyNetworkView view = this.viewManager.GetView(id);
+            if (this.network.IsServerClient && this.viewManager.ContainID(id, true))
+            {
+                MyNetworkView view2 = this.viewManager.GetView(id, true);
+                view2.OnMyNetworkDestroy();
+                if (!view2.DontNetworkDestroy)
+                {
+                    UnityEngine.Object.Destroy(view2.gameObject);
+                }
+            }
+
+            if (view == null)
+            {
+                return;
+            }
+            if (isDelay)
+            {
+                this.networkMono.DestroyEnqueue(view, info.timestamp);
+                if (this.network.IsHost)
+                {
+                    this.viewManager.RemoveInstantiateBuffer(view);
+                }
+            }
+            else
+            {
+                view.OnMyNetworkDestroy();
+                if (!view.DontNetworkDestroy)
+                {
+                    UnityEngine.Object.Destroy(view.gameObject);
+                }
+            }
+        }
+        public void bufferInstantiate(INetworkPlayer player, List<MyNetworkView> views)
+        {
+            if (!this.network.MyPlayer.isServer)
+            {
+                return;
+            }
+            MyByteStream myByteStream = new MyByteStream();
+            int count = views.Count;
+            if (count == 0)
+            {
+                return;
+            }
+            myByteStream.Serialize(ref count);
+            foreach (MyNetworkView current in views)
+            {
+                Vector3 position = current.transform.position;
+                Quaternion rotation = current.transform.rotation;
+                INetworkPlayer owner = current.owner;
+                bool flag = true;
+                if (current.prefabPath != null)
+                {
+                    myByteStream.Serialize(ref flag);
+                    myByteStream.Serialize(ref current.prefabPath);
+                }
+                else
+                {
+                    flag = false;
+                    myByteStream.Serialize(ref flag);
+                    myByteStream.Serialize(ref current.instanceID);
+                    myByteStream.Serialize(ref current.modelID);
+                    myByteStream.Serialize(ref current.param);
+                }
+                myByteStream.Serialize(ref position);
+                myByteStream.Serialize(ref rotation);
+                myByteStream.Serialize(ref owner);
+                MyNetworkView[] componentsInChildren = current.GetComponentsInChildren<MyNetworkView>(true);
+                int num = componentsInChildren.Length;
+                myByteStream.Serialize(ref num);
+                MyNetworkView[] array = componentsInChildren;
+                for (int i = 0; i < array.Length; i++)
+                {
+                    MyNetworkView myNetworkView = array[i];
+                    int internalID = myNetworkView.viewID.getInternalID();
+                    myByteStream.Serialize(ref internalID);
+                }
+                MyByteStream bufferInstantiateData = new MyByteStream();
+                current.OnMyBufferInstantiate(bufferInstantiateData);
+                myByteStream.Serialize(ref bufferInstantiateData);
+            }
+            this.myView.RPC("DoBufferInstantiate", player, new object[]
+            {
+                myByteStream
+            });
+        }
+        [MyRPC]
+        private void DoBufferInstantiate(MyByteStream stream, INetworkMessageInfo info)
+        {
+            int num = 0;
+            stream.Serialize(ref num);
+            for (int i = 0; i < num; i++)
+            {
+                string empty = string.Empty;
+                int num2 = -1;
+                int instanceID = -1;
+                MyByteStream param = null;
+                Vector3 zero = Vector3.zero;
+                Quaternion identity = Quaternion.identity;
+                INetworkPlayer networkPlayer = null;
+                int internalID = 0;
+                bool flag = true;
+                stream.Serialize(ref flag);
+                if (flag)
+                {
+                    stream.Serialize(ref empty);
+                }
+                else
+                {
+                    stream.Serialize(ref num2);
+                    stream.Serialize(ref instanceID);
+                    stream.Serialize(ref param);
+                }
+                stream.Serialize(ref zero);
+                stream.Serialize(ref identity);
+                stream.Serialize(ref networkPlayer);
+                stream.Serialize(ref internalID);
+                MyNetworkViewID[] array = new MyNetworkViewID[internalID];
+                for (int j = 0; j < internalID; j++)
+                {
+                    int internalID2 = 0;
+                    stream.Serialize(ref internalID2);
+                    MyNetworkViewID myNetworkViewID = MyNetworkViewID.equalCreate(internalID2, networkPlayer.ID, this.network);
+                    array[j] = myNetworkViewID;
+                }
+                INetworkMessageInfo info2 = new BaseMessageInfo(networkPlayer, info.timestamp, this.network);
+                if (flag)
+                {
+                    this.DoInstantiate(empty, zero, identity, array, info2);
+                }
+                else
+                {
+                    this.DoInstantiate(num2, zero, identity, instanceID, param, array, info2);
+                }
+                MyByteStream stream2 = new MyByteStream();
+                stream.Serialize(ref stream2);
+                MyNetworkView view = this.viewManager.GetView(array[0].ID);
+                view.OnMyBufferInstantiate(stream2);
+            }
+        }
+        public void DestroyPlayerObjects(INetworkPlayer Player, bool isDelay)
+        {
+            MyByteStream myByteStream = new MyByteStream();
+            using (List<MyNetworkView>.Enumerator enumerator = this.viewManager.GetViewList().GetEnumerator())
+            {
+                while (enumerator.MoveNext())
+                {
+                    MyNetworkView current = enumerator.Current;
+                    if (current.owner == Player && current.gameObject != null && current == current.gameObject.GetComponent<MyNetworkView>())
+                    {
+                        int id = current.viewID.ID;
+                        myByteStream.Serialize(ref id);
+                    }
+                }
+            }
+            this.myView.RPCMode("DoDestroyObjects", MyRPCMode.All, new object[]
+            {
+                myByteStream,
+                isDelay
+            });
+        }
+        [MyRPC]
+        private void DoDestroyObjects(MyByteStream stream, bool isDelay)
+        {
+            INetworkMessageInfo info = new BaseMessageInfo(this.network.MyPlayer, this.network.Time, this.network);
+            while (true)
+            {
+                int num = -1;
+                stream.Serialize(ref num);
+                if (num == -1)
+                {
+                    break;
+                }
+                this.DoDestroy(num, isDelay, info);
+            }
+        }
+        public void addSyncNetwork(string classKey, ViewSynchronization type)
+        {
+            MyNetworkViewID viewID = this.viewManager.AllocateViewID();
+            if (this.network.Connectionstate != ConnectionState.Connected)
+            {
+                this.doAddSyncNetwork(classKey, (int)type, viewID, new BaseMessageInfo(this.network.MyPlayer, Time.time, this.network));
+            }
+            else
+            {
+                this.myView.RPCMode("doAddSyncNetwork", MyRPCMode.All, MyRPCDelayMode.None, MyRPCSendMode.IsEqualLevel, new object[]
+                {
+                    classKey,
+                    (int)type,
+                    viewID
+                });
+            }
+        }
+        [MyRPC]
+        private void doAddSyncNetwork(string classKey, int type, MyNetworkViewID viewID, INetworkMessageInfo info)
+        {
+            GameObject gameObject = new GameObject();
+            gameObject.name = classKey;
+            gameObject.transform.parent = this.networkObj.transform;
+            MyNetworkView myNetworkView = gameObject.AddComponent<MyNetworkView>();
+            MyNetworkSerialize myNetworkSerialize = gameObject.AddComponent<MyNetworkSerialize>();
+            myNetworkView.viewID = viewID;
+            myNetworkSerialize.Init(this.network, classKey, (ViewSynchronization)type);
+            if (this.network.IsConnected)
+            {
+                myNetworkSerialize.isNetwork = true;
+            }
+            this.viewManager.AddSyncNetwork(myNetworkView);
+        }
+        private void delSyncNetwork(string classKey)
+        {
+            MyNetworkView myNetworkView = null;
+            foreach (MyNetworkView current in this.viewManager.GetSyncNetworkList())
+            {
+                MyNetworkSerialize component = current.GetComponent<MyNetworkSerialize>();
+                if (component != null)
+                {
+                    if (component.classKey == classKey)
+                    {
+                        myNetworkView = current;
+                        break;
+                    }
+                }
+            }
+            if (myNetworkView == null)
+            {
+                return;
+            }
+            this.network.Destroy(myNetworkView, false);
+        }
+        public void LevelLoad(string level, bool isAll)
+        {
+            this.myView.RPCMode("serverLevelLoad", MyRPCMode.Server, new object[]
+            {
+                level,
+                isAll
+            });
+        }
+        [MyRPC]
+        public IEnumerator serverLevelLoad(string level, bool isAll)
+        {
+            if (this.isLevelLoading)
+            {
+                yield break;
+            }
+            this.isLevelLoading = true;
+            yield return 0;
+            if (this.network.Connectionstate == ConnectionState.Connected && isAll)
+            {
+                this.myView.RPCMode("doLoadLevel", MyRPCMode.All, new object[]
+                {
+                    level,
+                    this.lastLevelPrefix + 1
+                });
+            }
+            else
+            {
+                networkMono.StartCoroutine(doLoadLevel(level, this.lastLevelPrefix + 1));
+            }
+        }
+        [MyRPC]
+        private IEnumerator doLoadLevel(string level, int levelPrefix)
+        {
+            this.isLevelLoading = true;
+            this.InitSceneBuffer();
+            if (this.network.MyPlayer.isServer)
+            {
+                this.currentLevelBuffer = level;
+            }
+            this.lastLevelPrefix = levelPrefix;
+            Application.LoadLevel(level);
+            yield return 0;
+            if (this.network.MyPlayer.isServer && this.network.IsServerClient)
+            {
+                GameObject robj = new GameObject();
+                this.network.serverRootObj = robj;
+                robj.transform.position = this.network.serverObjVec;
+                robj.name = "_ServerObject";
+                foreach (GameObject @object in GameObject.FindGameObjectsWithTag(network.serverObjTag))
+                {
+                    GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(@object);
+                    gameObject.transform.position += network.serverObjVec;
+                    gameObject.transform.parent = network.serverRootObj.transform;
+                }
+            }
+            yield return 0;
+            this.isLevelLoading = false;
+            this.networking.StartGameRPC();
+            this.network.MyPlayer.LoadLevelID = Application.loadedLevel;
+            this.OnMyNetworkLevelLoaded();
+        }
+        public void CloneServerObject()
+        {
+            if (this.network.serverRootObj != null)
+            {
+                return;
+            }
+            GameObject robj = new GameObject();
+            this.network.serverRootObj = robj;
+            robj.transform.position = this.network.serverObjVec;
+            robj.name = "_ServerObject";
+            foreach (GameObject @object in GameObject.FindGameObjectsWithTag(this.network.serverObjTag))
+            {
+                GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(@object);
+                gameObject.transform.position += this.network.serverObjVec;
+                gameObject.transform.parent = this.network.serverRootObj.transform;
+            }
+        }
+        public void CurrentLevelLoad(bool isloadScene)
+        {
+            this.myView.RPCMode("BufferLevelLoad", MyRPCMode.Server, new object[]
+            {
+                isloadScene
+            });
+        }
+        [MyRPC]
+        private IEnumerator BufferLevelLoad(bool isloadScene, INetworkMessageInfo info)
+        {
+            while (this.isLevelLoading)
+            {
+                yield return 0;
+            }
+            INetworkPlayer player = info.sender;
+            if (player.LoadLevelID == Application.loadedLevel && isloadScene)
+            {
+                yield break;
+            }
+            if (this.currentLevelBuffer != null && isloadScene)
+            {
+                this.myView.RPC("doLoadLevel", player, new object[]
+                {
+                    this.currentLevelBuffer,
+                    this.lastLevelPrefix
+                });
+                player.LoadLevelID = Application.loadedLevel;
+            }
+            using (List<MyNetworkView>.Enumerator enumerator = this.viewManager.GetSyncNetworkList().GetEnumerator())
+            {
+                while (enumerator.MoveNext())
+                {
+                    MyNetworkView current = enumerator.Current;
+                    MyNetworkSerialize component = current.GetComponent<MyNetworkSerialize>();
+                    if (component != null)
+                    {
+                        this.myView.RPC("doAddSyncNetwork", player, new object[]
+                        {
+                            component.classKey,
+                            (int)component.synchronization,
+                            current.viewID
+                        });
+                        component.sendBufferData(player);
+                    }
+                }
+            }
+            this.viewManager.ExecBuffer(player);
+            this.OnMyPlayerLevelLoaded(player);
+            yield return 0;
+        }
+        [MyRPC]
+        private void DoChangePlayerPropaty(MyByteStream stream, INetworkMessageInfo info)
+        {
+            INetworkPlayer player = info.sender;
+            int num = 0;
+            stream.Serialize(ref num);
+            switch (num)
+            {
+                case 1:
+                    {
+                        string name = null;
+                        stream.Serialize(ref name);
+                        player.Name = name;
+                        break;
+                    }
+                case 2:
+                    {
+                        int loadLevelID = -1;
+                        stream.Serialize(ref loadLevelID);
+                        player.LoadLevelID = loadLevelID;
+                        break;
+                    }
+            }
+        }
+        public override void m(MyByteStream s, INetworkMessageInfo info)
+        {
+            char c = '0';
+            s.Serialize(ref c);
+            switch (c)
+            {
+                case 'd':
+                    this.DoDestroy(s, info);
+                    break;
+                case 'e':
+                    this.execRPCBuffer(s, info);
+                    break;
+                case 'i':
+                    this.DoInstantiateID(s, info);
+                    break;
+                case 'p':
+                    this.DoInstantiate(s, info);
+                    break;
+            }
+        }
+        protected virtual void OnMyNetworkLevelLoaded()
+        {
+            if (this.NetworkLevelLoaded != null)
+            {
+                this.NetworkLevelLoaded();
+            }
+        }
+        protected virtual void OnMyPlayerLevelLoaded(INetworkPlayer player)
+        {
+            if (this.PlayerLevelLoaded != null)
+            {
+                this.PlayerLevelLoaded(player);
+            }
+        }
+        protected override void OnDestroy()
+        {
+            this.viewManager = null;
+            this.networking = null;
+            this.networkMono = null;
+            this.myView = null;
+            this.networkObj = null;
+            base.OnDestroy();
+        }
+        [Conditional("UNITY_EDITOR")]
+        protected static void Error(object msg)
+        {
+        }
+        [Conditional("UNITY_EDITOR")]
+        protected static void Trace(object msg, bool addLine = true, bool dispConsole = true)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace NetworkLib
+{
+    [AttributeUsage(AttributeTargets.Method, Inherited = true, AllowMultiple = true)]
+    public sealed class MyRPC : Attribute
+    {
+
+
+    }
+}

@@ -1,0 +1,8 @@
+using Lib;
+
+namespace VALRAVIO.Data
+{
+    public class GameData
+    {
+    }
+}

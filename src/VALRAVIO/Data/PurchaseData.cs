@@ -1,0 +1,9 @@
+using Lib;
+
+namespace VALRAVIO.Data
+{
+    class PurchaseData
+    {
+        private string purchased_account;
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZendaVel.Data{
+
+    class BaseData{
+        public BaseData(){
+        }
+    }
+}

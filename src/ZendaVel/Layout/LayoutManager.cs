@@ -1,0 +1,58 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+using System.Xml;
+
+using ZendaVel.Parse;
+
+namespace ZendaVel.Layout{
+    internal static class LayoutManager{
+		public static bool DynamicPercnet = true;
+        public static Vector2 Center = new Vector2( Screen.width / 2, Screen.height / 2 );
+	    public static void SetLayout( string path ){
+			TextAsset thisLayout = Resources.Load( path ) as TextAsset;
+			XmlDocument thisLayoutDoc = new XmlDocument();
+			thisLayoutDoc.LoadXml( thisLayout.text );
+			XmlNodeList node = thisLayoutDoc.DocumentElement.ChildNodes;
+			for( int i=0, len = node.Count; i < len; ++i ){
+				XmlNode baseNode = node[i];
+				XmlNodeList loadDetailList = baseNode.ChildNodes;
+			
+				switch( baseNode.LocalName ){
+				case "css":
+					for( int j = 0, len2 = loadDetailList.Count; j < len2; ++j ){
+						XmlNode loadStyle = loadDetailList[ j ];
+						SetCSS( loadStyle.InnerText );
+					}
+					break;
+				case "html":
+					for( int j = 0, len2 = loadDetailList.Count; j < len2; ++j ){
+						XmlNode loadStyle = loadDetailList[ j ];
+						SetHTML( loadStyle.InnerText );
+					}
+					break;
+				}
+			}
+	    }
+		
+		public static void SetCSS( string path ){
+			TextAsset thisStyle = Resources.Load( path ) as TextAsset;
+			XmlDocument layoutsDoc = new XmlDocument( StyleItem.GetStyleTable() );
+			// css 적용 우선
+			XmlParser.XmlFromCSS( layoutsDoc, thisStyle.text );
+		}
+		
+		public static void SetHTML( string path ){
+			// img - image layoutItem
+			TextAsset thisHTML = Resources.Load( path ) as TextAsset;
+
+			XmlDocument htmlDoc = new XmlDocument();
+			htmlDoc.LoadXml( thisHTML.text );
+			XmlNodeList node = htmlDoc.DocumentElement.ChildNodes;
+			for( int i=0, len = node.Count; i < len; ++i ){
+			}
+		}
+		
+		private static Dictionary<string, int> hw;
+	}
+}

@@ -1,0 +1,72 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Xml.Serialization;
+using UnityEngine;
+
+namespace ZendaVel.TDebug
+{
+	/// <summary>
+	/// デバッグ.
+	/// </summary>
+	internal class TDebug
+	{
+		public TDebug()
+		{}
+		
+		/// <summary>
+		/// ログの出力.
+		/// </summary>
+		[Conditional("UNITY_EDITOR")]
+		public static void Log(string msg, UnityEngine.Object context = null)
+		{
+			UnityEngine.Debug.Log(msg, context);
+		}
+		
+		#region Stack
+		
+		/// <summary>
+		/// スタック情報の取得.
+		/// </summary>
+		public static string GetStackInfo(int targetNumber)
+		{
+			// スタックフレームの取得.
+			var frame  = new System.Diagnostics.StackFrame(targetNumber);
+			string className  = string.Empty;
+			string methodName = string.Empty;
+			string lineNumber = string.Empty;
+			
+			// ClassName (MethodName : LineNumber)
+			return string.Format("{0} ({1} : {2})", className, methodName, lineNumber);
+		}
+		
+		#endregion
+		
+		/// <summary>
+		/// var_dump.
+		/// </summary>
+		[Conditional("UNITY_EDITOR")]
+		public static void var_dump(object obj, UnityEngine.Object context = null, int maxRecursion = 5)
+		{
+			var dumper = new Dumper();
+			
+			dumper.maxRecursion = maxRecursion;
+		}
+		
+		[Conditional("UNITY_EDITOR")]
+		public static void var_dump_json(object obj, UnityEngine.Object context = null)
+		{
+		}
+		
+		[Conditional("UNITY_EDITOR")]
+		public static void var_dump_xml<T>(T obj, UnityEngine.Object context = null)
+		{
+			// xmlのシリアライズ.
+			using(var sr = new StringWriter())
+			{
+				var serializer = new XmlSerializer(typeof(T));
+				serializer.Serialize(sr, obj);
+			}
+		}
+	}
+}

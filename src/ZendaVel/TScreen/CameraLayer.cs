@@ -1,0 +1,14 @@
+namespace ZendaVel.TScreen
+{
+	/// <summary>
+	/// カメラレイヤー.
+	/// </summary>
+	internal class CameraLayer
+	{
+		
+		public CameraLayer()
+		{}
+		
+		public static int DebugSceneOnly = 21;
+	}
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+using Lib.AudioUtil;
+public class bomb : hitUnit {
+
+void Update () {
+	offsetLost();
+	gofwd();
+}
+
+
+public override void deleteme ()
+{
+	explosion();
+	network.Destroy(networkView,0.02f);
+}
+
+void OnTriggerEnter(Collider col)
+{
+	hitTarget(col.gameObject);
+}
+}

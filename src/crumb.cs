@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class crumb : hitUnit
+{
+	public hitUnit par;
+	
+	public override void deleteme ()
+	{
+		par.deleteme();
+	}
+	
+	void OnTriggerEnter(Collider col){
+		par.hitTarget(col.gameObject);
+	}
+}
