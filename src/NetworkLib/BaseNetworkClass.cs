@@ -503,7 +503,7 @@ namespace NetworkLib
         public void DestroyPlayerObjects(INetworkPlayer Player, bool isDelay)
         {
             MyByteStream myByteStream = new MyByteStream();
-            using (List<MyNetworkView>.Enumerator enumerator = this.viewManager.GetViewList().GetEnumerator())
+            using (IEnumerator<MyNetworkView> enumerator = this.viewManager.GetViewList().GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
@@ -696,7 +696,7 @@ namespace NetworkLib
                 });
                 player.LoadLevelID = Application.loadedLevel;
             }
-            using (List<MyNetworkView>.Enumerator enumerator = this.viewManager.GetSyncNetworkList().GetEnumerator())
+            using (IEnumerator<MyNetworkView> enumerator = this.viewManager.GetSyncNetworkList().GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {

@@ -72,11 +72,11 @@ namespace NetworkLib{
 
 
         [System.Diagnostics.Conditional("UNITY_EDITOR")]
-        private static void Error( object msg ){
+        internal static void Error( object msg ){
 
         }
         [System.Diagnostics.Conditional("UNITY_EDITOR")]
-        private static void Trace( object msg, bool addLine = true, bool dispConsole = true ){
+        internal static void Trace( object msg, bool addLine = true, bool dispConsole = true ){
 
         }
 

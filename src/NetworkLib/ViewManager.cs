@@ -319,7 +319,7 @@ namespace NetworkLib
 				}
 				if ( ! canRemove )
 				{
-					network.Trace("新しく同期のネットワークビューを登録して引数が間違っています。\nクラスもしくはシンクタイプが異なっていると思われます" + view.observed.GetType().FullName+"::" + view.synchronization);
+					Trace("新しく同期のネットワークビューを登録して引数が間違っています。\nクラスもしくはシンクタイプが異なっていると思われます" + view.observed.GetType().FullName+"::" + view.synchronization);
 				}
 			}
 			// ここから先は新しくシンクタイプを登録するコードのようです

@@ -1,0 +1,6 @@
+/// <summary>
+/// test component.
+/// </summary>
+public interface ITest {
+	void Test();
+}

@@ -1,0 +1,7 @@
+namespace ZendaVel.Collision{
+    /// <summary>
+    /// ヒットテストの範囲
+    /// </summary>
+    public interface IHitRange{
+    }
+}

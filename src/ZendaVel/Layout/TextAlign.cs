@@ -1,0 +1,10 @@
+namespace ZendaVel.Layout{
+    /// <summary>
+    /// CSS text_align
+    /// </summary>
+    internal enum TextAlign{
+        Left,
+        Center,
+        Right
+    }
+}

@@ -1,0 +1,28 @@
+// Stand-in for Unity's Debug: the log goes to standard error.
+using System;
+
+namespace UnityEngine
+{
+	public static class Debug
+	{
+		public static void Log(object message)
+		{
+			Console.Error.WriteLine(message);
+		}
+
+		public static void Log(object message, Object context)
+		{
+			Log(message);
+		}
+
+		public static void LogError(object message)
+		{
+			Console.Error.WriteLine("Error: " + message);
+		}
+
+		public static void LogException(Exception exception)
+		{
+			Console.Error.WriteLine("Exception: " + exception);
+		}
+	}
+}

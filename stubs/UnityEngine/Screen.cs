@@ -1,0 +1,15 @@
+// Stand-in for Unity's Screen; the host sets its size with SetResolution.
+namespace UnityEngine
+{
+	public static class Screen
+	{
+		public static int width { get; private set; } = 800;
+		public static int height { get; private set; } = 480;
+
+		public static void SetResolution(int width, int height, bool fullscreen)
+		{
+			Screen.width = width;
+			Screen.height = height;
+		}
+	}
+}
