@@ -100,7 +100,7 @@ namespace UnityEngine
 		static float Positive(float angle)
 		{
 			angle %= 360f;
-			return angle < 0 ? angle + 360f : angle;
+			return angle < 0 ? angle + 360f : angle + 0f;
 		}
 
 		public static float Angle(Quaternion a, Quaternion b)

@@ -1,5 +1,6 @@
 // Stand-in for Unity's Resources: loads the files under src/Resources, which the
-// build copies next to the program. Text files come back as TextAsset.
+// build copies next to the program. Text files come back as TextAsset, prefabs
+// (see Prefab.cs) as GameObject templates.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,6 +34,11 @@ namespace UnityEngine
 		static Object Read(string path)
 		{
 			string name = Path.GetFileName(path);
+			string prefab = Path.Combine(Root, path + ".prefab");
+			if (File.Exists(prefab))
+			{
+				return Prefab.Read(File.ReadAllText(prefab));
+			}
 			foreach (string ext in TextExtensions)
 			{
 				string file = Path.Combine(Root, path + ext);
