@@ -1,5 +1,4 @@
 using UnityEngine;
-using Lib.AudioUtil;
 public class Cexplode : hitUnit {
 float exsize=3;
 Vector3 shockspd=new Vector3(10,10,10);

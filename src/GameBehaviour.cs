@@ -12,7 +12,6 @@ using UnityEngine;
 using X2D;
 using X2D.Animation;
 using X2D.Display;
-using X2D.Input;
 
 public class GameBehaviour : BaseBehaviour
 {

@@ -6,10 +6,8 @@ using VALRAVIO;
 using Debug = UnityEngine.Debug;
 
 using UnityEngine;
-using myUtil;
 using System.Net.Sockets;
 using System;
-using AG06.SaveData;
 using VALRAVIO.Data;
 
 // 実験的プラットフォームネットマネージャ

@@ -1,11 +1,9 @@
 using UnityEngine;
 using X2D.DSpriteManager;
 using X2D.Display;
-using AG06Lib;
 using NetworkLib;
 using Lib;
 using X2D.Animation;
-using VALRAVIO.Games;
 using VALRAVIO;
 
 public class WeaponSelectBehaviour : BaseBehaviour {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Lib.AudioUtil;
 public class bomb : hitUnit {
 
 void Update () {

@@ -178,14 +178,14 @@ namespace UnityEngine
 		#endregion
 
 		#region messages
-		public void SendMessage(string methodName)
+		public void SendMessage(string methodName, object value = null)
 		{
 			bool received = false;
 			foreach (Component c in components.ToArray())
 			{
 				if (c is MonoBehaviour && !c.destroyed)
 				{
-					received |= Engine.Send(c, methodName, null);
+					received |= Engine.Send(c, methodName, value);
 				}
 			}
 			if (!received)

@@ -1,10 +1,8 @@
 using UnityEngine;
 using X2D.DSpriteManager;
 using X2D.Animation;
-using AG06Lib;
 using X2D.Display;
 using NetworkLib;
-using VALRAVIO.Games;
 using VALRAVIO;
 using Lib;
 

@@ -3,7 +3,7 @@ namespace VALRAVIO.Stage{
     using System.Collections.Generic;
     using System.Linq;
     using VALRAVIO.Data;
-    using Lib;
+    using global::Lib;
     using UnityEngine;
 
     /// <summary>
@@ -167,7 +167,7 @@ namespace VALRAVIO.Stage{
 
                             switch( ary[ 0 ] ){
                                 case "order": {
-                                    var pd = VALRAVIO.SceneManager.MyplayerData;
+                                    var pd = SceneManager.MyplayerData;
                                     int order = int.Parse( ary[ 1 ] );
                                     string id = ary[ 2 ];
 
