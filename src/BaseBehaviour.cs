@@ -1,5 +1,6 @@
 using UnityEngine;
 using X2D;
+using DSpriteManager = X2D.DSpriteManager;
 using Lib;
 using Lib.Sound;
 using Lib.Util;

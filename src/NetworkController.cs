@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using NetworkLib;
+using X2D;
 
 public class NetworkController : MyMonoBehaviour {
 

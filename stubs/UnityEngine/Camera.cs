@@ -1,4 +1,6 @@
 // Stand-in for Unity's Camera: it renders nothing, but its projection math is real.
+using System.Linq;
+
 namespace UnityEngine
 {
 	public class Camera : Behaviour
@@ -6,6 +8,24 @@ namespace UnityEngine
 		public bool orthographic;
 		public float orthographicSize = 5f;
 		public float fieldOfView = 60f;
+		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
+		public int cullingMask = -1;
+		public float near = 0.3f;
+		public float far = 1000f;
+		public float depth;
+		public RenderTexture targetTexture;
+
+		// the first enabled camera tagged "MainCamera"
+		public static Camera main
+		{
+			get { return Engine.Objects().Select(go => go.camera).FirstOrDefault(c => c != null && c.enabled && c.tag == "MainCamera" && c.gameObject.activeInHierarchy); }
+		}
+
+		public static Camera mainCamera { get { return main; } }
+
+		public void Render()
+		{
+		}
 
 		public int pixelWidth { get { return Screen.width; } }
 		public int pixelHeight { get { return Screen.height; } }

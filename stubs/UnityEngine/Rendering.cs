@@ -5,6 +5,8 @@ namespace UnityEngine
 	{
 		public bool enabled = true;
 		public Material material;
+		// one material per renderer here, so the shared one is the same
+		public Material sharedMaterial { get { return material; } set { material = value; } }
 	}
 
 	public class MeshRenderer : Renderer
@@ -13,6 +15,8 @@ namespace UnityEngine
 
 	public class MeshFilter : Component
 	{
+		public Mesh mesh;
+		public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
 	}
 
 	public class Shader : Object
@@ -26,6 +30,9 @@ namespace UnityEngine
 	public class Material : Object
 	{
 		public Shader shader;
+		public Texture mainTexture;
+		public Color color = Color.white;
+		public int renderQueue;
 
 		public Material(Shader shader)
 		{
@@ -35,10 +42,8 @@ namespace UnityEngine
 
 	public class Texture : Object
 	{
-	}
-
-	public class Texture2D : Texture
-	{
+		public int width { get; protected set; }
+		public int height { get; protected set; }
 	}
 
 	public class TextAsset : Object
@@ -48,7 +53,17 @@ namespace UnityEngine
 
 	public static class GUI
 	{
+		public static Color color = Color.white;
+
 		public static void Label(Rect position, string text)
+		{
+		}
+
+		public static void Label(Rect position, string text, GUIStyle style)
+		{
+		}
+
+		public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords)
 		{
 		}
 	}

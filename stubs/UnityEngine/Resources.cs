@@ -1,5 +1,6 @@
 // Stand-in for Unity's Resources: loads the files under src/Resources, which the
-// build copies next to the program. Text files come back as TextAsset.
+// build copies next to the program. Text files come back as TextAsset; a path
+// with no file is an image that this tree lacks, and comes back as a blank texture.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -41,7 +42,7 @@ namespace UnityEngine
 					return new TextAsset { name = name, text = File.ReadAllText(file) };
 				}
 			}
-			return null;
+			return new Texture2D(2, 2) { name = name };
 		}
 
 		public static Object[] FindObjectsOfTypeAll(Type type)

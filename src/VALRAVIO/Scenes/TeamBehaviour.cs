@@ -1,4 +1,5 @@
 using UnityEngine;
+using X2D;
 using X2D.DSpriteManager;
 using X2D.Animation;
 using AG06Lib;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using X2D;
+using DSpriteManager = X2D.DSpriteManager;
 
 namespace VALRAVIO.Scenes.parts
 {
