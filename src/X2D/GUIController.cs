@@ -3,18 +3,14 @@ using UnityEngine;
 using X2D.Animation;
 using X2D.Display;
 using X2D.DSpriteManager;
-using X2D.Input;
 
-namespace X2D.Input
+namespace X2D
 {
 	/// <summary>
 	/// pos: 実画面の位置 (左上が原点)、hit: そこにある一番上のマウス有効な GUIObj (なければ null)
 	/// </summary>
 	public delegate void MouseEventHandler(Vector2 pos, GUIObj hit, int fingerID);
-}
 
-namespace X2D
-{
 	/// <summary>
 	/// 毎フレーム、マウス (タッチ) を読み、GUI の表示ツリーとスプライトを上から調べて
 	/// Event.MouseDown / MouseUp を送る。DTweener もここで進める。

@@ -5,7 +5,6 @@ using X2D;
 using X2D.Animation;
 using X2D.Display;
 using X2D.DSpriteManager;
-using X2D.Input;
 using Xunit;
 
 namespace AG06.Tests

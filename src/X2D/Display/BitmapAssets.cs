@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace X2D.Pattern
+namespace X2D.Display
 {
 	/// <summary>
 	/// 塗りつぶし用のテクスチャ
