@@ -2,9 +2,14 @@ static class HitManager{
     private static System.Collections.Generic.List<ZendaVel.Collision.IHitTarget> hitTargets = null;
     private static System.Collections.Generic.Dictionary<int, ZendaVel.Collision.IHitTarget> hitTargetTable;
     
+    static HitManager(){
+        Initialize();
+    }
+
     public static void Initialize() {
         hitTargets = new System.Collections.Generic.List<ZendaVel.Collision.IHitTarget>();
         hitTargetTable = new System.Collections.Generic.Dictionary<int, ZendaVel.Collision.IHitTarget>();
+        disposed = false;
     }
 
     /// <summary>
@@ -58,6 +63,7 @@ static class HitManager{
     /// </summary>
     public static void Reset(){
         Dispose();
+        Initialize();
     }
 
     // 廃棄する

@@ -48,8 +48,18 @@ namespace UnityEngine
 
 	public static class GUI
 	{
+		// the texts of the labels of the last OnGUI frame: what the screen would show
+		public static readonly System.Collections.Generic.List<string> texts = new System.Collections.Generic.List<string>();
+		static int frame;
+
 		public static void Label(Rect position, string text)
 		{
+			if (frame != Time.frameCount)
+			{
+				frame = Time.frameCount;
+				texts.Clear();
+			}
+			texts.Add(text);
 		}
 	}
 }

@@ -21,8 +21,8 @@ namespace ZendaVel.Collision{
                 float y = 0f;
                 if(col is BoxCollider){
                     BoxCollider box = ( col as BoxCollider );
-                    x = box.size.x;
-                    y = box.size.y;            
+                    x = box.size.x/2f;
+                    y = box.size.y/2f;            
                 } else if (col is CapsuleCollider) {
                     CapsuleCollider capsule = (col as CapsuleCollider);
                     y = capsule.height/2f;
@@ -51,13 +51,13 @@ namespace ZendaVel.Collision{
             }
 
             //X値を調整
-            var vecX = tr.position.x - origin.x;
+            var vecX = origin.x - tr.position.x;
             if ( vecX >= 0 && vecX < sizeX ){
                 sizeX = vecX;
             } else if ( vecX < 0 ){
                 //点対象の差を計算
                 if ( -vecX < sizeX ){
-                    sizeX = -vecX;
+                    sizeX = vecX;
                 }else{
                     sizeX = -sizeX;
                 }

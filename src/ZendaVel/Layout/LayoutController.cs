@@ -28,7 +28,7 @@ namespace ZendaVel.Layout{
             UICamera uiCamera = uiCameraGO.AddComponent<UICamera>();
             uiCamera.Init( UIRoot );
             
-            LengthByPixel = _UICamera.Camera.ScreenToWorldPoint( new Vector3( 1, 0, 0 ) ).x;
+            LengthByPixel = _UICamera.Camera.ScreenToWorldPoint( new Vector3( 1, 0, 0 ) ).x - _UICamera.Camera.ScreenToWorldPoint( Vector3.zero ).x;
 
             Center = new Vector2( Screen.width / 2, Screen.height / 2 );
             ScreenZeroPoint = new Vector2( Center.x * LengthByPixel, Center.y * LengthByPixel );

@@ -13,9 +13,11 @@ namespace ZendaVel.Layout{
 		public string atlasPath;
 		public Rect UV;
 
-		private Rect Rect; // 최종 Position이 될 Rect
-		private List<LayoutItem> children = new List<LayoutItem>();
+		internal Rect Rect; // 최종 Position이 될 Rect
+		internal List<LayoutItem> children = new List<LayoutItem>();
 		private LayoutItem Parent;
+		private StyleItem Style;	// 적용된 style
+		private Vector2 Next;		// 다음 자식의 위치
 		private LayoutItem(){
 		}
         
@@ -41,13 +43,16 @@ namespace ZendaVel.Layout{
 		}
 		public static LayoutItem GetLayoutFromHTML( XmlDocument xml ){
 			LayoutItem root = new LayoutItem();
+			// 최상위는 화면
+			root.Rect = new Rect( 0, 0, Screen.width, Screen.height );
+			root.Style = new StyleItem();
 			setChildLayoutItem( xml.DocumentElement, root );
 			
 			return root;
 		}
 		private static LayoutItem setChildLayoutItem( XmlNode parentNode, LayoutItem parent ){
 			XmlNodeList childNodeList = parentNode.ChildNodes;
-			if( childNodeList.Count <= 1 ){
+			if( childNodeList.Count < 1 ){
 				return parent;
 			}
 			LayoutItem currentLayoutItem = null;
@@ -55,7 +60,7 @@ namespace ZendaVel.Layout{
 				XmlNode childNode = childNodeList[i];
 				if( layoutConvert.ContainsKey(childNode.LocalName) ){
 					// layoutConvert[childNode.LocalName]: img-imgConvert
-					LayoutItem setChild = layoutConvert[childNode.LocalName]( childNode, Vector2.zero, null, parent );
+					LayoutItem setChild = layoutConvert[childNode.LocalName]( childNode, parent.Next, LayoutManager.GetStyle( childNode.LocalName ), parent );
 					
 					if( i == 0 ){
 						currentLayoutItem = setChild;
@@ -91,8 +96,8 @@ namespace ZendaVel.Layout{
 			Rect.height = currentStyle.Height.getLength( Rect.height );
 			switch(currentStyle.Position){
 			case Position.Relative:
-				Rect.x = currentStyle.Left.getPosition( Rect.x );
-				Rect.y += currentStyle.Top.getPosition( Rect.y );
+				Rect.x = currentStyle.Left.getPosition( Rect.x, Rect.x );
+				Rect.y = currentStyle.Top.getPosition( Rect.y, Rect.y );
 				currentPosition.x += Rect.width;
 				currentPosition.y += Rect.height;
 				break;
@@ -112,7 +117,7 @@ namespace ZendaVel.Layout{
 			case Position.Center:
 				Vector2 center = LayoutManager.Center;
 				if(  parentStyle.Position != Position.Static ){
-					relativeParent = item.Parent.Rect.center;
+					center = item.Parent.Rect.center;
 				}
 				
 				Rect.x = currentStyle.Left.getPosition( currentPosition.x, center.x );
@@ -126,7 +131,11 @@ namespace ZendaVel.Layout{
 		private static LayoutItem imgConvert( XmlNode thisInfo, Vector2 position, StyleItem style, LayoutItem parent ){
 			LayoutItem reuslt = new LayoutItem();
 			parent.AddChild( reuslt );
-			Assets.Script.ZendaVel.DevelopHelper.NOT_ACTUAL_LOADED("Style Load Set");
+			// 부모의 크기로 시작해서 style 적용
+			reuslt.Style = style;
+			reuslt.Rect = new Rect( position.x, position.y, parent.Rect.width, parent.Rect.height );
+			parent.Next = reuslt.setStyle( reuslt, style, position, parent.Style, new Vector2( parent.Rect.x, parent.Rect.y ) );
+			reuslt.Next = new Vector2( reuslt.Rect.x, reuslt.Rect.y );
 			setAttribute( thisInfo, reuslt, style );
 			setChildLayoutItem( thisInfo, reuslt );
 

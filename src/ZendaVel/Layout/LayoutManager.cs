@@ -9,6 +9,9 @@ namespace ZendaVel.Layout{
     internal static class LayoutManager{
 		public static bool DynamicPercnet = true;
         public static Vector2 Center = new Vector2( Screen.width / 2, Screen.height / 2 );
+		// 읽은 css (selector - style) 와 html (path - layout)
+		public static Dictionary<string, StyleItem> Styles = new Dictionary<string, StyleItem>();
+		public static Dictionary<string, LayoutItem> Layouts = new Dictionary<string, LayoutItem>();
 	    public static void SetLayout( string path ){
 			TextAsset thisLayout = Resources.Load( path ) as TextAsset;
 			XmlDocument thisLayoutDoc = new XmlDocument();
@@ -38,19 +41,27 @@ namespace ZendaVel.Layout{
 		public static void SetCSS( string path ){
 			TextAsset thisStyle = Resources.Load( path ) as TextAsset;
 			XmlDocument layoutsDoc = new XmlDocument( StyleItem.GetStyleTable() );
+			layoutsDoc.AppendChild( layoutsDoc.CreateElement( "css" ) );
 			// css 적용 우선
 			XmlParser.XmlFromCSS( layoutsDoc, thisStyle.text );
+			foreach( XmlNode rule in layoutsDoc.DocumentElement.ChildNodes ){
+				Styles[ rule.LocalName ] = new StyleItem( rule );
+			}
 		}
 		
 		public static void SetHTML( string path ){
 			// img - image layoutItem
 			TextAsset thisHTML = Resources.Load( path ) as TextAsset;
 
-			XmlDocument htmlDoc = new XmlDocument();
+			XmlDocument htmlDoc = new XmlDocument( LayoutItem.GetStyleTable() );
 			htmlDoc.LoadXml( thisHTML.text );
-			XmlNodeList node = htmlDoc.DocumentElement.ChildNodes;
-			for( int i=0, len = node.Count; i < len; ++i ){
-			}
+			Layouts[ path ] = LayoutItem.GetLayoutFromHTML( htmlDoc );
+		}
+		
+		// selector 의 style, 없으면 기본 (Static)
+		public static StyleItem GetStyle( string selector ){
+			StyleItem style;
+			return Styles.TryGetValue( selector, out style ) ? style : new StyleItem();
 		}
 		
 		private static Dictionary<string, int> hw;

@@ -27,8 +27,8 @@ namespace ZendaVel.Layout{
 			case TYPE_PIXEL:
 				return length;
 			case TYPE_PERCENT:
-				Assets.Script.ZendaVel.DevelopHelper.NOT_ACTUAL_LOADED("Percent Length");
-				return length;
+				// oldLength 의 비율 (setStyle 에서는 부모의 길이)
+				return length * oldLength;
 			}
 		}
 	    public float getPosition(float currentPosition) {

@@ -37,6 +37,9 @@ namespace ZendaVel.Layout{
 			}
 		}
 		
+		public StyleItem(){
+		}
+		
 		public StyleItem( StyleItem style ){
 			this.Position = style.Position;
 			this.Top = style.Top;
@@ -47,6 +50,7 @@ namespace ZendaVel.Layout{
 			this.Margin_right = style.Margin_right;
 			this.Margin_bottom = style.Margin_bottom;
 			this.Margin_left = style.Margin_left;
+			this.Text_align = style.Text_align;
 		}
 		
 		public void Clean(){
@@ -88,7 +92,7 @@ namespace ZendaVel.Layout{
 		
 		private static bool convertPosition( string value ){
 			try{
-				currentConvert.Position = (Position)System.Enum.Parse( typeof(Position), value );
+				currentConvert.Position = (Position)System.Enum.Parse( typeof(Position), value, true );
 			}
 			catch{
 				// not exist type
@@ -113,9 +117,10 @@ namespace ZendaVel.Layout{
 			string[] margin = value.Split(' ');
 			bool result = true;
 			result &= convertMarginTop( margin[0] );
-			result &= convertMarginRight( margin[1] );
-			result &= convertMarginBottom( margin[2] );
-			result &= convertMarginLeft( margin[3] );
+			// 값이 4개보다 적으면 css 처럼: 오른쪽은 위, 아래는 위, 왼쪽은 오른쪽
+			result &= convertMarginRight( margin[ margin.Length > 1 ? 1 : 0 ] );
+			result &= convertMarginBottom( margin[ margin.Length > 2 ? 2 : 0 ] );
+			result &= convertMarginLeft( margin[ margin.Length > 3 ? 3 : margin.Length > 1 ? 1 : 0 ] );
 			
 			return result;
 		}
@@ -133,7 +138,7 @@ namespace ZendaVel.Layout{
 		}
 		private static bool convertTextAlign( string value ){
 			try{
-				currentConvert.Text_align = (TextAlign)System.Enum.Parse( typeof(TextAlign), value );
+				currentConvert.Text_align = (TextAlign)System.Enum.Parse( typeof(TextAlign), value, true );
 			}
 			catch{
 				// not exist type

@@ -8,7 +8,7 @@ namespace ZendaVel.Parse
         /// <summary>
         ///区切られた文字列をint配列にして渡す。arrayは固定化する
         /// </summary>
-        public static bool TryParseIntsBySplit(string src, int[] result,
+        public static bool TryParseIntsBySplit(string src, ref int[] result,
          int length = -1, char separator = ',')
         {
             string[] split = src.Split(separator);
@@ -33,7 +33,7 @@ namespace ZendaVel.Parse
         /// <summary>
         ///区切られた文字列をfloat配列にして返す。arrayは固定化する
         /// </summary>
-        public static bool TryParseFloatsBySplit(string src, float[] result, int length = -1, char separator = ',')
+        public static bool TryParseFloatsBySplit(string src, ref float[] result, int length = -1, char separator = ',')
         {
             string[] split = src.Split(separator);
 

@@ -106,7 +106,7 @@ namespace ZendaVel.Parse
                 {
                     aloneText = false;
 
-                    if (node.ChildNodes.Count == 1)
+                    if (node.ChildNodes.Count == 1 && node.FirstChild.NodeType == XmlNodeType.Text)
                     {
                         string nodeSrc = node.InnerText;
                         node.RemoveAll();
@@ -200,7 +200,8 @@ namespace ZendaVel.Parse
                             break;
                         }
                     }
-                    if (isStart == false)
+                    //行コメント(#, //)は行頭か空白の後だけ: 値の中の#や//は残す
+                    if (isStart == false || comment[i].end[0] == '\n' && currntIndex > skipIndex && !char.IsWhiteSpace(src[currntIndex - 1]))
                     {
                         continue;
                     }
@@ -223,10 +224,10 @@ namespace ZendaVel.Parse
 
                             //ここまでコメントとして判定されているので、コメント前の文を追加
                             val += src.Substring(skipIndex, subLength);
-                            //スキップ部分判定を更新
-                            skipIndex = currntIndex + 1;
-                            //先頭からループをやり直す
-                            i = 0;
+                            //スキップ部分判定を更新(行コメントの改行は残す)
+                            skipIndex = currntIndex + (end[0] == '\n' ? 0 : 1);
+                            //終了記号の次から、先頭のコメントからやり直す
+                            i = comment.Count;
                             break;
                         }
                         currntIndex -= endIndex;
@@ -282,7 +283,7 @@ namespace ZendaVel.Parse
             {
                 return false;
             }
-            int nodeEnd = src.IndexOf(end, nodeStart, length - (nodeStart - startIndex + 1));
+            int nodeEnd = src.IndexOf(end, nodeStart, length - (nodeStart - startIndex));
             if (nodeEnd < 0)
             {
                 return false;
@@ -315,7 +316,7 @@ namespace ZendaVel.Parse
             }
             //-----------------------------------------------------------------------------------------------------
 
-            int nextLength = src.Length - (nodeEnd + 1);
+            int nextLength = startIndex + length - (nodeEnd + 1);
             ParseNode(src, currentNode, nodeEnd + 1, nextLength);
             return true;
         }

@@ -244,18 +244,20 @@ namespace ZendaVel.Skill
 				else
 				if (object.ReferenceEquals(node.Name, HitType))
 				{
-					sucess &= ParseUtil.TryParseIntsBySplit(node.InnerText, this.hitTargetClassType, -1, ',');
+					sucess &= ParseUtil.TryParseIntsBySplit(node.InnerText, ref this.hitTargetClassType, -1, ',');
 				}
 				else
-				if (object.ReferenceEquals(node.Name, HitType))
+				if (object.ReferenceEquals(node.Name, HitForce))
 				{
 					this.hitTargetForceType = (ForceHitType)Enum.Parse(typeof(ForceHitType), node.InnerText);
 				}
 				else
 				if (object.ReferenceEquals(node.Name, Time))
 				{
-					this.timerType = (TimerType)Enum.Parse(typeof(TimerType), node.InnerText);
-					sucess &= ParseUtil.TryParseFloatsBySplit(node.InnerText, this.hitTime, -1, ',');
+					// time=タイマータイプ,時間,時間...
+					var time = node.InnerText.Split(new char[]{','}, 2);
+					this.timerType = (TimerType)Enum.Parse(typeof(TimerType), time[0]);
+					sucess &= ParseUtil.TryParseFloatsBySplit(time[1], ref this.hitTime, -1, ',');
 				}
 				else
 				if (object.ReferenceEquals(node.Name, Effects))
@@ -274,6 +276,7 @@ namespace ZendaVel.Skill
 			this.rangeType   = new int[i2];
 			this.rangeOffset = new Vector3[i2];
 			this.rangeRotation = new Quaternion[i2];
+			this.maxSkillEffectTarget = new int[i2];
 			
 			var nodes = xmlNode.ChildNodes;
 			var sucess = true;
@@ -284,7 +287,7 @@ namespace ZendaVel.Skill
 				
 				for (int k = 0; k < childs.Count; k++)
 				{
-					XmlNode child = nodes[j];
+					XmlNode child = childs[k];
 					if (object.ReferenceEquals(child.Name, BaseSkillData.Range))
 					{
 						continue;
@@ -292,17 +295,17 @@ namespace ZendaVel.Skill
 					else
 					if (object.ReferenceEquals(child.Name, BaseSkillData.Offset))
 					{
-						sucess &= ParseUtil.TryParseVector3(child.InnerText, ref this.rangeOffset[k], ',');
+						sucess &= ParseUtil.TryParseVector3(child.InnerText, ref this.rangeOffset[j], ',');
 					}
 					else
 					if (object.ReferenceEquals(child.Name, BaseSkillData.Rotation))
 					{
-						sucess &= ParseUtil.TryParseQuaternion(child.InnerText, ref this.rangeRotation[k], ',');
+						sucess &= ParseUtil.TryParseQuaternion(child.InnerText, ref this.rangeRotation[j], ',');
 					}
 					else
 					if (object.ReferenceEquals(child.Name, BaseSkillData.Target))
 					{
-						sucess &= int.TryParse(child.InnerText, out this.maxSkillEffectTarget[k]);
+						sucess &= int.TryParse(child.InnerText, out this.maxSkillEffectTarget[j]);
 					}
 					else
 					if (object.ReferenceEquals(child.Name, BaseSkillData.Effect))
@@ -338,6 +341,10 @@ namespace ZendaVel.Skill
 			nameTable.Add(BaseSkillData.Rotation);
 			nameTable.Add(BaseSkillData.Time);
 			nameTable.Add(BaseSkillData.Exec);
+			nameTable.Add(BaseSkillData.Follow);
+			nameTable.Add(BaseSkillData.HitType);
+			nameTable.Add(BaseSkillData.HitForce);
+			nameTable.Add(BaseSkillData.Effects);
 			
 			return nameTable;
 		}
@@ -363,8 +370,11 @@ namespace ZendaVel.Skill
 			var xmlDoc = new XmlDocument(nameTable);
 			XmlParser.XmlFromASHTable1(xmlDoc, textAsset.text);
 			
-			var baseskillData = new BaseSkillData(xmlDoc);
-			skillTable.Add(baseskillData.skillKey, baseskillData);
+			foreach (XmlNode skillNode in xmlDoc.DocumentElement.ChildNodes)
+			{
+				var baseskillData = new BaseSkillData(skillNode);
+				skillTable.Add(baseskillData.skillKey, baseskillData);
+			}
 		}
 	}
 }

@@ -25,7 +25,8 @@ namespace ZendaVel.Skill
 	internal enum SkillEffectExecType
 	{
 		None,
-		Activation
+		Activation,
+		Collision // あたり判定で実行する (BaseSkill.OnTimerExec の HitTest)
 	}
 	
 	/// <summary>

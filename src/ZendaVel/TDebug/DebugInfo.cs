@@ -10,12 +10,11 @@ namespace ZendaVel.TDebug
 	{
 		FPSCounter fpsCounter;
 		int fps;
-		static Dictionary<string, string> msgList;
+		static Dictionary<string, string> msgList = new Dictionary<string, string>();
 		
 		void Awake()
 		{
 			fpsCounter = new FPSCounter(FPSCounter.DeltaType.Unity);
-			msgList = new Dictionary<string, string>();
 		}
 		
 		void Update()

@@ -31,10 +31,10 @@ namespace ZendaVel.TDebug
 		public static string GetStackInfo(int targetNumber)
 		{
 			// スタックフレームの取得.
-			var frame  = new System.Diagnostics.StackFrame(targetNumber);
-			string className  = string.Empty;
-			string methodName = string.Empty;
-			string lineNumber = string.Empty;
+			var frame  = new System.Diagnostics.StackFrame(targetNumber, true);
+			string className  = frame.GetMethod().DeclaringType.Name;
+			string methodName = frame.GetMethod().Name;
+			string lineNumber = frame.GetFileLineNumber().ToString();
 			
 			// ClassName (MethodName : LineNumber)
 			return string.Format("{0} ({1} : {2})", className, methodName, lineNumber);
@@ -51,6 +51,7 @@ namespace ZendaVel.TDebug
 			var dumper = new Dumper();
 			
 			dumper.maxRecursion = maxRecursion;
+			UnityEngine.Debug.Log(dumper.var_export(obj), context);
 		}
 		
 		[Conditional("UNITY_EDITOR")]
@@ -66,6 +67,7 @@ namespace ZendaVel.TDebug
 			{
 				var serializer = new XmlSerializer(typeof(T));
 				serializer.Serialize(sr, obj);
+				UnityEngine.Debug.Log(sr.ToString(), context);
 			}
 		}
 	}

@@ -140,6 +140,11 @@ namespace ZendaVel.TPhysics
 		
 		static Stack<MoveObject> moveObjectPool;
 		
+		static MoveObject()
+		{
+			InitializePool();
+		}
+		
 		/// <summary>
 		/// プールの初期化.
 		/// </summary>

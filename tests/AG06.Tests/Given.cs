@@ -1,0 +1,35 @@
+using System;
+using System.IO;
+
+namespace AG06.Tests
+{
+	// what the tests hand to the game: resource files, and the log it writes
+	static class Given
+	{
+		// writes a file where Resources.Load finds it (Resources/<path><ext> next to the program)
+		public static string Resource(string path, string ext, string text)
+		{
+			string file = Path.Combine(AppContext.BaseDirectory, "Resources", path + ext);
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			File.WriteAllText(file, text);
+			return path;
+		}
+
+		// runs the action and returns what it logged through UnityEngine.Debug
+		public static string Log(Action action)
+		{
+			TextWriter error = Console.Error;
+			StringWriter log = new StringWriter();
+			Console.SetError(log);
+			try
+			{
+				action();
+			}
+			finally
+			{
+				Console.SetError(error);
+			}
+			return log.ToString();
+		}
+	}
+}
