@@ -20,6 +20,7 @@ namespace AG06.Tests
 		public void LayoutPlacesTheHtmlImagesByTheStylesheet()
 		{
 			Screen.SetResolution(800, 480, true);
+			LayoutManager.Center = new Vector2(400, 240);
 			string css = Given.Resource("tests/flow_style", ".css", "/* flow */\nimg{\n\tposition:relative;\n\tleft:5px;\n\twidth:50%;\n\theight:40px;\n}\n");
 			string html = Given.Resource("tests/flow_page", ".html", "<html>\n<img src=\"title\">\n<img src=\"icon\"/>\n</img>\n<img src=\"bar\"/>\n</html>");
 			string layout = Given.Resource("tests/layout", ".xml", "<layout>\n<css><file>" + css + "</file></css>\n<html><file>" + html + "</file></html>\n</layout>");
