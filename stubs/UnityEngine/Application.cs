@@ -18,5 +18,13 @@ namespace UnityEngine
 		{
 			Engine.LoadLevel(name);
 		}
+
+		// set by Quit: the host ends its frame loop on it (not Unity's API)
+		public static bool quit { get; set; }
+
+		public static void Quit()
+		{
+			quit = true;
+		}
 	}
 }

@@ -27,13 +27,14 @@ namespace AG06.Tests
 			{
 				TDebug.var_dump(new Dumped(), null, 2);
 				TDebug.var_dump_xml(new Dumped());
+				TDebug.var_dump_json(new Dumped());
 				TDebug.Log("logged");
 			});
 			string where = TDebug.GetStackInfo(1); int line = new StackFrame(0, true).GetFileLineNumber();
 
 			Assert.StartsWith("name = \"ice\"\n|...Length = 3\nvalues = System.Int32[]\n|...values[0] = 4\n|...values[1] = 5\n"
 				+ "part = AG06.Tests.Dumped+Part\n|...x = 1.5\nempty = null\n\n<?xml", log);
-			Assert.Contains("  <values>\n    <int>4</int>\n    <int>5</int>\n  </values>\n  <part>\n    <x>1.5</x>\n  </part>\n</Dumped>\nlogged\n", log);
+			Assert.Contains("  <values>\n    <int>4</int>\n    <int>5</int>\n  </values>\n  <part>\n    <x>1.5</x>\n  </part>\n</Dumped>\n{\"name\":\"ice\",\"values\":[4,5],\"part\":{\"x\":1.5},\"empty\":null}\nlogged\n", log);
 			Assert.Equal("ZendaVelDebugTests (TDebugDumpsObjectsAndTellsWhereItIsCalled : " + line + ")", where);
 		}
 

@@ -31,6 +31,7 @@ namespace VALRAVIO.Lib
 		/// </summary>
 		public static void httpRequest(string url, Dictionary<string, object> postData, Action<JsonData> callback)
 		{
+			Initialize();
 			WWWForm form = new WWWForm();
 			if (postData != null && postData.Count > 0)
 			{
@@ -161,6 +162,7 @@ namespace VALRAVIO.Lib
 				return;
 			}
 			
+			Dispose(true);
 			disposed = true;
 			GC.SuppressFinalize(this);
 		}

@@ -15,7 +15,7 @@ namespace ZendaVel.Manager
                 return managerTable[name];
             }
 
-            GameObject newManager = new GameObject("Manager");
+            GameObject newManager = new GameObject(name);
 
             managerTable.Add(name, newManager);
 

@@ -57,6 +57,7 @@ namespace ZendaVel.TDebug
 		[Conditional("UNITY_EDITOR")]
 		public static void var_dump_json(object obj, UnityEngine.Object context = null)
 		{
+			UnityEngine.Debug.Log(LitJson.JsonMapper.ToJson(obj), context);
 		}
 		
 		[Conditional("UNITY_EDITOR")]
