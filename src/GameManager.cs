@@ -357,6 +357,8 @@ public class GameManager : MyMonoBehaviour {
 		stream.Serialize(ref tag);
 		stream.Serialize(ref eData.eid);
 		stream.Serialize(ref stage.level);
+		int id = 0;
+		stream.Serialize(ref id);
 
 		// インスタント生成
 		MyNetworkView networkView = network.Instantiate(2, (Vector3)pos, Quaternion.identity, eData.model, stream, true);

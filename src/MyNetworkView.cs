@@ -164,7 +164,6 @@ public class MyNetworkView : NetworkLib.MyMonoBehaviour
         {
             viewID = NetworkLib.MyNetworkViewID.unassigned;
         }
-        viewID = NetworkLib.MyNetworkViewID.unassigned;
 	}
 
 	public override string ToString()

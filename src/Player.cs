@@ -306,7 +306,7 @@ public class Player : hitUnit
 			
 			dmgSend(d,realDisturbTime);
 			
-			bool isN = false;
+			bool isN = health <= 0;
 			manager.dmg(atackTag,tag,d,isN);
 		
 			if(health <= 0)

@@ -1,7 +1,7 @@
 // Stand-in for the Unity player loop. It is not part of Unity's API: the host
 // drives the game with Engine.Step(), one frame per call, and loads scenes
 // through Engine.LevelLoader.
-// Each step runs FixedUpdate, Update, the coroutines, LateUpdate and OnGUI,
+// Each step runs FixedUpdate and the physics (Simulation.cs), Update, the coroutines, LateUpdate and OnGUI,
 // then the destroys and a pending level load.
 using System;
 using System.Collections;
@@ -41,6 +41,7 @@ namespace UnityEngine
 				float delta = Time.deltaTime;
 				Time.deltaTime = Time.fixedDeltaTime;
 				Broadcast("FixedUpdate");
+				Simulation.Step(Time.fixedDeltaTime);
 				fixedSteps++;
 				Resume(c => c.wait is WaitForFixedUpdate && c.fixedStep < fixedSteps);
 				Time.deltaTime = delta;

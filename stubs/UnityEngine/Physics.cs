@@ -1,5 +1,5 @@
 // Stand-in for Unity's physics components. Colliders keep their shapes and
-// Physics.OverlapSphere tests them; Rigidbody keeps its state.
+// Physics.OverlapSphere tests them; Simulation.cs moves the Rigidbodies and sends the triggers.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -7,6 +7,10 @@ namespace UnityEngine
 	public class Collider : Component
 	{
 		public bool enabled = true;
+		public bool isTrigger;
+
+		// how far the shape reaches out from its centre (a sphere's radius)
+		internal virtual float Reach { get { return 0f; } }
 
 		// the distance from a world point to the surface of this collider (0 inside)
 		internal virtual float Distance(Vector3 point)
@@ -19,11 +23,18 @@ namespace UnityEngine
 	{
 		public float radius = 0.5f;
 
+		internal override float Reach
+		{
+			get
+			{
+				Vector3 s = transform.lossyScale;
+				return radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z)));
+			}
+		}
+
 		internal override float Distance(Vector3 point)
 		{
-			Vector3 s = transform.lossyScale;
-			float r = radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z)));
-			return Mathf.Max(0f, Vector3.Distance(point, transform.position) - r);
+			return Mathf.Max(0f, Vector3.Distance(point, transform.position) - Reach);
 		}
 	}
 
@@ -60,7 +71,19 @@ namespace UnityEngine
 	{
 		public Vector3 velocity;
 		public Vector3 angularVelocity;
+		public float mass = 1f;
+		public float drag;
+		public bool useGravity = true;
+		public bool isKinematic;
 		internal bool sleeping;
+		internal Vector3 force;
+
+		// ForceMode.Force: applied over the next physics step
+		public void AddForce(Vector3 force)
+		{
+			this.force += force;
+			sleeping = false;
+		}
 
 		public void Sleep()
 		{

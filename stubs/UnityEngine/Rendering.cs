@@ -34,9 +34,23 @@ namespace UnityEngine
 		public Color color = Color.white;
 		public int renderQueue;
 
+		internal readonly System.Collections.Generic.Dictionary<string, Color> colors = new System.Collections.Generic.Dictionary<string, Color>();
+
 		public Material(Shader shader)
 		{
 			this.shader = shader;
+		}
+
+		public Material(Material source) : this(source.shader)
+		{
+			mainTexture = source.mainTexture;
+			color = source.color;
+			renderQueue = source.renderQueue;
+		}
+
+		public void SetColor(string propertyName, Color color)
+		{
+			colors[propertyName] = color;
 		}
 	}
 

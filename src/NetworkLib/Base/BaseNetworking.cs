@@ -167,7 +167,7 @@ namespace NetworkLib.Base
 				else
 				{
 					rpcMethodsList = new List<MethodInfo>();
-					MethodInfo[] methods = type.GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+					MethodInfo[] methods = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 					for(int j = 0; j < methods.Length; j ++)
 					{
 						if(methods[j].IsDefined(typeof(MyRPC), false))

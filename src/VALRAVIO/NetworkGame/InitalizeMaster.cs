@@ -20,7 +20,7 @@ namespace VALRAVIO.NetworkGame
         }
 
 
-        public override NetworkLib.MyNetworkView[] CreateSyncObject(Vector3 position, Quaternion rotation, MyNetworkViewID[] viewIDList, int modelID, MyByteStream stream,bool isClient)
+        public override MyNetworkView[] CreateSyncObject(Vector3 position, Quaternion rotation, MyNetworkViewID[] viewIDList, int modelID, MyByteStream stream,bool isClient)
         {
             GameObject g=(GameObject)GameObject.Instantiate(origin, position, rotation);
             ModelData mData = AG06Lib.modelDB[modelID];
