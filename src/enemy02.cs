@@ -24,9 +24,11 @@ public class enemy02 : hitUnit
 	private float energy;
 	private float controlRecoverTime;
 	private float sentAngle;
+	private float rotSendTime;
 
 	const float keepDistance = 6f;	// これより近づかない
 	const float turnSend = 5f;		// 向きを送る角度の差
+	const float rotSendInterval = 0.5f;	// 変わらなくても送る間隔
 
 	public float hpPer
 	{
@@ -91,9 +93,10 @@ public class enemy02 : hitUnit
 		Vector3 vec = target.transform.localPosition - transform.localPosition;
 		vec.z = 0;
 		transform.localRotation = Quaternion.LookRotation(Vector3.forward, Quaternion.AngleAxis(90, Vector3.forward) * vec);
-		if(isUnitSendRotation && Quaternion.Angle(Quaternion.Euler(0, 0, sentAngle), transform.localRotation) > turnSend)
+		if(isUnitSendRotation && (Time.time > rotSendTime || Quaternion.Angle(Quaternion.Euler(0, 0, sentAngle), transform.localRotation) > turnSend))
 		{
 			sentAngle = transform.localEulerAngles.z;
+			rotSendTime = Time.time + rotSendInterval;
 			shootSend(false);
 		}
 

@@ -18,7 +18,7 @@ public class hitUnit : MyMonoBehaviour
 	public bool isUnitSendRotation;	// 向きを 's' で送る (向きを同期しないもの)
 
 	protected float range;			// 射程
-	const float hormingSpeed = 180f;	// 追尾で曲がる角度 (/秒)
+	const float hormingSpeed = 360f;	// 追尾で曲がる角度 (/秒)
 
 	Vector3 startPos;
 	bool isLost;

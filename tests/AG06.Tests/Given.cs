@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using UnityEngine;
 
 namespace AG06.Tests
 {
@@ -13,6 +14,20 @@ namespace AG06.Tests
 			Directory.CreateDirectory(Path.GetDirectoryName(file));
 			File.WriteAllText(file, text);
 			return path;
+		}
+
+		// the game's screen, once and for all scenes: a 1600x1200 screen (the 800x480 base screen
+		// doubles, with 120 px bands above and below), ScreenUtil and the GUI
+		public static void Screen()
+		{
+			if (ScreenUtil.instance == null)
+			{
+				UnityEngine.Screen.SetResolution(1600, 1200, true);
+				GameObject go = new GameObject("screen");
+				UnityEngine.Object.DontDestroyOnLoad(go);
+				go.AddComponent<ScreenUtil>();
+				ScreenUtil.DScreenInit();
+			}
 		}
 
 		// runs the action and returns what it logged through UnityEngine.Debug

@@ -17,8 +17,7 @@ namespace AG06.Tests
 		static X2DTests()
 		{
 			Screen.SetResolution(1600, 1200, true);
-			new GameObject("screen").AddComponent<ScreenUtil>();
-			ScreenUtil.DScreenInit();
+			Given.Screen();
 			GUIController.Event.MouseDown += (pos, hit, fingerID) => events.Add("down " + (hit == null ? "-" : hit.ID));
 			GUIController.Event.MouseUp += (pos, hit, fingerID) => events.Add("up " + (hit == null ? "-" : hit.ID));
 		}
