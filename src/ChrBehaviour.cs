@@ -172,7 +172,7 @@ class ChrBehaviour : BaseBehaviour {
 			
 			break;
 		case "ad_all":
-			AdService.PopupAd(AdService.AD_TYPE.POPUP_AD);
+			AdService.PopupAd();
 			break;
 		case "ad_wall":
 			AdService.WallAd();

@@ -155,8 +155,7 @@ public class MyNetworkView : NetworkLib.MyMonoBehaviour
                 }
                 else
                 {
-                    viewManager.RegisterMyNetworkView(this);
-                    isRegister = true;
+                    viewID = NetworkLib.MyNetworkViewID.equalCreate(viewID.ID, 0, viewManager.network);
                 }
             }
         }

@@ -1,5 +1,10 @@
 using UnityEngine;
+using NetworkLib;
+using NetworkLib.Interface;
+using Lib;
+using VALRAVIO;
 using VALRAVIO.Data;
+using VALRAVIO.NetworkGame;
 using VALRAVIO.Scenes;
 using VALRAVIO.Stage;
 using X2D;
@@ -7,6 +12,7 @@ using X2D.Display;
 
 /// <summary>
 /// シーン管理
+/// 各シーンに置く。最初に読まれたシーンのものが起動処理をして残り、後のシーンのものは消える。
 /// </summary>
 public class SceneManager : MonoBehaviour
 {
@@ -24,8 +30,40 @@ public class SceneManager : MonoBehaviour
 	// コルーチン用
 	public static SceneManager manager;
 
+	// サーバー側のオブジェクトの位置とタグ (オフラインはサーバーとクライアントを同時に動かす)
+	public static Vector3 ServerObjectVec = new Vector3(0, 0, 1000);
+	public const string ServerObjectTag = "server";
+
 	// 次のシーンに渡すステージ
 	static StageDefine nextStage;
+
+	void Awake()
+	{
+		if (manager != null)
+		{
+			Destroy(gameObject);
+			return;
+		}
+		manager = this;
+		DontDestroyOnLoad(gameObject);
+
+		// セーブとマスタデータ
+		DataManager.Load();
+		AG06Lib.StageInit();
+
+		// 画面
+		gameObject.AddComponent<ScreenUtil>();
+		ScreenUtil.DScreenInit();
+
+		// ネットワーク
+		// シーンの MyNetworkView は MainNetwork に入る。つながっていない間はオフラインで動く
+		NetworkManager.MainNetwork = new MyNetwork(NetworkType.Library, true, ServerObjectVec, ServerObjectTag);
+		NetworkManager.offline = new MyNetwork(NetworkType.Library, false, ServerObjectVec, ServerObjectTag);
+		NetworkManager.useNetwork = NetworkManager.MainNetwork;
+		MyNetwork.InstantiateMasterLib = new IInstantiate[] { new InstantiateMaster(), new InstatiateMasterBullet(), new InstatiateMasterEnemy(), new InstatiateMasterPlayer() };
+
+		System.Enum.TryParse(Application.loadedLevelName, out currentScene);
+	}
 
 	public static void LoadScene(Scene scene)
 	{
@@ -42,5 +80,16 @@ public class SceneManager : MonoBehaviour
 		currentScene = scene;
 		nextStage = stage;
 		NetworkManager.useNetwork.LevelLoad(unityScene, true);
+	}
+
+	void OnLevelWasLoaded(int level)
+	{
+		if (nextStage == null)
+		{
+			return;
+		}
+		GameBehaviour gb = (GameBehaviour)FindObjectOfType(typeof(GameBehaviour));
+		gb.gamemanager.InitStage(nextStage, gb);
+		nextStage = null;
 	}
 }

@@ -90,6 +90,7 @@ namespace UnityEngine
 				{
 					LevelLoader(level);
 				}
+				SendToAll("OnLevelWasLoaded", Application.loadedLevel);
 			}
 		}
 

@@ -74,6 +74,19 @@ namespace UnityEngine
 			}
 		}
 
+		public static Object FindObjectOfType(Type type)
+		{
+			foreach (GameObject go in Engine.Objects())
+			{
+				Component c = go.activeInHierarchy ? go.GetComponent(type) : null;
+				if (c != null)
+				{
+					return c;
+				}
+			}
+			return null;
+		}
+
 		public static Object Instantiate(Object original)
 		{
 			return Clone.Copy(original, null);

@@ -1,0 +1,125 @@
+// The table of the Unity scenes: the GameObjects and components that each scene held,
+// with the inspector values that the code reads but never sets.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+static class Scenes
+{
+	static readonly Dictionary<string, Action> table = new Dictionary<string, Action>
+	{
+		{ "Title", () => Menu("TitleBehaviour") },
+		{ "Chr", () => Menu("ChrBehaviour") },
+		{ "Weapon", () => Menu("WeaponSelectBehaviour") },
+		{ "BG1", Stage },
+	};
+
+	public static void Register()
+	{
+		Engine.LevelLoader = name =>
+		{
+			Action build;
+			if (table.TryGetValue(name, out build))
+			{
+				build();
+			}
+		};
+	}
+
+	// every scene holds the SceneManager: the first one boots the game and stays
+	static void Manager()
+	{
+		new GameObject("SceneManager").AddComponent<SceneManager>();
+	}
+
+	// the arena of the stages: camera, walls, background, the game's manager and HUD
+	static void Stage()
+	{
+		Manager();
+		GameObject camera = Inactive("Main Camera", "Camera", "cam");
+		camera.tag = "MainCamera";
+		camera.transform.position = new Vector3(0, 0, -100);
+		Set(camera, "Camera", "orthographic", true);
+		Set(camera, "Camera", "orthographicSize", 10f);
+
+		GameObject wall = Inactive("wall");
+		wall.tag = SceneManager.ServerObjectTag;
+		Wall(wall, 0, 24, 76, 2);
+		Wall(wall, 0, -24, 76, 2);
+		Wall(wall, 37, 0, 2, 50);
+		Wall(wall, -37, 0, 2, 50);
+		Set(camera, "cam", "wall", wall);
+		Set(camera, "cam", "obj", Inactive("obj"));
+		Set(camera, "cam", "moveObj", new List<GameObject>());
+		Set(camera, "cam", "moveSpeed", new List<float>());
+
+		GameObject background = Inactive("background", "BackgroundManager");
+		Material[] materials = new Material[12];
+		for (int i = 0; i < materials.Length; i++)
+		{
+			materials[i] = new Material(Shader.Find("Mobile/Particles/Alpha Blended")) { name = "bg" + i };
+		}
+		Set(background, "BackgroundManager", "bgmat", materials);
+		for (int i = 1; i <= 4; i++)
+		{
+			Inactive("plane" + i, "MeshRenderer").transform.parent = background.transform;
+		}
+
+		GameObject game = Inactive("game", "MyNetworkView", "GameManagerNew", "GameBehaviour", "NetworkManager", "InputLapper");
+		Set(game, "MyNetworkView", "internalViewID", NetworkLib.MyNetworkViewID.AllocateSceneViewIDByEditor());
+		Set(game, "GameBehaviour", "gamemanager", Script(game, "GameManagerNew"));
+		float[] size = new float[11], update = new float[11];
+		for (int i = 0; i < size.Length; i++)
+		{
+			size[i] = 20 + 4 * i;
+			update[i] = 0.5f - 0.04f * i;
+		}
+		GameBehaviour.mapsize = size;
+		GameBehaviour.mapUpdate = update;
+
+		foreach (GameObject go in new[] { camera, wall, background, game })
+		{
+			go.SetActive(true);
+		}
+	}
+
+	static void Wall(GameObject parent, float x, float y, float width, float height)
+	{
+		GameObject wall = Inactive("wall", "BoxCollider");
+		wall.transform.parent = parent.transform;
+		wall.transform.localPosition = new Vector3(x, y, 0);
+		wall.transform.localScale = new Vector3(width, height, 1);
+	}
+
+	// an object whose components wake when it is set active, after their inspector values
+	static GameObject Inactive(string name, params string[] scripts)
+	{
+		GameObject go = new GameObject(name);
+		go.SetActive(false);
+		foreach (string script in scripts)
+		{
+			go.AddComponent(script);
+		}
+		return go;
+	}
+
+	// an inspector value
+	static void Set(GameObject go, string script, string field, object value)
+	{
+		Component c = Script(go, script);
+		c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(c, value);
+	}
+
+	static Component Script(GameObject go, string script)
+	{
+		return Array.Find(go.GetComponents<Component>(), c => c.GetType().Name == script);
+	}
+
+	// a menu scene: its one script, by name as a scene names it
+	static void Menu(string script)
+	{
+		Manager();
+		new GameObject(script).AddComponent(script);
+	}
+}
