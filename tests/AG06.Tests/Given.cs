@@ -15,6 +15,17 @@ namespace AG06.Tests
 			return path;
 		}
 
+		// the game booted as its first scene boots it, on a 1600x1200 screen and a save of its own
+		public static void Boot()
+		{
+			if (SceneManager.manager == null)
+			{
+				UnityEngine.Screen.SetResolution(1600, 1200, true);
+				UnityEngine.PlayerPrefs.Folder = Path.Combine(Path.GetTempPath(), "ag06-tests-" + Guid.NewGuid());
+				new UnityEngine.GameObject("SceneManager").AddComponent<SceneManager>();
+			}
+		}
+
 		// runs the action and returns what it logged through UnityEngine.Debug
 		public static string Log(Action action)
 		{

@@ -13,12 +13,10 @@ namespace AG06.Tests
 	{
 		static readonly List<string> events = new List<string>();
 
-		// a 1600x1200 screen: the 800x480 base screen doubles, with 120 px bands above and below
+		// the booted game's 1600x1200 screen: the 800x480 base screen doubles, with 120 px bands above and below
 		static X2DTests()
 		{
-			Screen.SetResolution(1600, 1200, true);
-			new GameObject("screen").AddComponent<ScreenUtil>();
-			ScreenUtil.DScreenInit();
+			Given.Boot();
 			GUIController.Event.MouseDown += (pos, hit, fingerID) => events.Add("down " + (hit == null ? "-" : hit.ID));
 			GUIController.Event.MouseUp += (pos, hit, fingerID) => events.Add("up " + (hit == null ? "-" : hit.ID));
 		}

@@ -19,25 +19,33 @@ namespace AG06.Tests
 		[Fact]
 		public void LayoutPlacesTheHtmlImagesByTheStylesheet()
 		{
+			int width = Screen.width, height = Screen.height;
 			Screen.SetResolution(800, 480, true);
-			LayoutManager.Center = new Vector2(400, 240);
-			string css = Given.Resource("tests/flow_style", ".css", "/* flow */\nimg{\n\tposition:relative;\n\tleft:5px;\n\twidth:50%;\n\theight:40px;\n}\n");
-			string html = Given.Resource("tests/flow_page", ".html", "<html>\n<img src=\"title\">\n<img src=\"icon\"/>\n</img>\n<img src=\"bar\"/>\n</html>");
-			string layout = Given.Resource("tests/layout", ".xml", "<layout>\n<css><file>" + css + "</file></css>\n<html><file>" + html + "</file></html>\n</layout>");
+			try
+			{
+				LayoutManager.Center = new Vector2(400, 240);
+				string css = Given.Resource("tests/flow_style", ".css", "/* flow */\nimg{\n\tposition:relative;\n\tleft:5px;\n\twidth:50%;\n\theight:40px;\n}\n");
+				string html = Given.Resource("tests/flow_page", ".html", "<html>\n<img src=\"title\">\n<img src=\"icon\"/>\n</img>\n<img src=\"bar\"/>\n</html>");
+				string layout = Given.Resource("tests/layout", ".xml", "<layout>\n<css><file>" + css + "</file></css>\n<html><file>" + html + "</file></html>\n</layout>");
 
-			LayoutManager.SetLayout(layout);
+				LayoutManager.SetLayout(layout);
 
-			// relative boxes flow from the corner of their parent, half its width, moved 5px right
-			Assert.Equal("(x:0.00, y:0.00, width:800.00, height:480.00)"
-				+ "[title(x:5.00, y:0.00, width:400.00, height:40.00)[icon(x:10.00, y:0.00, width:200.00, height:40.00)]]"
-				+ "[bar(x:405.00, y:40.00, width:400.00, height:40.00)]", Describe(LayoutManager.Layouts[html]));
+				// relative boxes flow from the corner of their parent, half its width, moved 5px right
+				Assert.Equal("(x:0.00, y:0.00, width:800.00, height:480.00)"
+					+ "[title(x:5.00, y:0.00, width:400.00, height:40.00)[icon(x:10.00, y:0.00, width:200.00, height:40.00)]]"
+					+ "[bar(x:405.00, y:40.00, width:400.00, height:40.00)]", Describe(LayoutManager.Layouts[html]));
 
-			// centred boxes start at the centre of the screen, or of a parent that is not static
-			LayoutManager.SetCSS(Given.Resource("tests/center_style", ".css", "img{position:Center;left:0px;top:0px;width:100px;height:40px;}"));
-			LayoutManager.SetHTML(Given.Resource("tests/center_page", ".html", "<html><img src=\"box\"><img src=\"inner\"/></img></html>"));
-			Assert.Equal("(x:0.00, y:0.00, width:800.00, height:480.00)"
-				+ "[box(x:400.00, y:240.00, width:100.00, height:40.00)[inner(x:450.00, y:260.00, width:100.00, height:40.00)]]",
-				Describe(LayoutManager.Layouts["tests/center_page"]));
+				// centred boxes start at the centre of the screen, or of a parent that is not static
+				LayoutManager.SetCSS(Given.Resource("tests/center_style", ".css", "img{position:Center;left:0px;top:0px;width:100px;height:40px;}"));
+				LayoutManager.SetHTML(Given.Resource("tests/center_page", ".html", "<html><img src=\"box\"><img src=\"inner\"/></img></html>"));
+				Assert.Equal("(x:0.00, y:0.00, width:800.00, height:480.00)"
+					+ "[box(x:400.00, y:240.00, width:100.00, height:40.00)[inner(x:450.00, y:260.00, width:100.00, height:40.00)]]",
+					Describe(LayoutManager.Layouts["tests/center_page"]));
+			}
+			finally
+			{
+				Screen.SetResolution(width, height, true);
+			}
 		}
 
 		[Fact]
