@@ -90,6 +90,7 @@ namespace UnityEngine
 				{
 					LevelLoader(level);
 				}
+				SendToAll("OnLevelWasLoaded", Application.loadedLevel);
 			}
 		}
 
@@ -240,7 +241,14 @@ namespace UnityEngine
 				{
 					DestroyNow(child.gameObject);
 				}
-				foreach (Component c in go.components.ToArray())
+				// the scripts get OnDestroy while the object's other components still stand, as in Unity
+				Component[] components = go.components.ToArray();
+				foreach (Component c in components.Where(c => !c.destroyed && c.awoken && c is MonoBehaviour))
+				{
+					Send(c, "OnDestroy", null);
+					c.awoken = false;
+				}
+				foreach (Component c in components)
 				{
 					DestroyComponent(c);
 				}

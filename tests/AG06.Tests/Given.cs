@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using UnityEngine;
 
 namespace AG06.Tests
 {
@@ -16,17 +15,14 @@ namespace AG06.Tests
 			return path;
 		}
 
-		// the game's screen, once and for all scenes: a 1600x1200 screen (the 800x480 base screen
-		// doubles, with 120 px bands above and below), ScreenUtil and the GUI
-		public static void Screen()
+		// the game booted as its first scene boots it, on a 1600x1200 screen and a save of its own
+		public static void Boot()
 		{
-			if (ScreenUtil.instance == null)
+			if (SceneManager.manager == null)
 			{
 				UnityEngine.Screen.SetResolution(1600, 1200, true);
-				GameObject go = new GameObject("screen");
-				UnityEngine.Object.DontDestroyOnLoad(go);
-				go.AddComponent<ScreenUtil>();
-				ScreenUtil.DScreenInit();
+				UnityEngine.PlayerPrefs.Folder = Path.Combine(Path.GetTempPath(), "ag06-tests-" + Guid.NewGuid());
+				new UnityEngine.GameObject("SceneManager").AddComponent<SceneManager>();
 			}
 		}
 

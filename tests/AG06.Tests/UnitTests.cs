@@ -16,34 +16,32 @@ namespace AG06.Tests
 	// NetworkController to the server's Player, and the server's units talking to their client copies.
 	public class UnitTests : IDisposable
 	{
-		MyNetwork offline;
+		MyNetwork network;
 		GameManager manager;
+		VALRAVIO.Data.PlayerData save;
 
 		Player player { get { return NetworkManager.GetPlayerUnits().First(); } }
 		Cplayer me { get { return (Cplayer)NetworkManager.GetMySelf(); } }
 
+		// the booted game, with a new player's data
 		public UnitTests()
 		{
-			Given.Screen();
-			NetworkManager.MainNetwork = new MyNetwork(NetworkType.Library, true);
-			offline = NetworkManager.offline = NetworkManager.useNetwork = new MyNetwork(NetworkType.Library, false, new Vector3(0, 0, 1000), "server");
-			MyNetwork.InstantiateMasterLib = new IInstantiate[] { new InstantiateMaster(), new InstatiateMasterBullet(), new InstatiateMasterEnemy(), new InstatiateMasterPlayer() };
+			Given.Boot();
+			network = NetworkManager.useNetwork;
+			save = SceneManager.MyplayerData;
+			SceneManager.MyplayerData = new VALRAVIO.Data.PlayerData();
 		}
 
 		public void Dispose()
 		{
 			Engine.LevelLoader = null;
-			SceneManager.MyplayerData = new VALRAVIO.Data.PlayerData();
+			SceneManager.MyplayerData = save;
 			Application.LoadLevel("empty");
-			Engine.Step();
-			foreach (MyNetwork network in new[] { NetworkManager.MainNetwork, offline })
-			{
-				network.baseNetworkClass.gameObject.SetActive(false);
-				network.Clean();
-			}
 			Engine.Step();
 		}
 
+		// the arena with this manager (the scene table's "BG1" without its walls and HUD), loaded
+		// over the network as a stage is, until the manager has spawned the player
 		void Load<T>() where T : GameManager
 		{
 			Engine.LevelLoader = level =>
@@ -55,13 +53,13 @@ namespace AG06.Tests
 				cam c = camera.AddComponent<cam>();
 				c.moveObj = new List<GameObject>();
 				c.moveSpeed = new List<float>();
-				new GameObject("input").AddComponent<InputLapper>();
-				new GameObject("NetworkManager").AddComponent<NetworkManager>();
-				GameObject go = new GameObject("GameManager");
-				go.AddComponent<MyNetworkView>().viewID = offline.viewManager.AllocateViewID();
+				GameObject go = new GameObject("game");
+				go.AddComponent<MyNetworkView>().viewID = network.viewManager.AllocateViewID();
+				go.AddComponent<NetworkManager>();
+				go.AddComponent<InputLapper>();
 				manager = go.AddComponent<T>();
 			};
-			offline.LevelLoad("BG1", true);
+			network.LevelLoad("BG1", true);
 			for (int i = 0; i < 10 && me == null; i++)
 			{
 				Engine.Step();
