@@ -25,6 +25,7 @@ public class enemy02 : hitUnit
 	private float controlRecoverTime;
 	private float sentAngle;
 	private float rotSendTime;
+	private string atackTag;		// 最後に撃ってきた相手 (SerchTarget がやり返す相手を選ぶ)
 
 	const float keepDistance = 6f;	// これより近づかない
 	const float turnSend = 5f;		// 向きを送る角度の差
@@ -86,7 +87,7 @@ public class enemy02 : hitUnit
 		if(health <= 0 || Time.time < controlRecoverTime)
 			return;
 
-		GameObject target = mn.SerchTarget(gameObject, tag);
+		GameObject target = mn.SerchTarget(gameObject, atackTag);
 		if(target == null)
 			return;
 
@@ -100,11 +101,12 @@ public class enemy02 : hitUnit
 			shootSend(false);
 		}
 
+		float distance = vec.magnitude;
 		vec.Normalize();
-		if(recoil == 0 && (target.transform.localPosition - transform.localPosition).magnitude > keepDistance)
+		if(recoil == 0 && distance > keepDistance)
 			rigidbody.AddForce(vec * spd);
 
-		if(energy >= bullet["freq"] && (target.transform.localPosition - transform.localPosition).magnitude <= bullet["range"])
+		if(energy >= bullet["freq"] && distance <= bullet["range"])
 		{
 			energy = 0;
 			sentAngle = transform.localEulerAngles.z;
@@ -120,6 +122,7 @@ public class enemy02 : hitUnit
 		if(health <= 0)
 			return;
 
+		this.atackTag = atackTag;
 		health -= d;
 		float realDisturbTime = CalcDisturbTime(disturbTime, stalv);
 		if(Time.time + realDisturbTime > controlRecoverTime)

@@ -10,10 +10,10 @@ using Xunit;
 
 namespace AG06.Tests
 {
-	// The offline stage as the game joins it: the boot's networks and factories, a "BG1" scene (camera,
-	// input, NetworkManager and a GameManager on a view of the offline network) loaded through that
-	// network, the player spawned by the manager's spawnPlayer, the touches going through
-	// NetworkController to the server's Player, and the server's units talking to their client copies.
+	// The offline stage as the game joins it: the booted game's network and factories, a "BG1" scene
+	// (camera, input, NetworkManager and a GameManager on a scene view) loaded through that network,
+	// the player spawned by the manager's spawnPlayer, the touches going through NetworkController to
+	// the server's Player, and the server's units talking to their client copies.
 	public class UnitTests : IDisposable
 	{
 		MyNetwork network;
