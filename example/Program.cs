@@ -7,6 +7,8 @@
 //   mouse X Y down|up press or let go at a point of the 800x480 screen, then a frame
 //   screen            print the visible GUI tree: ids, rects and texts
 //   quit
+// The first argument names the scene to start at (Title by default), or a stage of
+// src/Resources/data/stageDef.json (stage_1_3, ...) to play it.
 using System;
 using System.Globalization;
 using UnityEngine;
@@ -19,7 +21,19 @@ static class Program
 	static void Main(string[] args)
 	{
 		Scenes.Register();
-		Application.LoadLevel(args.Length > 0 ? args[0] : "Title");
+		string first = args.Length > 0 ? args[0] : "Title";
+		if (first.StartsWith("stage_"))
+		{
+			// a stage: the game boots in an empty scene, then loads the stage's scene as the stage select did
+			Application.LoadLevel("empty");
+			Engine.Step();
+			VALRAVIO.Stage.StageDefine stage = VALRAVIO.AG06Lib.stageDB[first];
+			SceneManager.LoadScene(VALRAVIO.Scenes.Scene.Stage, stage.loadScene, stage);
+		}
+		else
+		{
+			Application.LoadLevel(first);
+		}
 		Engine.Step();
 		Run(1);
 		string line;

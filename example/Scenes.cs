@@ -13,6 +13,7 @@ static class Scenes
 		{ "Chr", () => Menu("ChrBehaviour") },
 		{ "Weapon", () => Menu("WeaponSelectBehaviour") },
 		{ "BG1", Stage },
+		{ "empty", Manager },
 	};
 
 	public static void Register()
@@ -63,12 +64,14 @@ static class Scenes
 		Set(background, "BackgroundManager", "bgmat", materials);
 		for (int i = 1; i <= 4; i++)
 		{
-			Inactive("plane" + i, "MeshRenderer").transform.parent = background.transform;
+			Child(background, Inactive("plane" + i, "MeshRenderer"));
 		}
 
-		GameObject game = Inactive("game", "MyNetworkView", "GameManagerNew", "GameBehaviour", "NetworkManager", "InputLapper");
+		// the offline game (GameManagerNew's waves by difficulty) or a stage of its own waves (GameManager)
+		string manager = SceneManager.currentScene == VALRAVIO.Scenes.Scene.Game_Offline ? "GameManagerNew" : "GameManager";
+		GameObject game = Inactive("game", "MyNetworkView", manager, "GameBehaviour", "NetworkManager", "InputLapper");
 		Set(game, "MyNetworkView", "internalViewID", NetworkLib.MyNetworkViewID.AllocateSceneViewIDByEditor());
-		Set(game, "GameBehaviour", "gamemanager", Script(game, "GameManagerNew"));
+		Set(game, "GameBehaviour", "gamemanager", Script(game, manager));
 		float[] size = new float[11], update = new float[11];
 		for (int i = 0; i < size.Length; i++)
 		{
@@ -86,10 +89,17 @@ static class Scenes
 
 	static void Wall(GameObject parent, float x, float y, float width, float height)
 	{
-		GameObject wall = Inactive("wall", "BoxCollider");
-		wall.transform.parent = parent.transform;
+		GameObject wall = Child(parent, Inactive("wall", "BoxCollider"));
 		wall.transform.localPosition = new Vector3(x, y, 0);
 		wall.transform.localScale = new Vector3(width, height, 1);
+	}
+
+	// a child wakes with its parent
+	static GameObject Child(GameObject parent, GameObject child)
+	{
+		child.transform.parent = parent.transform;
+		child.SetActive(true);
+		return child;
 	}
 
 	// an object whose components wake when it is set active, after their inspector values

@@ -44,10 +44,15 @@ namespace UnityEngine
 
 		internal override float Distance(Vector3 point)
 		{
+			return Vector3.Distance(point, ClosestPoint(point));
+		}
+
+		// the point of the box nearest to a world point
+		internal Vector3 ClosestPoint(Vector3 point)
+		{
 			Vector3 local = transform.InverseTransformPoint(point);
 			Vector3 half = size / 2f;
-			Vector3 closest = new Vector3(Mathf.Clamp(local.x, -half.x, half.x), Mathf.Clamp(local.y, -half.y, half.y), Mathf.Clamp(local.z, -half.z, half.z));
-			return Vector3.Distance(point, transform.TransformPoint(closest));
+			return transform.TransformPoint(new Vector3(Mathf.Clamp(local.x, -half.x, half.x), Mathf.Clamp(local.y, -half.y, half.y), Mathf.Clamp(local.z, -half.z, half.z)));
 		}
 	}
 

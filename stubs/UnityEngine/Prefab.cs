@@ -3,6 +3,7 @@
 // A component is its class name, or an object {"type": name, field: value, ...}.
 //   {"name": "doll01", "components": ["SphereCollider"], "children": [{"name": "core"}]}
 // Resources.Load gives the prefab as an inactive template; Instantiate copies it into the scene.
+// A renderer comes with a blank material.
 using System;
 using System.Reflection;
 using System.Text.Json;
@@ -54,6 +55,11 @@ namespace UnityEngine
 		{
 			string typeName = e.ValueKind == JsonValueKind.String ? e.GetString() : Text(e, "type", null);
 			Component c = go.AddComponent(typeName);
+			if (c is Renderer)
+			{
+				// the renderer's material asset: blank, as the art is
+				((Renderer)c).material = new Material(Shader.Find("Diffuse")) { name = "placeholder" };
+			}
 			if (c == null || e.ValueKind != JsonValueKind.Object)
 			{
 				return;

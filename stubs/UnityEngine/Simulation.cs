@@ -1,7 +1,8 @@
 // Stand-in for Unity's physics step, which Engine runs after each FixedUpdate. A Rigidbody
 // that is not kinematic moves by its velocity (force, gravity and drag applied first). A trigger
 // collider that comes to overlap another collider sends OnTriggerEnter(Collider) to the scripts of
-// both objects, when at least one of the two has a Rigidbody (Unity's rule). Bodies do not collide.
+// both objects, when at least one of the two has a Rigidbody (Unity's rule). A body stops against
+// the box colliders that have no Rigidbody (walls); bodies do not collide with each other.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -30,6 +31,21 @@ namespace UnityEngine
 			}
 
 			Collider[] colliders = active.SelectMany(go => go.GetComponents<Collider>()).Where(c => c.enabled).ToArray();
+			foreach (Collider c in colliders.Where(c => !c.isTrigger && Body(c) != null && !Body(c).isKinematic))
+			{
+				foreach (BoxCollider wall in colliders.OfType<BoxCollider>().Where(w => !w.isTrigger && Body(w) == null))
+				{
+					Vector3 normal = c.transform.position - wall.ClosestPoint(c.transform.position);
+					float depth = c.Reach - normal.magnitude;
+					if (depth > 0 && normal.sqrMagnitude > 0)
+					{
+						Rigidbody body = Body(c);
+						normal.Normalize();
+						body.transform.position += normal * depth;
+						body.velocity -= normal * Mathf.Min(0f, Vector3.Dot(body.velocity, normal));
+					}
+				}
+			}
 			HashSet<(Collider, Collider)> now = new HashSet<(Collider, Collider)>();
 			for (int i = 0; i < colliders.Length; i++)
 			{
