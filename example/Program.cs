@@ -5,10 +5,13 @@
 //   drag ID ID2       press on ID, move to ID2, let go
 //   key NAME          press and let go a key (Escape)
 //   mouse X Y down|up press or let go at a point of the 800x480 screen, then a frame
-//   screen            print the visible GUI tree: ids, rects and texts
+//   screen            print the visible GUI tree: ids, rects, texts, the layout image a sprite shows
+//                     in place of its own, and alpha below 1
 //   quit
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Reflection;
 using UnityEngine;
 using X2D;
 using X2D.Display;
@@ -45,7 +48,7 @@ static class Program
 		Engine.SendToAll("OnApplicationQuit");
 	}
 
-	static bool Command(string[] words)
+	internal static bool Command(string[] words)
 	{
 		switch (words[0])
 		{
@@ -109,13 +112,13 @@ static class Program
 		Input.mousePosition = new Vector3(DScreen.BlackRect.width + p.x * DScreen.ScreenScaleX, Screen.height - (DScreen.BlackRect.height + p.y * DScreen.ScreenScaleY), 0);
 	}
 
-	// the rect of a GUI object on the base screen
+	// the rect of a GUI object on the base screen (a mask keeps its children's base screen places)
 	static Rect Absolute(GUIObj obj)
 	{
 		Rect r = obj.Rect;
 		for (GUIObj p = obj.Parent; p != null && p.Parent != null; p = p.Parent)
 		{
-			r = new Rect(p.Rect.x + r.x * p.ScaleX, p.Rect.y + r.y * p.ScaleY, r.width * p.ScaleX, r.height * p.ScaleY);
+			r = p is MaskObj ? r : new Rect(p.Rect.x + r.x * p.ScaleX, p.Rect.y + r.y * p.ScaleY, r.width * p.ScaleX, r.height * p.ScaleY);
 		}
 		return r;
 	}
@@ -125,7 +128,7 @@ static class Program
 		return Absolute(obj).center;
 	}
 
-	static GUIObj Find(string id)
+	internal static GUIObj Find(string id)
 	{
 		GUIObj found = Find(GUIController.Stage, id) ?? Find(GUIController.SpriteController.SpriteRoot, id);
 		if (found == null)
@@ -159,6 +162,33 @@ static class Program
 		return obj is SpriteObject && ((SpriteObject)obj).IsHidden() || obj.Color.a == 0;
 	}
 
+	// the layout image that a sprite shows, when it is not its own
+	static string Image(GUIObj obj)
+	{
+		SpriteObject so = obj as SpriteObject;
+		if (so == null || so.Sprite == null)
+		{
+			return string.Empty;
+		}
+		float size = SpriteController.TextureSize;
+		Vector2 low = so.Sprite.lowerLeftUV, dim = so.Sprite.uvDimensions;
+		Rect uv = new Rect((float)Math.Round(low.x * size), (float)Math.Round((1 - low.y - dim.y) * size), (float)Math.Round(dim.x * size), (float)Math.Round(dim.y * size));
+		Dictionary<string, Rect> layout = (Dictionary<string, Rect>)typeof(SpriteController).GetField("layout", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GUIController.SpriteController);
+		Rect own;
+		if (layout.TryGetValue(obj.ID ?? string.Empty, out own) && own == uv)
+		{
+			return string.Empty;
+		}
+		foreach (KeyValuePair<string, Rect> item in layout)
+		{
+			if (item.Value == uv)
+			{
+				return " image " + item.Key;
+			}
+		}
+		return string.Empty;
+	}
+
 	static void Print(GUIObj obj, int depth)
 	{
 		for (int i = 0; i < obj.NumChild; i++)
@@ -173,10 +203,12 @@ static class Program
 			if (child.ID != null || text != null)
 			{
 				Rect r = Absolute(child);
-				Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0}{1} ({2:0},{3:0} {4:0}x{5:0}){6}{7}",
+				Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0}{1} ({2:0},{3:0} {4:0}x{5:0}){6}{7}{8}{9}",
 					new string(' ', depth * 2), child.ID ?? "-", r.x, r.y, r.width, r.height,
 					child.IsMouseEnabled ? " button" : string.Empty,
-					text != null ? " \"" + text.Text + "\"" : string.Empty));
+					text != null ? " \"" + text.Text + "\"" : string.Empty,
+					Image(child),
+					child.Color.a < 1 ? " alpha " + child.Color.a.ToString(CultureInfo.InvariantCulture) : string.Empty));
 				next++;
 			}
 			Print(child, next);

@@ -10,8 +10,9 @@ static class Scenes
 	static readonly Dictionary<string, Action> table = new Dictionary<string, Action>
 	{
 		{ "Title", () => Menu("TitleBehaviour") },
-		{ "Chr", () => Menu("ChrBehaviour") },
+		{ "Chr", () => Menu("ChrBehaviour", "AdService") },
 		{ "Weapon", () => Menu("WeaponSelectBehaviour") },
+		{ "Ranking", () => Menu("RankingBehaviour") },
 		{ "BG1", Stage },
 	};
 
@@ -116,10 +117,13 @@ static class Scenes
 		return Array.Find(go.GetComponents<Component>(), c => c.GetType().Name == script);
 	}
 
-	// a menu scene: its one script, by name as a scene names it
-	static void Menu(string script)
+	// a menu scene: its scripts, each on an object of its name, by name as a scene names them
+	static void Menu(params string[] scripts)
 	{
 		Manager();
-		new GameObject(script).AddComponent(script);
+		foreach (string script in scripts)
+		{
+			new GameObject(script).AddComponent(script);
+		}
 	}
 }

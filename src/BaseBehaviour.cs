@@ -303,6 +303,13 @@ public abstract class BaseBehaviour : MonoBehaviour
         
         if (!isChangeLayout)
             return;
+
+        // レイアウトと文字を新しい言語で読み直す
+        GUIController.IsMouseEnabled = false;
+        ScreenUtil.BlackScreenOn(layer, a =>
+        {
+            SceneManager.LoadScene(SceneManager.currentScene);
+        });
     }
     
     protected string langpath { get; private set; }

@@ -54,6 +54,12 @@ class ChrBehaviour : BaseBehaviour {
 			createChrPlate("layout/part/"+i, i);
 			setChrButton(i);
 		}
+		// レイアウトのボタン
+		foreach(string id in new string[]{"set", "dress", "login", "board", "ad_all", "ad_wall"}){
+			setButton(spriteController.Get(id));
+		}
+		// 購入ボタン (ロック中のキャラを選ぶと出る)
+		billing = (GUIButton)SetGUIButton(layer, true, "billing", "mada");
 		selectChr (pdata.ChrNum);
 
 		PlayGamesPlatform.DebugLogEnabled = false;
@@ -150,6 +156,14 @@ class ChrBehaviour : BaseBehaviour {
 			break;
 		case "no":
 			hiddenBuyDress();
+			break;
+		case "dressBilling":
+			sound.playSE(OK_SE);
+			BillingDress();
+			hiddenPurchaseDress();
+			break;
+		case "purchaseEnd":
+			hiddenPurchaseDress();
 			break;
 		default:
 			if(hitobj.ID != null && hitobj.ID.Length > 0 && hitobj.ID[0] == '_'){
@@ -316,6 +330,7 @@ class ChrBehaviour : BaseBehaviour {
 		if(purchaseDressUp == null){
 			purchaseDressUp = new GUIObj(DScreen.BaseRect);
 			purchaseDressUp.IsMouseEnabled = true;
+			purchaseDressUp.ID = "purchaseEnd";
 			SetGUI(purchaseDressUp, false, "kami", new Rect(250, 85, 385, 352));
 
 			SetGUIButton(purchaseDressUp, true, new Rect(239, 243, 335, 78), "2k", "dressBilling");
@@ -346,7 +361,7 @@ class ChrBehaviour : BaseBehaviour {
 	void execBuyDress(){
 		Debug.Log(pdata.Gold+" "+dressGold);
 		// 金額が足りない場合購入できない
-		if(pdata.Gold > dressGold && !pdata.IsAvailableDress(selectDressNumber)) {
+		if(pdata.Gold >= dressGold && !pdata.IsAvailableDress(selectDressNumber)) {
 			pdata.Gold -= dressGold;
 			pdata.DressNum = selectDressNumber;
 			// 購入している情報に更新
@@ -368,7 +383,7 @@ class ChrBehaviour : BaseBehaviour {
 
 	void BillingDress(){
 		
-		string productID = string.Format("dress{0:00}", billingNumber);
+		string productID = string.Format("dress{0:00}", selectDressNumber);
 		purchase(productID);					// 課金申請
 	}
 

@@ -161,13 +161,13 @@ public class GameBehaviour : BaseBehaviour
         overUV = spriteController.GetLayoutUV("off");
     
         now = spriteController.Get("off1");
-        now.SetTexture(spriteController.GetLayoutUV(BulletToImg[wepons[pdata.ChrNum][0]]));
+        now.SetTexture(spriteController.GetLayoutUV(BulletToImg[pdata.Weapon1]));
         w1 = new X2D.DSpriteManager.SpriteObject("o1", now.Rect, overUV, now.Depth + 1);
         spriteController.AddSprite(w1);
         overheight = w1.Rect.height;
 
         now = spriteController.Get("off2");
-        now.SetTexture(spriteController.GetLayoutUV(BulletToImg[wepons[pdata.ChrNum][1]]));
+        now.SetTexture(spriteController.GetLayoutUV(BulletToImg[pdata.Weapon2]));
         w2 = new X2D.DSpriteManager.SpriteObject("o2", now.Rect, overUV, now.Depth + 1);
         spriteController.AddSprite(w2);
 

@@ -16,14 +16,13 @@ namespace Lib
         /// <summary>
         /// 設定がまだ保存されていない (初回起動)
         /// </summary>
-        public static bool IsFirstRun { get; private set; }
+        public static bool IsFirstRun { get { return !PlayerPrefs.HasKey("Lang"); } }
 
         /// <summary>
         /// セーブを読む (起動時)
         /// </summary>
         public static void Load()
         {
-            IsFirstRun = !PlayerPrefs.HasKey("Lang");
             PlayerData.Lang = PlayerPrefs.GetInt("Lang", PlayerData.Lang);
             PlayerData.BGM = PlayerPrefs.GetInt("BGM", 1) == 1;
             PlayerData.SE = PlayerPrefs.GetInt("SE", 1) == 1;

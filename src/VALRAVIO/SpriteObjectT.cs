@@ -350,7 +350,7 @@ namespace VALRAVIO
 		}
 		public override void OnUp ()
 		{
-			base.OnDown ();
+			base.OnUp ();
 			SetColor(Color.white);
 		}
 		

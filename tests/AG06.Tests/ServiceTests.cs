@@ -99,7 +99,7 @@ namespace AG06.Tests
 			AdService.exitPopupAd();
 
 			Assert.Equal(new[] { "activateGF", "setPopupProbability", "loadPopupAd", "show", "loadExitPopupAd" },
-				AndroidJavaObject.calls.Skip(1).Select(c => c.Key.Substring(c.Key.LastIndexOf('.') + 1)));
+				AndroidJavaObject.calls.SkipWhile(c => c.Key.EndsWith(".currentActivity")).Select(c => c.Key.Substring(c.Key.LastIndexOf('.') + 1)));
 			Assert.Equal(3, Args("setPopupProbability")[0]);
 			Assert.Equal("ads", Args("loadPopupAd")[1]);
 			// the SDK answers the object it was given, through UnitySendMessage

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
+using VALRAVIO;
+using VALRAVIO.Scenes;
 using VALRAVIO.Scenes.parts;
 using X2D;
 using X2D.Animation;
@@ -112,7 +114,7 @@ namespace AG06.Tests
 			string timer = " m1 m2 s1 s2 ms1 ms2 double TIME";
 			Dictionary<string, string> placed = new Dictionary<string, string>
 			{
-				{ "chr_", top + " 01 02 03 04 05 06" },
+				{ "chr_", top + " 01 02 03 04 05 06 set dress login board ad_all ad_wall" },
 				{ "wep_", top + " a1 a2 no mr ho np re wep3 wep4 wep5" },
 				{ "gage_", gage },
 				{ "gageboss_", gage + timer },
@@ -121,7 +123,7 @@ namespace AG06.Tests
 			Dictionary<string, string> looked = new Dictionary<string, string>
 			{
 				{ "title_", "0 1 2 3 4 5 6 7 8 9 sun m tu w th f sa name1 name6 kami bgmse Language on1 off1 on2 off2 on3 off3 jpn English reset title delconf yes2 no2" },
-				{ "chr_", "1l 6l 01a 06a 01b 06b" },
+				{ "chr_", "1l 6l 01a 06a 01b 06b billing" },
 				{ "gage_", "off no mr ho np re 06 0 9 z0 z9 minilose b c siro ya pose saikai yarinaosi modoru 01k sitsji" },
 				{ "gageteam_", "ao0 ao1 ao aka0 aka1 aka re exit2 change" },
 			};
@@ -267,6 +269,47 @@ namespace AG06.Tests
 			Assert.Equal(y, button.Sprite.client.transform.position.y, 3);
 			button.Dispose();
 			label.Dispose();
+		}
+
+		[Fact]
+		public void SelectCircleTurnsTheItemDraggedToTheFrontAndSelectsIt()
+		{
+			GameObject go = new GameObject("circle");
+			SelectCircle circle = go.AddComponent<SelectCircle>();
+			SpriteObjectT layer = new SpriteObjectT("layer", new Rect(), new Rect(), 0);
+			layer.SetLayer();
+			layer.AddToStage();
+			circle.Init(6, 2, 120, layer, new Vector2(400, 240));
+			Assert.True(sprites.Get("stage11").IsMouseEnabled);
+
+			// a drag of 50 degrees snaps to the next of the 6 bars, which comes to the centre
+			MoveTo(400, 240);
+			circle.StartRotation();
+			MoveTo(350, 240);
+			Engine.Step();
+			circle.StopRotation();
+			for (int i = 0; i < 30; i++)
+			{
+				Engine.Step();
+			}
+			Assert.Equal(60f, go.transform.rotation.eulerAngles.y, 3);
+			SpriteObject front = sprites.Get("stage12");
+			Assert.True(front.IsMouseEnabled);
+			Assert.False(sprites.Get("stage11").IsMouseEnabled);
+			Assert.Equal(400f, front.Rect.center.x, 1);
+
+			// a pressed item lets go of its down colour when released
+			MoveTo(front.Rect.center.x, front.Rect.center.y);
+			Press(true);
+			Assert.True(front.IsDown);
+			Press(false);
+			Assert.False(front.IsDown);
+			Assert.Equal(Color.white, front.Color);
+			Object.Destroy(go);
+			SpriteObjectT.stageDispose();
+			SpriteObjectT.ResetClient();
+			sprites.RemoveSpriteAll();
+			Engine.Step();
 		}
 
 		[Fact]
