@@ -31,7 +31,6 @@ namespace UnityEngine
 		public static void Step()
 		{
 			Time.frameCount++;
-			Time.realtimeSinceStartup += FrameTime;
 			Time.deltaTime = FrameTime * Time.timeScale;
 			Time.time += Time.deltaTime;
 			RunStarts();

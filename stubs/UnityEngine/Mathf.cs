@@ -39,10 +39,7 @@ namespace UnityEngine
 
 	public static class Random
 	{
-		static System.Random random = new System.Random();
-
-		// a fixed seed makes a run repeatable
-		public static int seed { set { random = new System.Random(value); } }
+		static readonly System.Random random = new System.Random();
 
 		public static float Range(float min, float max)
 		{

@@ -3,13 +3,5 @@ namespace UnityEngine
 {
 	public sealed class Ping
 	{
-		public Ping(string address)
-		{
-			this.ip = address;
-		}
-
-		public string ip { get; private set; }
-		public bool isDone { get { return false; } }
-		public int time { get { return -1; } }
 	}
 }

@@ -8,7 +8,6 @@ namespace UnityEngine
 		public static float fixedTime { get; internal set; }
 		public static float fixedDeltaTime = 0.02f;
 		public static float timeScale = 1f;
-		public static float realtimeSinceStartup { get; internal set; }
 		public static int frameCount { get; internal set; }
 	}
 }
