@@ -9,7 +9,8 @@
 //                     in place of its own, and alpha below 1
 //   quit
 // The first argument names the scene to start at (Title by default), or a stage of
-// src/Resources/data/stageDef.json (stage_1_3, ...) to play it.
+// src/Resources/data/stageDef.json (stage_1_3, boss_nomal, ...) to play it; a second argument names the
+// stage's manager in place of GameManager (NetworkGameManager for co-op, NetworkGameManagerBoss).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -25,9 +26,10 @@ static class Program
 	{
 		Scenes.Register();
 		string first = args.Length > 0 ? args[0] : "Title";
-		if (first.StartsWith("stage_"))
+		if (first.StartsWith("stage_") || first.StartsWith("boss_"))
 		{
 			// a stage: the game boots in an empty scene, then loads the stage's scene as the stage select did
+			Scenes.StageManager = args.Length > 1 ? args[1] : null;
 			Application.LoadLevel("empty");
 			Engine.Step();
 			VALRAVIO.Stage.StageDefine stage = VALRAVIO.AG06Lib.stageDB[first];

@@ -17,6 +17,8 @@ static class Scenes
 		{ "empty", Manager },
 	};
 
+	public static string StageManager;
+
 	public static void Register()
 	{
 		Engine.LevelLoader = name =>
@@ -68,8 +70,9 @@ static class Scenes
 			Child(background, Inactive("plane" + i, "MeshRenderer"));
 		}
 
-		// the offline game (GameManagerNew's waves by difficulty) or a stage of its own waves (GameManager)
-		string manager = SceneManager.currentScene == VALRAVIO.Scenes.Scene.Game_Offline ? "GameManagerNew" : "GameManager";
+		// the offline game (GameManagerNew's waves by difficulty), a stage of its own waves (GameManager),
+		// or the manager that the host was told (NetworkGameManager, NetworkGameManagerBoss)
+		string manager = StageManager ?? (SceneManager.currentScene == VALRAVIO.Scenes.Scene.Game_Offline ? "GameManagerNew" : "GameManager");
 		GameObject game = Inactive("game", "MyNetworkView", manager, "GameBehaviour", "NetworkManager", "InputLapper");
 		Set(game, "MyNetworkView", "internalViewID", NetworkLib.MyNetworkViewID.AllocateSceneViewIDByEditor());
 		Set(game, "GameBehaviour", "gamemanager", Script(game, manager));

@@ -486,6 +486,7 @@ public class GameManager : MyMonoBehaviour {
 
 	}
 	
+	[MyRPC]
 	protected virtual void stageClear() {
 		if ( state == GameState.end ) {
 			// 一応
@@ -570,6 +571,7 @@ public class GameManager : MyMonoBehaviour {
 	}
 
 
+	[MyRPC]
 	protected virtual void stageFailed () {
 		if ( state == GameState.end ) {
 			// 一応

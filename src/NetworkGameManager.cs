@@ -10,7 +10,7 @@ public class NetworkGameManager : GameManager {
 	private const string DEBUGKEY = "game";
 	public int GameTime = 300;
 
-	int maxEnm = 0;
+	int maxEnm = 10;
 	float playerPerEnm = 2;
 	int checkInterval = 1;
 	List<EnemyData> currentList;
@@ -22,6 +22,7 @@ public class NetworkGameManager : GameManager {
 	protected override void Update ()
 	{
 		if (state != GameState.play) {
+			base.Update ();
 			return;	
 		}
 
@@ -69,7 +70,6 @@ public class NetworkGameManager : GameManager {
 
 	void timeClear ()
 	{
-		state= GameState.end;
 		networkView.RPC ("stageClear", network.MyPlayer); 
 		networkView.RPCMode ("stageFailed", MyRPCMode.Others);
 	}
@@ -81,12 +81,12 @@ public class NetworkGameManager : GameManager {
 	
 	public override void deadPlayer (Player player)
 	{
-		state = GameState.end;
 
 		if (player.owner == network.MyPlayer) {
 			networkView.RPC ("stageFailed", network.MyPlayer);
 			networkView.RPCMode ("stageClear", MyRPCMode.Others);
 		} else {
+			state = GameState.end;
 			networkView.RPC ("stageFailed", player.owner);
 		}
 

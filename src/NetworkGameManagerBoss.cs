@@ -22,6 +22,7 @@ public class NetworkGameManagerBoss : GameManager {
 	protected override void Update ()
 	{
 		if (state != GameState.play) {
+			base.Update ();
 			return;	
 		}
 		
@@ -69,7 +70,6 @@ public class NetworkGameManagerBoss : GameManager {
 	
 	void timeClear ()
 	{
-		state= GameState.end;
 		networkView.RPC ("stageClear", network.MyPlayer); 
 		networkView.RPCMode ("stageFailed", MyRPCMode.Others);
 	}
@@ -91,12 +91,12 @@ public class NetworkGameManagerBoss : GameManager {
 	
 	public override void deadPlayer (Player player)
 	{
-		state = GameState.end;
 		
 		if (player.owner == network.MyPlayer) {
 			networkView.RPC ("stageFailed", network.MyPlayer);
 			networkView.RPCMode ("stageClear", MyRPCMode.Others);
 		} else {
+			state = GameState.end;
 			networkView.RPC ("stageFailed", player.owner);
 		}
 		

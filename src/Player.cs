@@ -319,6 +319,7 @@ public class Player : hitUnit
 		}
 	}
 	
+	[MyRPC]
 	public void intoBoss()
 	{
 		tag = "boss";

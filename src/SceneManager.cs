@@ -57,7 +57,7 @@ public class SceneManager : MonoBehaviour
 
 		// ネットワーク
 		// シーンの MyNetworkView は MainNetwork に入る。つながっていない間はオフラインで動く
-		NetworkManager.MainNetwork = new MyNetwork(NetworkType.Library, true, ServerObjectVec, ServerObjectTag);
+		NetworkManager.MainNetwork = new MyNetwork(NetworkType.LocalPeer, true, ServerObjectVec, ServerObjectTag);
 		NetworkManager.offline = new MyNetwork(NetworkType.Library, false, ServerObjectVec, ServerObjectTag);
 		NetworkManager.useNetwork = NetworkManager.MainNetwork;
 		MyNetwork.InstantiateMasterLib = new IInstantiate[] { new InstantiateMaster(), new InstatiateMasterBullet(), new InstatiateMasterEnemy(), new InstatiateMasterPlayer() };

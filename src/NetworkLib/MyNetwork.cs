@@ -111,7 +111,9 @@ namespace NetworkLib{
 
             switch( useNetworking ){
 
+                case NetworkType.None:
                 case NetworkType.Library: mainNetworking = mono.AddComponent<NetworkLib.Base.OffLine>(); break;
+                case NetworkType.LocalPeer: mainNetworking = mono.AddComponent<NetworkLib.Base.LocalPeer>(); break;
             }
 
             baseNetworkClass = mono.AddComponent<BaseNetworkClass>();

@@ -50,21 +50,25 @@ namespace NetworkLib
 	public enum NetworkType
 	{
 		None,
-		Library
+		Library,
+		LocalPeer
 	}
 
 	public enum MyNetworkConnectionError
 	{
-		CreateSocketOrThreadFailure
+		CreateSocketOrThreadFailure,
+		ConnectionFailed
 	}
 
 	public enum MyNetworkDisconnection
 	{
+		Disconnected
 	}
 
 	public enum MyMasterServerEvent
 	{
-		RoomListReceived
+		RoomListReceived,
+		RegistrationSucceeded
 	}
 
 	/// <summary>

@@ -1,0 +1,97 @@
+using System;
+using System.Linq;
+using NetworkLib;
+using UnityEngine;
+using VALRAVIO;
+using VALRAVIO.Data;
+using VALRAVIO.Scenes;
+using X2D;
+using X2D.DSpriteManager;
+using Xunit;
+
+namespace AG06.Tests
+{
+	// the online modes as the host runs them: its scene table, over the booted game's main
+	// network, which stands on the stand-in peer
+	public class OnlineTests : IDisposable
+	{
+		static OnlineTests()
+		{
+			Given.Boot();
+			Scenes.Register();
+		}
+
+		PlayerData save = SceneManager.MyplayerData;
+
+		public void Dispose()
+		{
+			Scenes.StageManager = null;
+			SceneManager.MyplayerData = save;
+			Application.LoadLevel("empty");
+			Engine.Step();
+		}
+
+		static void Step(int frames)
+		{
+			for (int i = 0; i < frames; i++)
+			{
+				Engine.Step();
+			}
+		}
+
+		// a stage in the table's arena with this manager, loaded as the stage select loads one,
+		// for a new player; the manager as soon as the arena stands
+		static T Play<T>(string stage) where T : GameManager
+		{
+			Scenes.StageManager = typeof(T).Name;
+			SceneManager.MyplayerData = new PlayerData();
+			SceneManager.LoadScene(Scene.Stage, "BG1", AG06Lib.stageDB[stage]);
+			T manager = null;
+			while (manager == null)
+			{
+				Engine.Step();
+				manager = (T)UnityEngine.Object.FindObjectOfType(typeof(T));
+			}
+			return manager;
+		}
+
+		// the result's banner shows this image
+		static bool Result(string image)
+		{
+			SpriteController sprites = GUIController.SpriteController;
+			Rect uv = sprites.GetLayoutUV(image);
+			return sprites.Get("miniwin").Sprite.lowerLeftUV == new Vector2(uv.x / SpriteController.TextureSize, 1 - (uv.y + uv.height) / SpriteController.TextureSize);
+		}
+
+		[Fact]
+		public void CoopWavesComeUntilTheTimeIsUpAndTheRunEndsInAClear()
+		{
+			NetworkGameManager manager = Play<NetworkGameManager>("stage_1_2");
+			manager.GameTime = 8;
+			Step(300);
+			Assert.NotEmpty(NetworkManager.GetEnemyUnits());
+			Assert.NotEqual(0, SceneManager.MyplayerData.GetStageCheck(AG06Lib.stageDB["stage_1_2"]));
+
+			Step(200);
+			Assert.Equal(0, SceneManager.MyplayerData.GetStageCheck(AG06Lib.stageDB["stage_1_2"]));
+			Assert.True(Result("miniwin"));
+		}
+
+		[Fact]
+		public void InTheBossArenaThePlayerIsTheBossAndItsDeathEndsTheRunInAFailure()
+		{
+			Play<NetworkGameManagerBoss>("boss_nomal");
+			Step(150);
+			Player boss = NetworkManager.GetPlayerUnits().Single();
+			Assert.Equal("boss", boss.tag);
+			Assert.NotEmpty(NetworkManager.GetEnemyUnits());
+			// five times a player's health
+			boss.damage(NetworkManager.GetMySelf().maxhealth, Vector3.zero, "other");
+			Assert.Equal(0.8f, boss.hpPer, 3);
+
+			boss.damage(1000000, Vector3.zero, "other");
+			Step(200);
+			Assert.True(Result("minilose"));
+		}
+	}
+}
