@@ -14,6 +14,7 @@ static class Scenes
 		{ "Weapon", () => Menu("WeaponSelectBehaviour") },
 		{ "Ranking", () => Menu("RankingBehaviour") },
 		{ "BG1", Stage },
+		{ "Game_Network_BattleRoyal", Stage },
 		{ "empty", Manager },
 	};
 
@@ -71,11 +72,20 @@ static class Scenes
 		}
 
 		// the offline game (GameManagerNew's waves by difficulty), a stage of its own waves (GameManager),
-		// or the manager that the host was told (NetworkGameManager, NetworkGameManagerBoss)
-		string manager = StageManager ?? (SceneManager.currentScene == VALRAVIO.Scenes.Scene.Game_Offline ? "GameManagerNew" : "GameManager");
-		GameObject game = Inactive("game", "MyNetworkView", manager, "GameBehaviour", "NetworkManager", "InputLapper");
-		Set(game, "MyNetworkView", "internalViewID", NetworkLib.MyNetworkViewID.AllocateSceneViewIDByEditor());
-		Set(game, "GameBehaviour", "gamemanager", Script(game, manager));
+		// the manager that the host was told (NetworkGameManager, NetworkGameManagerBoss), or the battle
+		// royal's matching, which adds its managers itself and keeps its object over its arena's load
+		GameObject[] scene = { camera, wall, background };
+		if (SceneManager.currentScene != VALRAVIO.Scenes.Scene.Game_Network_BattleRoyal)
+		{
+			string manager = StageManager ?? (SceneManager.currentScene == VALRAVIO.Scenes.Scene.Game_Offline ? "GameManagerNew" : "GameManager");
+			GameObject game = Game(manager);
+			Set(game, "GameBehaviour", "gamemanager", Script(game, manager));
+			scene = new[] { camera, wall, background, game };
+		}
+		else if (Application.loadedLevelName == "Game_Network_BattleRoyal")
+		{
+			scene = new[] { camera, wall, background, Game("MatchingGameManager") };
+		}
 		float[] size = new float[11], update = new float[11];
 		for (int i = 0; i < size.Length; i++)
 		{
@@ -85,10 +95,18 @@ static class Scenes
 		GameBehaviour.mapsize = size;
 		GameBehaviour.mapUpdate = update;
 
-		foreach (GameObject go in new[] { camera, wall, background, game })
+		foreach (GameObject go in scene)
 		{
 			go.SetActive(true);
 		}
+	}
+
+	// the game's object: a scene view with the manager, the HUD and the input
+	static GameObject Game(string manager)
+	{
+		GameObject game = Inactive("game", "MyNetworkView", manager, "GameBehaviour", "NetworkManager", "InputLapper");
+		Set(game, "MyNetworkView", "internalViewID", NetworkLib.MyNetworkViewID.AllocateSceneViewIDByEditor());
+		return game;
 	}
 
 	static void Wall(GameObject parent, float x, float y, float width, float height)

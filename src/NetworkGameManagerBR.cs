@@ -75,6 +75,10 @@ public class NetworkGameManagerBR : GameManager {
 
 	private void sendRanking(bool isSend = true)
 	{
+		rankData.Sort(scoreSort);
+		for (int i = 0; i < rankData.Count; i++) {
+			rankData[i].rank = i + 1;
+		}
 	}
 
 	private int scoreSort(ScoreData a, ScoreData b){
@@ -99,7 +103,7 @@ public class NetworkGameManagerBR : GameManager {
 				}
 			}
 
-			tag = "pl" + (count % 2).ToString();
+			tag = "pl" + count.ToString();
 			++count;
 
 			ScoreData data = new ScoreData(){
@@ -196,6 +200,17 @@ public class NetworkGameManagerBR : GameManager {
 		}
 
 		return score;
+	}
+
+	// NPC は npcData のキャラクターで、復活用に ScoreData に残す
+	public override MyNetworkView instantiateNPC (VALRAVIO.Data.EnemyData eData, string tag, int powlv, int hplv, int stalv, Vector3 position, int id)
+	{
+		if (eData == null) {
+			eData = AG06Lib.EnemyDB [npcData [Random.Range (0, npcData.Length)]];
+		}
+		MyNetworkView view = base.instantiateNPC (eData, tag, powlv, hplv, stalv, position, id);
+		tagToPoint [view.tag].edata = eData;
+		return view;
 	}
 
 	public override void delenm (enemy02 enm)

@@ -37,6 +37,9 @@ public class SceneManager : MonoBehaviour
 	// 次のシーンに渡すステージ
 	static StageDefine nextStage;
 
+	// バトルロイヤルのマッチング: アリーナ (BG1) の読み込みをまたいで残り、メニューに戻ると消える
+	static MatchingGameManager matching;
+
 	void Awake()
 	{
 		if (manager != null)
@@ -67,6 +70,11 @@ public class SceneManager : MonoBehaviour
 
 	public static void LoadScene(Scene scene)
 	{
+		if (matching != null)
+		{
+			matching.OnGameEnd();
+			Destroy(matching.gameObject);
+		}
 		currentScene = scene;
 		nextStage = null;
 		Application.LoadLevel(scene.ToString());
@@ -84,6 +92,13 @@ public class SceneManager : MonoBehaviour
 
 	void OnLevelWasLoaded(int level)
 	{
+		if (currentScene == Scene.Game_Network_BattleRoyal && matching == null)
+		{
+			matching = (MatchingGameManager)FindObjectOfType(typeof(MatchingGameManager));
+			DontDestroyOnLoad(matching.gameObject);
+			matching.Init(matching.GetComponent<MyNetworkView>(), matching.GetComponent<GameBehaviour>());
+			return;
+		}
 		if (nextStage == null)
 		{
 			return;

@@ -59,9 +59,11 @@ namespace UnityEngine
 
 		static void EndOfFrame()
 		{
-			foreach (KeyValuePair<Object, float> d in destroys.ToArray())
+			// what an OnDestroy destroys goes in the same frame
+			KeyValuePair<Object, float>[] due;
+			while ((due = destroys.Where(d => d.Value <= Time.time).ToArray()).Length > 0)
 			{
-				if (d.Value <= Time.time)
+				foreach (KeyValuePair<Object, float> d in due)
 				{
 					destroys.Remove(d);
 					DestroyNow(d.Key);

@@ -4,6 +4,7 @@ using NetworkLib;
 using UnityEngine;
 using VALRAVIO;
 using VALRAVIO.Data;
+using VALRAVIO.NetworkGame;
 using VALRAVIO.Scenes;
 using X2D;
 using X2D.DSpriteManager;
@@ -27,7 +28,7 @@ namespace AG06.Tests
 		{
 			Scenes.StageManager = null;
 			SceneManager.MyplayerData = save;
-			Application.LoadLevel("empty");
+			SceneManager.LoadScene(Scene.empty);
 			Engine.Step();
 		}
 
@@ -92,6 +93,36 @@ namespace AG06.Tests
 			boss.damage(1000000, Vector3.zero, "other");
 			Step(200);
 			Assert.True(Result("minilose"));
+		}
+	
+		[Fact]
+		public void TheBattleRoyalHostedOnTheStandInFillsWithNpcsAndItsEndGoesBackToEndlessAndHostsAgain()
+		{
+			MyNetwork main = NetworkManager.useNetwork;
+			SceneManager.MyplayerData = new PlayerData();
+			SceneManager.LoadScene(Scene.Game_Network_BattleRoyal);
+			Step(400);
+			// no room: this player hosts, and plays the endless game while the room waits
+			MatchingGameManager matching = (MatchingGameManager)UnityEngine.Object.FindObjectOfType(typeof(MatchingGameManager));
+			Assert.True(main.IsConnected && main.IsHost);
+			Assert.NotNull(matching.GetComponent<GameManagerEndless>());
+
+			Step(1000);
+			// after the wait: this player and an NPC of its own tag in each empty place, ranked by points
+			NetworkGameManagerBR br = matching.GetComponent<NetworkGameManagerBR>();
+			Assert.Equal(5, br.rankData.Count);
+			Assert.Equal(4, NetworkManager.GetEnemyUnits().Select(e => e.tag).Distinct().Count());
+			Assert.Contains(br.rankData, data => data.score > 200);
+			Assert.Equal(new[] { 1, 2, 3, 4, 5 }, br.rankData.Select(data => data.rank));
+
+			// the host leaves the battle royal, as the garage button does
+			matching.OnGameEnd();
+			Step(5);
+			Assert.False(main.IsConnected);
+			Assert.NotNull(matching.GetComponent<GameManagerEndless>());
+			Assert.DoesNotContain(NetworkManager.GetEnemyUnits(), e => e.tag != "enm");
+			Step(800);
+			Assert.True(main.IsConnected);
 		}
 	}
 }
