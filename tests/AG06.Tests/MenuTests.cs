@@ -16,7 +16,8 @@ namespace AG06.Tests
 	// the menu screens as the host runs them: its scene table and its typed commands
 	public class MenuTests : IDisposable
 	{
-		static MenuTests()
+		// the host's scene table, which the unit tests replace with their arena
+		public MenuTests()
 		{
 			Given.Boot();
 			Scenes.Register();

@@ -16,7 +16,8 @@ namespace AG06.Tests
 	// network, which stands on the stand-in peer
 	public class OnlineTests : IDisposable
 	{
-		static OnlineTests()
+		// the host's scene table, which the unit tests replace with their arena
+		public OnlineTests()
 		{
 			Given.Boot();
 			Scenes.Register();
