@@ -76,7 +76,7 @@ namespace AG06.Tests
 		[Fact]
 		public void OfflineRpcReachesTheMyRpcMethodOfTheViewsObject()
 		{
-			MyNetwork network = new MyNetwork(NetworkType.Library, true);
+			MyNetwork network = new MyNetwork(NetworkType.Library, false);
 			GameObject go = new GameObject("target");
 			RpcTarget target = go.AddComponent<RpcTarget>();
 			MyNetworkView view = go.AddComponent<MyNetworkView>();
@@ -92,7 +92,7 @@ namespace AG06.Tests
 		[Fact]
 		public void DelayedRpcRunsAfterTheWaitTime()
 		{
-			MyNetwork network = new MyNetwork(NetworkType.Library, true);
+			MyNetwork network = new MyNetwork(NetworkType.Library, false);
 			GameObject go = new GameObject("target");
 			RpcTarget target = go.AddComponent<RpcTarget>();
 			MyNetworkView view = go.AddComponent<MyNetworkView>();
