@@ -11,6 +11,7 @@
 // The first argument names the scene to start at (Title by default), or a stage of
 // src/Resources/data/stageDef.json (stage_1_3, boss_nomal, ...) to play it; a second argument names the
 // stage's manager in place of GameManager (NetworkGameManager for co-op, NetworkGameManagerBoss).
+// Game_Network_Team plays the team game.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -34,6 +35,14 @@ static class Program
 			Engine.Step();
 			VALRAVIO.Stage.StageDefine stage = VALRAVIO.AG06Lib.stageDB[first];
 			SceneManager.LoadScene(VALRAVIO.Scenes.Scene.Stage, stage.loadScene, stage);
+		}
+		else if (first == "Game_Network_Team")
+		{
+			// the team game: the game boots in an empty scene, then loads the team scene with the "team" stage
+			// as the team menu did
+			Application.LoadLevel("empty");
+			Engine.Step();
+			SceneManager.LoadScene(VALRAVIO.Scenes.Scene.Game_Network_Team, first, VALRAVIO.AG06Lib.stageDB["team"]);
 		}
 		else
 		{

@@ -13,7 +13,8 @@ static class Scenes
 		{ "Chr", () => Menu("ChrBehaviour", "AdService") },
 		{ "Weapon", () => Menu("WeaponSelectBehaviour") },
 		{ "Ranking", () => Menu("RankingBehaviour") },
-		{ "BG1", Stage },
+		{ "BG1", () => Stage("GameBehaviour") },
+		{ "Game_Network_Team", () => Stage("TeamBehaviour", "NetworkGameManagerTeam", "MatchingManager") },
 		{ "empty", Manager },
 	};
 
@@ -37,10 +38,15 @@ static class Scenes
 		new GameObject("SceneManager").AddComponent<SceneManager>();
 	}
 
-	// the arena of the stages: camera, walls, background, the game's manager and HUD
-	static void Stage()
+	// the arena of the stages: camera, walls, background, the game's manager and HUD (GameBehaviour or a
+	// mode's), and the mode's matching, which wakes first
+	static void Stage(string behaviour, string mode = null, string matching = null)
 	{
 		Manager();
+		if (matching != null)
+		{
+			new GameObject(matching).AddComponent(matching);
+		}
 		GameObject camera = Inactive("Main Camera", "Camera", "cam");
 		camera.tag = "MainCamera";
 		camera.transform.position = new Vector3(0, 0, -100);
@@ -72,10 +78,10 @@ static class Scenes
 
 		// the offline game (GameManagerNew's waves by difficulty), a stage of its own waves (GameManager),
 		// or the manager that the host was told (NetworkGameManager, NetworkGameManagerBoss)
-		string manager = StageManager ?? (SceneManager.currentScene == VALRAVIO.Scenes.Scene.Game_Offline ? "GameManagerNew" : "GameManager");
-		GameObject game = Inactive("game", "MyNetworkView", manager, "GameBehaviour", "NetworkManager", "InputLapper");
+		string manager = mode ?? StageManager ?? (SceneManager.currentScene == VALRAVIO.Scenes.Scene.Game_Offline ? "GameManagerNew" : "GameManager");
+		GameObject game = Inactive("game", "MyNetworkView", manager, behaviour, "NetworkManager", "InputLapper");
 		Set(game, "MyNetworkView", "internalViewID", NetworkLib.MyNetworkViewID.AllocateSceneViewIDByEditor());
-		Set(game, "GameBehaviour", "gamemanager", Script(game, manager));
+		Set(game, behaviour, "gamemanager", Script(game, manager));
 		float[] size = new float[11], update = new float[11];
 		for (int i = 0; i < size.Length; i++)
 		{

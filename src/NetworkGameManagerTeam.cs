@@ -544,6 +544,7 @@ public class NetworkGameManagerTeam : GameManager {
     public override MyNetworkView spawnPlayer(INetworkPlayer owner, MyByteStream pDataStream, INetworkMessageInfo info) {
 
         string tag = GetTag(UnitType.Player, owner);
+        networkPlayerData[owner] = pDataStream;
 
         int num = 0;
         if (pNumber.ContainsKey(owner)) {

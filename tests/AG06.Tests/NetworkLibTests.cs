@@ -24,8 +24,16 @@ namespace AG06.Tests
 		}
 	}
 
-	public class NetworkLibTests
+	public class NetworkLibTests : System.IDisposable
 	{
+		// a main network made here leaves the booted game's main network to the other tests
+		MyNetwork main = MyNetwork.MainNetwork;
+
+		public void Dispose()
+		{
+			MyNetwork.MainNetwork = main;
+		}
+
 		[Fact]
 		public void ByteStreamRoundTripsEveryKindOfValue()
 		{
