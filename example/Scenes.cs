@@ -13,8 +13,9 @@ static class Scenes
 		{ "Chr", () => Menu("ChrBehaviour", "AdService") },
 		{ "Weapon", () => Menu("WeaponSelectBehaviour") },
 		{ "Ranking", () => Menu("RankingBehaviour") },
-		{ "BG1", Stage },
-		{ "Game_Network_BattleRoyal", Stage },
+		{ "BG1", () => Stage("GameBehaviour") },
+		{ "Game_Network_BattleRoyal", () => Stage("GameBehaviour") },
+		{ "Game_Network_Team", () => Stage("TeamBehaviour", "NetworkGameManagerTeam", "MatchingManager") },
 		{ "empty", Manager },
 	};
 
@@ -38,10 +39,15 @@ static class Scenes
 		new GameObject("SceneManager").AddComponent<SceneManager>();
 	}
 
-	// the arena of the stages: camera, walls, background, the game's manager and HUD
-	static void Stage()
+	// the arena of the stages: camera, walls, background, the game's manager and HUD (GameBehaviour or a
+	// mode's), and the mode's matching, which wakes first
+	static void Stage(string behaviour, string mode = null, string matching = null)
 	{
 		Manager();
+		if (matching != null)
+		{
+			new GameObject(matching).AddComponent(matching);
+		}
 		GameObject camera = Inactive("Main Camera", "Camera", "cam");
 		camera.tag = "MainCamera";
 		camera.transform.position = new Vector3(0, 0, -100);
@@ -72,19 +78,19 @@ static class Scenes
 		}
 
 		// the offline game (GameManagerNew's waves by difficulty), a stage of its own waves (GameManager),
-		// the manager that the host was told (NetworkGameManager, NetworkGameManagerBoss), or the battle
-		// royal's matching, which adds its managers itself and keeps its object over its arena's load
+		// the manager that the host was told (NetworkGameManager, NetworkGameManagerBoss), the mode's, or the
+		// battle royal's matching, which adds its managers itself and keeps its object over its arena's load
 		GameObject[] scene = { camera, wall, background };
 		if (SceneManager.currentScene != VALRAVIO.Scenes.Scene.Game_Network_BattleRoyal)
 		{
-			string manager = StageManager ?? (SceneManager.currentScene == VALRAVIO.Scenes.Scene.Game_Offline ? "GameManagerNew" : "GameManager");
-			GameObject game = Game(manager);
-			Set(game, "GameBehaviour", "gamemanager", Script(game, manager));
+			string manager = mode ?? StageManager ?? (SceneManager.currentScene == VALRAVIO.Scenes.Scene.Game_Offline ? "GameManagerNew" : "GameManager");
+			GameObject game = Game(manager, behaviour);
+			Set(game, behaviour, "gamemanager", Script(game, manager));
 			scene = new[] { camera, wall, background, game };
 		}
 		else if (Application.loadedLevelName == "Game_Network_BattleRoyal")
 		{
-			scene = new[] { camera, wall, background, Game("MatchingGameManager") };
+			scene = new[] { camera, wall, background, Game("MatchingGameManager", behaviour) };
 		}
 		float[] size = new float[11], update = new float[11];
 		for (int i = 0; i < size.Length; i++)
@@ -102,9 +108,9 @@ static class Scenes
 	}
 
 	// the game's object: a scene view with the manager, the HUD and the input
-	static GameObject Game(string manager)
+	static GameObject Game(string manager, string behaviour)
 	{
-		GameObject game = Inactive("game", "MyNetworkView", manager, "GameBehaviour", "NetworkManager", "InputLapper");
+		GameObject game = Inactive("game", "MyNetworkView", manager, behaviour, "NetworkManager", "InputLapper");
 		Set(game, "MyNetworkView", "internalViewID", NetworkLib.MyNetworkViewID.AllocateSceneViewIDByEditor());
 		return game;
 	}
