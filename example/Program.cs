@@ -27,22 +27,16 @@ static class Program
 	{
 		Scenes.Register();
 		string first = args.Length > 0 ? args[0] : "Title";
-		if (first.StartsWith("stage_") || first.StartsWith("boss_"))
+		bool team = first == "Game_Network_Team";
+		if (team || first.StartsWith("stage_") || first.StartsWith("boss_"))
 		{
-			// a stage: the game boots in an empty scene, then loads the stage's scene as the stage select did
+			// a stage, or the team game with the "team" stage: the game boots in an empty scene, then loads
+			// the game's scene as the stage select (or the team menu) did
 			Scenes.StageManager = args.Length > 1 ? args[1] : null;
 			Application.LoadLevel("empty");
 			Engine.Step();
-			VALRAVIO.Stage.StageDefine stage = VALRAVIO.AG06Lib.stageDB[first];
-			SceneManager.LoadScene(VALRAVIO.Scenes.Scene.Stage, stage.loadScene, stage);
-		}
-		else if (first == "Game_Network_Team")
-		{
-			// the team game: the game boots in an empty scene, then loads the team scene with the "team" stage
-			// as the team menu did
-			Application.LoadLevel("empty");
-			Engine.Step();
-			SceneManager.LoadScene(VALRAVIO.Scenes.Scene.Game_Network_Team, first, VALRAVIO.AG06Lib.stageDB["team"]);
+			VALRAVIO.Stage.StageDefine stage = VALRAVIO.AG06Lib.stageDB[team ? "team" : first];
+			SceneManager.LoadScene(team ? VALRAVIO.Scenes.Scene.Game_Network_Team : VALRAVIO.Scenes.Scene.Stage, team ? first : stage.loadScene, stage);
 		}
 		else
 		{

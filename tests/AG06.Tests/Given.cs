@@ -26,6 +26,22 @@ namespace AG06.Tests
 			}
 		}
 
+		// runs that many frames
+		public static void Frames(int count)
+		{
+			for (int i = 0; i < count; i++)
+			{
+				UnityEngine.Engine.Step();
+			}
+		}
+
+		// the lower-left UV, in 0..1 of the sprite texture, that a sprite shows for this layout rect
+		public static UnityEngine.Vector2 Uv(UnityEngine.Rect rect)
+		{
+			float size = X2D.DSpriteManager.SpriteController.TextureSize;
+			return new UnityEngine.Vector2(rect.x / size, 1 - (rect.y + rect.height) / size);
+		}
+
 		// runs the action and returns what it logged through UnityEngine.Debug
 		public static string Log(Action action)
 		{

@@ -189,13 +189,8 @@ namespace AG06.Tests
 			Assert.Equal(3, SceneManager.MyplayerDataNew.difficulty);
 			// the HUD's weapon icons are the chosen ones
 			SpriteController sprites = GUIController.SpriteController;
-			Assert.Equal(Uv(sprites.GetLayoutUV("mr")), sprites.Get("off1").Sprite.lowerLeftUV);
-			Assert.Equal(Uv(sprites.GetLayoutUV("no")), sprites.Get("off2").Sprite.lowerLeftUV);
-		}
-
-		static Vector2 Uv(Rect rect)
-		{
-			return new Vector2(rect.x / SpriteController.TextureSize, 1 - (rect.y + rect.height) / SpriteController.TextureSize);
+			Assert.Equal(Given.Uv(sprites.GetLayoutUV("mr")), sprites.Get("off1").Sprite.lowerLeftUV);
+			Assert.Equal(Given.Uv(sprites.GetLayoutUV("no")), sprites.Get("off2").Sprite.lowerLeftUV);
 		}
 
 		[Fact]

@@ -33,14 +33,6 @@ namespace AG06.Tests
 			Engine.Step();
 		}
 
-		static void Step(int frames)
-		{
-			for (int i = 0; i < frames; i++)
-			{
-				Engine.Step();
-			}
-		}
-
 		// a stage in the table's arena with this manager, loaded as the stage select loads one,
 		// for a new player; the manager as soon as the arena stands
 		static T Play<T>(string stage) where T : GameManager
@@ -61,8 +53,7 @@ namespace AG06.Tests
 		static bool Result(string image)
 		{
 			SpriteController sprites = GUIController.SpriteController;
-			Rect uv = sprites.GetLayoutUV(image);
-			return sprites.Get("miniwin").Sprite.lowerLeftUV == new Vector2(uv.x / SpriteController.TextureSize, 1 - (uv.y + uv.height) / SpriteController.TextureSize);
+			return sprites.Get("miniwin").Sprite.lowerLeftUV == Given.Uv(sprites.GetLayoutUV(image));
 		}
 
 		[Fact]
@@ -70,11 +61,11 @@ namespace AG06.Tests
 		{
 			NetworkGameManager manager = Play<NetworkGameManager>("stage_1_2");
 			manager.GameTime = 8;
-			Step(300);
+			Given.Frames(300);
 			Assert.NotEmpty(NetworkManager.GetEnemyUnits());
 			Assert.NotEqual(0, SceneManager.MyplayerData.GetStageCheck(AG06Lib.stageDB["stage_1_2"]));
 
-			Step(200);
+			Given.Frames(200);
 			Assert.Equal(0, SceneManager.MyplayerData.GetStageCheck(AG06Lib.stageDB["stage_1_2"]));
 			Assert.True(Result("miniwin"));
 		}
@@ -83,7 +74,7 @@ namespace AG06.Tests
 		public void InTheBossArenaThePlayerIsTheBossAndItsDeathEndsTheRunInAFailure()
 		{
 			Play<NetworkGameManagerBoss>("boss_nomal");
-			Step(150);
+			Given.Frames(150);
 			Player boss = NetworkManager.GetPlayerUnits().Single();
 			Assert.Equal("boss", boss.tag);
 			Assert.NotEmpty(NetworkManager.GetEnemyUnits());
@@ -92,7 +83,7 @@ namespace AG06.Tests
 			Assert.Equal(0.8f, boss.hpPer, 3);
 
 			boss.damage(1000000, Vector3.zero, "other");
-			Step(200);
+			Given.Frames(200);
 			Assert.True(Result("minilose"));
 		}
 	
@@ -102,13 +93,13 @@ namespace AG06.Tests
 			MyNetwork main = NetworkManager.useNetwork;
 			SceneManager.MyplayerData = new PlayerData();
 			SceneManager.LoadScene(Scene.Game_Network_BattleRoyal);
-			Step(400);
+			Given.Frames(400);
 			// no room: this player hosts, and plays the endless game while the room waits
 			MatchingGameManager matching = (MatchingGameManager)UnityEngine.Object.FindObjectOfType(typeof(MatchingGameManager));
 			Assert.True(main.IsConnected && main.IsHost);
 			Assert.NotNull(matching.GetComponent<GameManagerEndless>());
 
-			Step(1000);
+			Given.Frames(1000);
 			// after the wait: this player and an NPC of its own tag in each empty place, ranked by points
 			NetworkGameManagerBR br = matching.GetComponent<NetworkGameManagerBR>();
 			Assert.Equal(5, br.rankData.Count);
@@ -118,11 +109,11 @@ namespace AG06.Tests
 
 			// the host leaves the battle royal, as the garage button does
 			matching.OnGameEnd();
-			Step(5);
+			Given.Frames(5);
 			Assert.False(main.IsConnected);
 			Assert.NotNull(matching.GetComponent<GameManagerEndless>());
 			Assert.DoesNotContain(NetworkManager.GetEnemyUnits(), e => e.tag != "enm");
-			Step(800);
+			Given.Frames(800);
 			Assert.True(main.IsConnected);
 		}
 	}

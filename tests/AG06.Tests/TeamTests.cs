@@ -31,14 +31,6 @@ namespace AG06.Tests
 			Engine.Step();
 		}
 
-		static void Step(int frames)
-		{
-			for (int i = 0; i < frames; i++)
-			{
-				Engine.Step();
-			}
-		}
-
 		// the team game for a new player, as soon as its player stands
 		static NetworkGameManagerTeam Play()
 		{
@@ -64,9 +56,9 @@ namespace AG06.Tests
 
 			// a player's death costs its team 10 of its 20 lives; the player comes back after 5 s
 			NetworkManager.GetPlayerUnits().Single().damage(1000000, Vector3.zero, "teamB");
-			Step(300);
+			Given.Frames(300);
 			NetworkManager.GetPlayerUnits().Single().damage(1000000, Vector3.zero, "teamB");
-			Step(200);
+			Given.Frames(200);
 			Assert.True(manager.teamALife <= 0);
 			Assert.Equal(1, SceneManager.MyplayerData.Lose);
 			Assert.NotNull(Program.Find("re"));
@@ -77,7 +69,7 @@ namespace AG06.Tests
 		{
 			NetworkGameManagerTeam manager = Play();
 			GameManager.ElapsedTime = 0.05f;
-			Step(200);
+			Given.Frames(200);
 			Assert.Equal(manager.teamALife, manager.teamBLife);
 			Assert.Equal(1, SceneManager.MyplayerData.Draw);
 			Assert.NotNull(Program.Find("change"));

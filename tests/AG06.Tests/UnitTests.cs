@@ -66,14 +66,6 @@ namespace AG06.Tests
 			}
 		}
 
-		static void Step(int frames)
-		{
-			for (int i = 0; i < frames; i++)
-			{
-				Engine.Step();
-			}
-		}
-
 		// the mouse over a point of the stage
 		static void Point(Vector3 world)
 		{
@@ -84,7 +76,7 @@ namespace AG06.Tests
 		static void Touch(bool held)
 		{
 			Input.SetKey(KeyCode.Mouse0, held);
-			Step(5);
+			Given.Frames(5);
 		}
 
 		// touches a point of the stage, and lets go
@@ -99,7 +91,7 @@ namespace AG06.Tests
 		enemy02 Spawn(string enemy, Vector3 position)
 		{
 			enemy02 e = manager.instantiateNPC(AG06Lib.EnemyDB[enemy], "enm", 0, 1, 0, position, 0).GetComponent<enemy02>();
-			Step(5);
+			Given.Frames(5);
 			return e;
 		}
 
@@ -117,7 +109,7 @@ namespace AG06.Tests
 		public void ThePlayerTurnsToATouchAndFiresItsWeaponOnRelease()
 		{
 			Load<GameManager>();
-			Step(30);
+			Given.Frames(30);
 			Vector3 at = me.transform.position + new Vector3(3, 4, 0);
 
 			Point(at);
@@ -142,7 +134,7 @@ namespace AG06.Tests
 			client.OnDamage += (d, t) => seen.Add(d + " " + t);
 
 			Fire(client.transform.position);
-			Step(10);
+			Given.Frames(10);
 
 			Assert.Equal(200f / 300f, enemy.hpPer, 3);
 			Assert.Equal(200, client.health);
@@ -162,14 +154,14 @@ namespace AG06.Tests
 			for (int i = 0; i < 3; i++)
 			{
 				Fire(client.transform.position);
-				Step(10);
+				Given.Frames(10);
 			}
 
-			Step(20);
+			Given.Frames(20);
 			Assert.True(dead);
 			Assert.Equal(300, ((GameManagerEndless)manager).point);
 			Assert.Empty(NetworkManager.GetEnemyUnits());
-			Step(10);
+			Given.Frames(10);
 			Assert.Empty(NetworkManager.GetEnemys());
 		}
 
@@ -177,16 +169,16 @@ namespace AG06.Tests
 		public void TheLastEnemyOfAWaveBringsTheNextWave()
 		{
 			Load<GameManager>();
-			Step(110);
+			Given.Frames(110);
 			enemy02 first = NetworkManager.GetEnemyUnits().Single();
 			Assert.Equal(500, first.HP);
 			for (int i = 0; i < 60 && first != null; i++)
 			{
 				Fire(NetworkManager.GetEnemys()[0].transform.position);
-				Step(5);
+				Given.Frames(5);
 			}
 			Assert.True(first == null);
-			Step(30);
+			Given.Frames(30);
 			Assert.Equal(600, NetworkManager.GetEnemyUnits().Single().HP);
 		}
 
@@ -202,7 +194,7 @@ namespace AG06.Tests
 			Point(me.transform.position + new Vector3(0, 5, 0));
 			Touch(true);
 			Assert.InRange(me.firePer_c, 0.1f, 0.3f);
-			Step(25);
+			Given.Frames(25);
 			Assert.Equal(1f, me.firePer_c);
 			Touch(false);
 
@@ -216,7 +208,7 @@ namespace AG06.Tests
 		{
 			Load<GameManager>();
 			me.GetComponent<NetworkController>().OnChangeWeapon();
-			Step(5);
+			Given.Frames(5);
 			Assert.Equal(2, me.WeaponID);
 			Assert.True(player.isWeaponChange);
 
@@ -237,7 +229,7 @@ namespace AG06.Tests
 			Spawn("enem101", me.transform.position + new Vector3(0, 5, 0));
 			for (int i = 0; i < 100 && hits.Count == 0; i++)
 			{
-				Step(1);
+				Given.Frames(1);
 			}
 
 			Assert.Equal(new[] { "80 0.667" }, hits);
@@ -260,9 +252,9 @@ namespace AG06.Tests
 			while (shot != null)
 			{
 				far = shot.transform.localPosition.y;
-				Step(1);
+				Given.Frames(1);
 			}
-			Step(10);
+			Given.Frames(10);
 
 			Assert.InRange(far, 21f, 22f);
 			Assert.Empty(Resources.FindObjectsOfTypeAll(typeof(prjlost)));
@@ -280,7 +272,7 @@ namespace AG06.Tests
 			NetworkManager.GetEnemys().Single().OnDamage += (d, t) => hits.Add(d);
 
 			Fire(me.transform.position + new Vector3(0, 5, 0));
-			Step(60);
+			Given.Frames(60);
 
 			Assert.Equal(new[] { 150, 150 }, hits);
 		}
@@ -297,9 +289,9 @@ namespace AG06.Tests
 				for (int i = 0; i < 6 && enemy.health > 0; i++)
 				{
 					Fire(enemy.transform.position);
-					Step(5);
+					Given.Frames(5);
 				}
-				Step(10);
+				Given.Frames(10);
 			}
 
 			Assert.Equal(2, mode.ComboNum);
@@ -312,7 +304,7 @@ namespace AG06.Tests
 			Load<GameManager>();
 			enemy02 enemy = Spawn("enem102", me.transform.position + new Vector3(0, 5, 0));
 			Assert.True(enemy.isUnitSendRotation);
-			Step(30);
+			Given.Frames(30);
 
 			Assert.Equal(270f, enemy.transform.eulerAngles.z, 1);
 			Assert.Equal(270f, NetworkManager.GetEnemys().Single().transform.eulerAngles.z, 1);
@@ -327,10 +319,10 @@ namespace AG06.Tests
 
 			new InstatiateMasterBullet().SetTeam(bullet.transform, bullet, "enm");
 			follow marker = (follow)Resources.FindObjectsOfTypeAll(typeof(follow)).Single();
-			Step(5);
+			Given.Frames(5);
 			Assert.True(marker.isRed);
 			Assert.Equal(bullet.transform.position.y, marker.transform.position.y);
-			Step(60);
+			Given.Frames(60);
 
 			Assert.Null(GameObject.Find("red(Clone)"));
 			new InstatiateMasterBullet().SetTeam(me.transform, me.networkView, "enm");

@@ -53,14 +53,6 @@ namespace AG06.Tests
 			data.rangeRotation = new Quaternion[offsets.Length];
 			return data;
 		}
-
-		static void Steps(int count)
-		{
-			for (int i = 0; i < count; i++)
-			{
-				Engine.Step();
-			}
-		}
 		[Fact]
 		public void SkillTableGivesEachSkillItsData()
 		{
@@ -109,7 +101,7 @@ namespace AG06.Tests
 
 			RecordingSkill skill = new RecordingSkill(data, Vector3.zero);
 			Transform bullet = skill.bullet;
-			Steps(30);
+			Given.Frames(30);
 
 			Assert.Equal(new IHitTarget[] { near, far }, skill.hits);
 			Assert.Equal(4.7f, bullet.position.y, 3);
@@ -117,7 +109,7 @@ namespace AG06.Tests
 			// the ended skill gave its bullet back to the pool: the next one flies it again
 			RecordingSkill next = new RecordingSkill(data, new Vector3(3, 0, 0));
 			Assert.Same(bullet, next.bullet);
-			Steps(30);
+			Given.Frames(30);
 			Assert.Equal(new IHitTarget[] { aside }, next.hits);
 			near.Destroy();
 			far.Destroy();
@@ -139,9 +131,9 @@ namespace AG06.Tests
 
 			// ticks at the 6th, 11th and 16th fixed step
 			RecordingSkill skill = new RecordingSkill(data, owner.transform);
-			Steps(8);
+			Given.Frames(8);
 			owner.transform.position = new Vector3(0, 3, 0);
-			Steps(30);
+			Given.Frames(30);
 
 			Assert.Equal(new IHitTarget[] { first, second }, skill.hits);
 			first.Destroy();
@@ -164,7 +156,7 @@ namespace AG06.Tests
 			Assert.StartsWith("body ", body.name);
 
 			skillTarget.Destroy();
-			Steps(10);
+			Given.Frames(10);
 
 			Assert.Equal(new[] { "destroyed" }, events);
 			Assert.Null(HitManager.GetHitTarget(collider));
