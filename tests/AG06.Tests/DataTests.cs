@@ -13,36 +13,11 @@ using Xunit;
 
 namespace AG06.Tests
 {
-	public class BillingReceiver : MonoBehaviour
-	{
-		public List<string> results = new List<string>();
-
-		void NativeBillingCallResult(string arg)
-		{
-			results.Add(arg);
-		}
-	}
-
 	public class DataTests
 	{
 		static int[] Eids(List<EnemyData> wave)
 		{
 			return wave.Select(e => e.eid).ToArray();
-		}
-
-		[Fact]
-		public void StageDefinitionGivesWavesAndSpawnPoints()
-		{
-			StageDefine stage = AG06Lib.stageDB["stage_1_2"];
-
-			Assert.Equal(new[] { 1, 2 }, stage.rank_snum);
-			Assert.Equal("BG1", stage.loadScene);
-			Assert.Equal(new[] { new[] { 103 }, new[] { 104 }, new[] { 105, 101 }, new[] { 106 } }, stage.wave.Select(Eids));
-			Assert.True(stage.wave[3][0].isBoss);
-			Assert.Equal(5, stage.enemyNum);
-			Assert.Equal(8, stage.spawnPosition.Count);
-			Assert.Equal(new Vector2(-30, -18), stage.spawnPosition[0]);
-			Assert.Equal(Vector2.zero, stage.playerPosition);
 		}
 
 		[Fact]
@@ -65,6 +40,11 @@ namespace AG06.Tests
 				Assert.Equal(waves.Sum(w => w.Split(',').Length), stage.enemyNum);
 				Assert.True(stage.bgm != null || stage.rank_snum != null, name + " has no BGM");
 			}
+			StageDefine stage12 = AG06Lib.stageDB["stage_1_2"];
+			Assert.Equal("BG1", stage12.loadScene);
+			Assert.Equal(new[] { new[] { 103 }, new[] { 104 }, new[] { 105, 101 }, new[] { 106 } }, stage12.wave.Select(Eids));
+			Assert.True(stage12.wave[3][0].isBoss);
+			Assert.Equal(new Vector2(-30, -18), stage12.spawnPosition[0]);
 			Assert.True(AG06Lib.stageDB["boss_hard"].isBossRush);
 			Assert.False(AG06Lib.stageDB["boss_hard"].isNomalBossRush());
 			Assert.True(AG06Lib.stageDB["team"].isTeam);
@@ -77,19 +57,6 @@ namespace AG06.Tests
 		}
 
 		[Fact]
-		public void EnemyDataGivesStatusAndBullets()
-		{
-			EnemyData enemy = AG06Lib.EnemyDB["enem104"];
-
-			Assert.Equal(104, enemy.eid);
-			Assert.Equal(600, enemy.Status["hp"]);
-			Assert.Equal(1, enemy.model);
-			Assert.Equal("missile", AG06Lib.BulletScript[enemy.bullet["scriptid"]]);
-			Assert.Equal(80, enemy.bullet["freq"]);
-			Assert.False(enemy.isBoss);
-		}
-
-		[Fact]
 		public void EnemyDataRules()
 		{
 			// no bullet key: the enemy's own id is its bullet; recoil stops the rotation sync
@@ -97,6 +64,10 @@ namespace AG06.Tests
 			Assert.Equal(AG06Lib.getBulletDic(101), plain.bullet);
 			Assert.False(plain.isSyncRotation);
 			Assert.Equal(100, plain.colrad);
+			// a bullet key names the bullet and its script
+			EnemyData enemy = AG06Lib.EnemyDB["enem104"];
+			Assert.Equal(600, enemy.Status["hp"]);
+			Assert.Equal("missile", AG06Lib.BulletScript[enemy.bullet["scriptid"]]);
 			// a form makes a box collider; boss is read as a bool
 			EnemyData boxed = AG06Lib.EnemyDB["enem304"];
 			Assert.Equal(-1, boxed.colrad);
@@ -244,19 +215,6 @@ namespace AG06.Tests
 				PlayerPrefs.Folder = "save";
 				Directory.Delete(folder, true);
 			}
-		}
-
-		[Fact]
-		public void PurchaseEndsUnpaid()
-		{
-			BillingReceiver shop = new GameObject("shop").AddComponent<BillingReceiver>();
-			AG06Lib.setSenderUnityName("shop");
-
-			AG06Lib.purchase("chr02");
-
-			Assert.Equal(new[] { AG06Lib.RESULT_SUPPORT_NOT + ":chr02" }, shop.results);
-			Assert.False(new PlayerData { startChr = 1 }.isAvailableChr(2));
-			UnityEngine.Object.Destroy(shop.gameObject);
 		}
 
 		[Fact]

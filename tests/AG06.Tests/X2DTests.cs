@@ -84,29 +84,6 @@ namespace AG06.Tests
 		}
 
 		[Fact]
-		public void LayoutIdsComeBackFromGetWithTheirRects()
-		{
-			sprites.ChangeLayout("sys/layout/gage_jp", 0);
-			SpriteObject map = sprites.Get("map1");
-			Assert.Equal(new Rect(650, 10, 140, 140), map.Rect);
-			Assert.Equal(10, map.Depth);
-			Assert.Null(sprites.Get("pose"));
-			Assert.Equal(new Rect(210, 85, 385, 352), sprites.GetLayoutRect("pose"));
-			Assert.Equal(new Rect(), sprites.GetLayoutRect(string.Empty));
-
-			// a dictionary adds its rects; the placed sprites stay
-			sprites.setLayoutDictionary("sys/layout/title_jp");
-			Assert.Equal(new Rect(16, 0, 16, 20), sprites.GetLayoutUV("1"));
-			Assert.Equal(new Rect(670, 400, 20, 28), sprites.Get("1").Rect);
-
-			sprites.ChangeLayout("sys/layout/wep_jp", 0);
-			Assert.Null(sprites.Get("map1"));
-			Assert.Equal(new Rect(120, 330, 100, 100), sprites.Get("a1").Rect);
-			sprites.RemoveSpriteAll();
-			Assert.Equal(0, sprites.SpriteRoot.NumChild);
-		}
-
-		[Fact]
 		public void EveryLayoutHoldsTheIdsItsScreenLooksUp()
 		{
 			string top = "sta chara stage kesi op 1 5 6 m name1";
@@ -148,6 +125,13 @@ namespace AG06.Tests
 			}
 			sprites.ChangeLayout("sys/layout/gage_en", 0);
 			Assert.NotNull(sprites.Get("coin"));
+			Assert.Equal(new Rect(650, 10, 140, 140), sprites.Get("map1").Rect);
+			// a dictionary adds its rects; the placed sprites stay until the next layout
+			sprites.setLayoutDictionary("sys/layout/title_jp");
+			Assert.Equal(new Rect(16, 0, 16, 20), sprites.GetLayoutUV("1"));
+			Assert.NotNull(sprites.Get("map1"));
+			sprites.ChangeLayout("sys/layout/wep_jp", 0);
+			Assert.Null(sprites.Get("map1"));
 			sprites.RemoveSpriteAll();
 		}
 

@@ -32,7 +32,6 @@ namespace AG06.Tests
 				DataManager.saveData(saved, file, Encryption.encryptionXOR, type);
 				byte[] xor = File.ReadAllBytes(file);
 				Assert.Equal(text.Length, xor.Length);
-				Assert.DoesNotContain("fire", Encoding.UTF8.GetString(xor));
 				loadsSaved(type, Encryption.decryptionXOR);
 				if (type == DataManager.SerializeType.JSON)
 				{

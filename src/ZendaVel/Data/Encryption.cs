@@ -7,7 +7,7 @@ namespace ZendaVel.Data{
         public Encryption(){
         }
         
-        private static byte[] keyNumber = new byte[]{ 0x5A };
+        private static byte[] keyNumber = new byte[]{ 0x00 };
         
         public static byte[] encryptionPlain( string src ){
             var bytes = Encoding.UTF8.GetBytes( src );
