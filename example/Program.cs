@@ -45,7 +45,7 @@ static class Program
 		Engine.Step();
 		Run(1);
 		string line;
-		while ((line = Console.ReadLine()) != null)
+		while (!Application.quit && (line = Console.ReadLine()) != null)
 		{
 			string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 			if (words.Length == 0)
@@ -64,7 +64,7 @@ static class Program
 				Console.WriteLine("? " + line);
 			}
 		}
-		Engine.SendToAll("OnApplicationQuit");
+		Engine.Quit();
 	}
 
 	internal static bool Command(string[] words)
@@ -108,7 +108,7 @@ static class Program
 
 	static void Run(int frames)
 	{
-		for (int i = 0; i < frames; i++)
+		for (int i = 0; i < frames && !Application.quit; i++)
 		{
 			Engine.Step();
 		}

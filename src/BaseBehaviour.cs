@@ -285,6 +285,7 @@ public abstract class BaseBehaviour : MonoBehaviour
     protected void resetData()
     {
         DataManager.ResetData();
+        pdata = SceneManager.MyplayerData;
     }
     
     /// <summary>
@@ -303,13 +304,6 @@ public abstract class BaseBehaviour : MonoBehaviour
         
         if (!isChangeLayout)
             return;
-
-        // レイアウトと文字を新しい言語で読み直す
-        GUIController.IsMouseEnabled = false;
-        ScreenUtil.BlackScreenOn(layer, a =>
-        {
-            SceneManager.LoadScene(SceneManager.currentScene);
-        });
     }
     
     protected string langpath { get; private set; }

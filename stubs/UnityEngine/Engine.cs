@@ -160,6 +160,16 @@ namespace UnityEngine
 				Send(b, message, value);
 			}
 		}
+
+		// what Unity does when the program quits: OnApplicationQuit, then every object is destroyed
+		public static void Quit()
+		{
+			SendToAll("OnApplicationQuit");
+			foreach (GameObject go in objects.Where(go => go.transform.parent == null).ToArray())
+			{
+				DestroyNow(go);
+			}
+		}
 		#endregion
 
 		#region objects

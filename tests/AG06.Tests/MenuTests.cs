@@ -194,12 +194,12 @@ namespace AG06.Tests
 		}
 
 		[Fact]
-		public void OptionsAreSavedAndTheScreenComesBackInTheChosenLanguage()
+		public void OptionsAreSavedAndTheNextScreenIsInTheChosenLanguage()
 		{
 			Open(Scene.Chr, Player(1));
-			Host("click op", "click English", "click off1", "click off2", "click on3", "click title", "tick 60", "click op");
+			Host("click op", "click English", "click off1", "click off2", "click on3", "click title", "click set", "tick 60", "click op");
 
-			Assert.Equal("Chr", Application.loadedLevelName);
+			Assert.Equal("Weapon", Application.loadedLevelName);
 			Assert.Equal("en", MsgLib.langKey);
 			Assert.Contains("Join the ranking", Texts(GUIController.Stage));
 			Assert.Equal(new[] { 1, 0, 0, 1 }, new[] { "Lang", "BGM", "SE", "useSocial" }.Select(k => PlayerPrefs.GetInt(k)));
@@ -219,8 +219,9 @@ namespace AG06.Tests
 			Host("click op", "click reset", "click no2");
 			Assert.True(Shown("reset"));
 			Assert.Same(player, SceneManager.MyplayerData);
-			Host("click reset", "click yes2");
+			Host("click reset", "click yes2", "click title", "click 02");
 			Assert.Equal(0, SceneManager.MyplayerData.Gold);
+			Assert.Equal(2, SceneManager.MyplayerData.ChrNum);
 			DataManager.Load();
 			Assert.Equal(0, SceneManager.MyplayerData.startChr);
 		}
