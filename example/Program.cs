@@ -31,12 +31,20 @@ static class Program
 		if (team || first.StartsWith("stage_") || first.StartsWith("boss_"))
 		{
 			// a stage, or the team game with the "team" stage: the game boots in an empty scene, then loads
-			// the game's scene as the stage select (or the team menu) did
-			Scenes.StageManager = args.Length > 1 ? args[1] : null;
+			// the game's scene behind the black screen as the stage select (or the team menu) did, and the player
+			// plays once the black screen has gone; the stage's arena keeps its manager when it restarts
+			Scenes.StageManager = args.Length > 1 ? args[1] : "GameManager";
 			Application.LoadLevel("empty");
 			Engine.Step();
 			VALRAVIO.Stage.StageDefine stage = VALRAVIO.AG06Lib.stageDB[team ? "team" : first];
-			SceneManager.LoadScene(team ? VALRAVIO.Scenes.Scene.Game_Network_Team : VALRAVIO.Scenes.Scene.Stage, team ? first : stage.loadScene, stage);
+			ScreenUtil.BlackScreenOn(SceneManager.ScreenStage, a =>
+			{
+				SceneManager.LoadScene(team ? VALRAVIO.Scenes.Scene.Game_Network_Team : VALRAVIO.Scenes.Scene.Stage, team ? first : stage.loadScene, stage);
+			});
+			while (Application.loadedLevelName == "empty" || SceneManager.OverScreen.NumChild > 0)
+			{
+				Engine.Step();
+			}
 		}
 		else
 		{

@@ -92,15 +92,6 @@ static class Scenes
 		{
 			scene = new[] { camera, wall, background, Game("MatchingGameManager", behaviour) };
 		}
-		float[] size = new float[11], update = new float[11];
-		for (int i = 0; i < size.Length; i++)
-		{
-			size[i] = 20 + 4 * i;
-			update[i] = 0.5f - 0.04f * i;
-		}
-		GameBehaviour.mapsize = size;
-		GameBehaviour.mapUpdate = update;
-
 		foreach (GameObject go in scene)
 		{
 			go.SetActive(true);
@@ -155,8 +146,10 @@ static class Scenes
 	}
 
 	// a menu scene: its scripts, each on an object of its name, by name as a scene names them
+	// (the garage's stages play the game's own arena, with GameManagerNew)
 	static void Menu(params string[] scripts)
 	{
+		StageManager = null;
 		Manager();
 		foreach (string script in scripts)
 		{

@@ -53,6 +53,9 @@ public class SceneManager : MonoBehaviour
 		// セーブとマスタデータ
 		DataManager.Load();
 		AG06Lib.StageInit();
+		// レーダーのレベルごとのミニマップの範囲と更新の間隔 (秒)
+		GameBehaviour.mapsize = new float[] { 20, 24, 28, 32, 36, 40, 44, 48, 52, 56, 60 };
+		GameBehaviour.mapUpdate = new float[] { 0.5f, 0.46f, 0.42f, 0.38f, 0.34f, 0.3f, 0.26f, 0.22f, 0.18f, 0.14f, 0.1f };
 
 		// 画面
 		gameObject.AddComponent<ScreenUtil>();
