@@ -263,6 +263,31 @@ namespace AG06.Tests
 		}
 
 		[Fact]
+		public void ARippleIsLostPastItsRange()
+		{
+			SceneManager.MyplayerData.Weapon1 = 5;
+			Load<GameManager>();
+			Fire(me.transform.position + new Vector3(0, 5, 0));
+			Assert.Single(Server<ripple>());
+			Given.Frames(100);
+
+			Assert.Empty(Server<ripple>());
+		}
+
+		[Fact]
+		public void ABossWithARandomWeaponFiresAtTheReachOfItsBullets()
+		{
+			Load<GameManager>();
+			Spawn("enem106", me.transform.position + new Vector3(0, 12, 0));
+			for (int i = 0; i < 100 && me.health == me.maxhealth; i++)
+			{
+				Given.Frames(1);
+			}
+
+			Assert.True(me.health < me.maxhealth);
+		}
+
+		[Fact]
 		public void AMissileTurnsToTheNearestEnemyAndItsBlastHitsToo()
 		{
 			SceneManager.MyplayerData.Weapon1 = 3;
