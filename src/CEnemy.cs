@@ -200,6 +200,14 @@ public class CEnemy : NetworkLib.MyMonoBehaviour
 			}
 			this.health = maxhealth;
 		}
+
+		[MyRPC]
+		public void intoBoss()
+		{
+			transform.localScale *= 1.5f;
+			maxhealth *= 5;
+			health = maxhealth;
+		}
 	
 		protected virtual void shoot (float timestamp)
 		{

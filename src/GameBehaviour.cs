@@ -750,7 +750,15 @@ public class GameBehaviour : BaseBehaviour
     {
         if (NetworkManager.useNetwork.IsConnected)
         {
-            NetworkManager.useNetwork.Disconnect();
+            MatchingGameManager m = GetComponent<MatchingGameManager>();
+            if (m != null)
+            {
+                m.OnGameEnd();
+            }
+            else
+            {
+                NetworkManager.useNetwork.Disconnect();
+            }
         }
 
         if (!isEndBehaviour)

@@ -78,9 +78,12 @@ namespace AG06.Tests
 			Player boss = NetworkManager.GetPlayerUnits().Single();
 			Assert.Equal("boss", boss.tag);
 			Assert.NotEmpty(NetworkManager.GetEnemyUnits());
-			// five times a player's health
-			boss.damage(NetworkManager.GetMySelf().maxhealth, Vector3.zero, "other");
+			// five times a player's health, on the server and on this player's screen
+			CEnemy mySelf = NetworkManager.GetMySelf();
+			Assert.Equal(5 * 2000, mySelf.maxhealth);
+			boss.damage(2000, Vector3.zero, "other");
 			Assert.Equal(0.8f, boss.hpPer, 3);
+			Assert.Equal(0.8f, mySelf.hpPer, 3);
 
 			boss.damage(1000000, Vector3.zero, "other");
 			Given.Frames(200);
@@ -115,6 +118,30 @@ namespace AG06.Tests
 			Assert.DoesNotContain(NetworkManager.GetEnemyUnits(), e => e.tag != "enm");
 			Given.Frames(800);
 			Assert.True(main.IsConnected);
+		}
+
+		[Fact]
+		public void EscapeInTheBattleRoyalLeavesItAsTheGarageButtonDoes()
+		{
+			MyNetwork main = NetworkManager.useNetwork;
+			SceneManager.MyplayerData = new PlayerData();
+			SceneManager.LoadScene(Scene.Game_Network_BattleRoyal);
+			Given.Frames(1400);
+			MatchingGameManager matching = (MatchingGameManager)UnityEngine.Object.FindObjectOfType(typeof(MatchingGameManager));
+			Assert.NotNull(matching.GetComponent<NetworkGameManagerBR>());
+
+			// the pause menu stays open, then closes on the endless game
+			string log = Given.Log(() =>
+			{
+				Program.Command(new[] { "key", "Escape" });
+				Given.Frames(300);
+				Program.Command(new[] { "key", "Escape" });
+				Given.Frames(5);
+			});
+			Assert.Equal("", log);
+			Assert.False(main.IsConnected);
+			Assert.NotNull(matching.GetComponent<GameManagerEndless>());
+			Assert.DoesNotContain(NetworkManager.GetEnemyUnits(), e => e.tag != "enm");
 		}
 	}
 }
