@@ -20,7 +20,7 @@ namespace UnityEngine
 		public static Action<string> LevelLoader;
 
 		static readonly List<GameObject> objects = new List<GameObject>();
-		static readonly List<Coroutine> coroutines = new List<Coroutine>();
+		static readonly HashSet<Coroutine> coroutines = new HashSet<Coroutine>();
 		static readonly List<KeyValuePair<Object, float>> destroys = new List<KeyValuePair<Object, float>>();
 		static readonly Dictionary<string, MethodInfo> messages = new Dictionary<string, MethodInfo>();
 		static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
@@ -204,7 +204,7 @@ namespace UnityEngine
 		{
 			if (!active)
 			{
-				coroutines.RemoveAll(co => co.owner.gameObject == go || co.owner.transform.IsChildOfRaw(go.transform));
+				coroutines.RemoveWhere(co => co.owner.gameObject == go || co.owner.transform.IsChildOfRaw(go.transform));
 				return;
 			}
 			foreach (Component c in go.components.ToArray())
@@ -278,7 +278,7 @@ namespace UnityEngine
 			{
 				Send(c, "OnDestroy", null);
 			}
-			coroutines.RemoveAll(co => co.owner == c);
+			coroutines.RemoveWhere(co => co.owner == c);
 			c.destroyed = true;
 		}
 

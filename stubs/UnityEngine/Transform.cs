@@ -24,6 +24,10 @@ namespace UnityEngine
 			get { return _parent; }
 			set
 			{
+				if (value == this || value != null && value.IsChildOfRaw(this))
+				{
+					return;
+				}
 				Vector3 p = position;
 				Quaternion r = rotation;
 				Vector3 s = lossyScale;
