@@ -110,27 +110,8 @@ namespace AG06.Tests
 			Assert.Contains(br.rankData, data => data.score > 200);
 			Assert.Equal(new[] { 1, 2, 3, 4, 5 }, br.rankData.Select(data => data.rank));
 
-			// the host leaves the battle royal, as the garage button does
-			matching.OnGameEnd();
-			Given.Frames(5);
-			Assert.False(main.IsConnected);
-			Assert.NotNull(matching.GetComponent<GameManagerEndless>());
-			Assert.DoesNotContain(NetworkManager.GetEnemyUnits(), e => e.tag != "enm");
-			Given.Frames(800);
-			Assert.True(main.IsConnected);
-		}
-
-		[Fact]
-		public void EscapeInTheBattleRoyalLeavesItAsTheGarageButtonDoes()
-		{
-			MyNetwork main = NetworkManager.useNetwork;
-			SceneManager.MyplayerData = new PlayerData();
-			SceneManager.LoadScene(Scene.Game_Network_BattleRoyal);
-			Given.Frames(1400);
-			MatchingGameManager matching = (MatchingGameManager)UnityEngine.Object.FindObjectOfType(typeof(MatchingGameManager));
-			Assert.NotNull(matching.GetComponent<NetworkGameManagerBR>());
-
-			// the pause menu stays open, then closes on the endless game
+			// the back button leaves the battle royal, as the garage button does: the pause menu stays open
+			// with nothing left calling the battle royal's manager, then closes on the endless game
 			string log = Given.Log(() =>
 			{
 				Program.Command(new[] { "key", "Escape" });
@@ -142,6 +123,8 @@ namespace AG06.Tests
 			Assert.False(main.IsConnected);
 			Assert.NotNull(matching.GetComponent<GameManagerEndless>());
 			Assert.DoesNotContain(NetworkManager.GetEnemyUnits(), e => e.tag != "enm");
+			Given.Frames(800);
+			Assert.True(main.IsConnected);
 		}
 	}
 }
