@@ -748,18 +748,7 @@ public class GameBehaviour : BaseBehaviour
 
     protected override void OnBackButton()
     {
-        if (NetworkManager.useNetwork.IsConnected)
-        {
-            MatchingGameManager m = GetComponent<MatchingGameManager>();
-            if (m != null)
-            {
-                m.OnGameEnd();
-            }
-            else
-            {
-                NetworkManager.useNetwork.Disconnect();
-            }
-        }
+        leaveNetwork();
 
         if (!isEndBehaviour)
         {
@@ -1175,22 +1164,28 @@ public class GameBehaviour : BaseBehaviour
     {
         ScreenUtil.BlackScreenOn(layer, delegate(CompleteFuncArg a)
         {
-            if (NetworkManager.useNetwork.IsConnected)
-            {
-                MatchingGameManager m = GetComponent<MatchingGameManager>();
-                if (m != null)
-                {
-                    m.OnGameEnd();
-                }
-                else
-                {
-                    NetworkManager.useNetwork.Disconnect();
-                }
-
-
-            }
+            leaveNetwork();
             SceneManager.LoadScene(menu);
         }, true);
+    }
+
+    // つながっていればゲームを抜ける (バトルロイヤルはマッチングが終わらせる)
+    private void leaveNetwork()
+    {
+        if (NetworkManager.useNetwork.IsConnected)
+        {
+            MatchingGameManager m = GetComponent<MatchingGameManager>();
+            if (m != null)
+            {
+                m.OnGameEnd();
+            }
+            else
+            {
+                NetworkManager.useNetwork.Disconnect();
+            }
+
+
+        }
     }
 
 
