@@ -326,6 +326,8 @@ public class CEnemy : NetworkLib.MyMonoBehaviour
 				if (jModel != null) {
 						Destroy(jModel);
 						jModel = null;
+						if (showBoss != null)
+								Destroy(showBoss);
 				}
 				if(owner == null) {
 					NetworkManager.RemoveEnemy(this);

@@ -748,8 +748,6 @@ public class GameBehaviour : BaseBehaviour
 
     protected override void OnBackButton()
     {
-        leaveNetwork();
-
         if (!isEndBehaviour)
         {
             if (opening != null)

@@ -214,7 +214,7 @@ public class cam : MonoBehaviour {
 			flag = false;
 			h_slar = new Vector2(0,1) * wall.lossyScale.y/2;
 			v = wall.lossyScale.x /2;
-			baseV = new Vector2(1,0);
+			baseV = new Vector2(-1,0);
 		}
 		
 		
@@ -264,7 +264,7 @@ public class cam : MonoBehaviour {
 			else {
 				h_slar = new Vector2(0,1) * wall.lossyScale.y/2;
 				v = wall.lossyScale.x/2;
-				baseV = new Vector2(1,0);
+				baseV = new Vector2(-1,0);
 			}
 			h_slar = rot*h_slar;
 			baseV = rot*baseV;

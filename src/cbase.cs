@@ -112,6 +112,8 @@ public class cbase : MonoBehaviour
 
 	protected virtual void OnDestroy ()
 	{
+		if (origin == null)
+			return;
 		origin.OnFire -= OnFire;
 		origin.OnDamage -= OnDamage;
 		origin.OnDead -= OnDead;

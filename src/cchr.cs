@@ -190,9 +190,10 @@ public class cchr : cbase
 
 	}
 	
-	//キャラクタ参照外し
+	//キャラクタ参照外し (イベントも外す)
 	public void RemoveOrigin ()
 	{
+		base.OnDestroy();
 		this.origin= null;
 		tr= null;
 		

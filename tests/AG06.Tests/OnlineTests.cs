@@ -110,11 +110,16 @@ namespace AG06.Tests
 			Assert.Contains(br.rankData, data => data.score > 200);
 			Assert.Equal(new[] { 1, 2, 3, 4, 5 }, br.rankData.Select(data => data.rank));
 
-			// the back button leaves the battle royal, as the garage button does: the pause menu stays open
+			// the back button only pauses: the battle royal stays connected under the pause menu
+			Program.Command(new[] { "key", "Escape" });
+			Assert.True(main.IsConnected);
+			Assert.NotNull(Program.Find("saikai"));
+
+			// the host leaves the battle royal, as the garage button does: the pause menu stays open
 			// with nothing left calling the battle royal's manager, then closes on the endless game
 			string log = Given.Log(() =>
 			{
-				Program.Command(new[] { "key", "Escape" });
+				matching.OnGameEnd();
 				Given.Frames(300);
 				Program.Command(new[] { "key", "Escape" });
 				Given.Frames(5);

@@ -278,13 +278,46 @@ namespace AG06.Tests
 		public void ABossWithARandomWeaponFiresAtTheReachOfItsBullets()
 		{
 			Load<GameManager>();
-			Spawn("enem106", me.transform.position + new Vector3(0, 12, 0));
+			enemy02 boss = Spawn("enem106", me.transform.position + new Vector3(0, 12, 0));
 			for (int i = 0; i < 100 && me.health == me.maxhealth; i++)
 			{
 				Given.Frames(1);
 			}
 
 			Assert.True(me.health < me.maxhealth);
+			// its death takes its boss display with its model
+			boss.damage(1000000, Vector3.zero, "pl1");
+			Given.Frames(10);
+			Assert.Null(GameObject.Find("boss_show(Clone)"));
+		}
+
+		[Fact]
+		public void AModelLetGoOfItsCharacterTakesNoMoreOfItsEventsAndIsDestroyedCleanly()
+		{
+			Load<GameManager>();
+			cchr model = me.jModel.GetComponent<cchr>();
+			string log = Given.Log(() =>
+			{
+				model.RemoveOrigin();
+				player.damage(100, Vector3.zero, "enm");
+				Given.Frames(5);
+				UnityEngine.Object.Destroy(model.gameObject);
+				Engine.Step();
+			});
+
+			Assert.Equal("", log);
+			Assert.True(me.health < me.maxhealth);
+		}
+
+		[Fact]
+		public void AWallsDistanceFromBeyondItsEndIsToItsNearestCorner()
+		{
+			Transform wall = new GameObject("wall").transform;
+			wall.localScale = new Vector3(2, 50, 1);
+			Transform point = new GameObject("point").transform;
+			point.position = new Vector3(0.5f, 28, 0);
+
+			Assert.Equal(Mathf.Sqrt(0.5f * 0.5f + 3 * 3), cam.getWallDistance(point, wall), 3);
 		}
 
 		[Fact]
