@@ -796,7 +796,7 @@ public abstract class BaseBehaviour : MonoBehaviour
         oldTimeSpan = ts;
     }
 
-    System.TimeSpan oldTimeSpan = new System.TimeSpan(1,1,1,1,1);
+    System.TimeSpan oldTimeSpan = System.TimeSpan.MinValue;
 
     
     /// <summary>

@@ -585,7 +585,7 @@ public class GameBehaviour : BaseBehaviour
         float p = player.hpPer;
         Rect newUV = new Rect(mhpUV.x, mhpUV.y, mhpUV.width * p, mhpUV.height);
         hp.SetTexture(newUV);
-        hp.SetSize(bhpWidth * p, bhp.Rect.height);
+        hp.SetSize((hp == hps[0] ? hpWidth : bhpWidth) * p, hp.Rect.height);
     }
 
     protected override void _InputController_MouseUp(UnityEngine.Vector2 mousepos, GUIObj hitobj, int fingerID)
@@ -823,6 +823,7 @@ public class GameBehaviour : BaseBehaviour
         });
 
         GameObject.Destroy(go, time);
+        GameObject.Destroy(m, time);
     }
 
     private void Opening()

@@ -21,7 +21,8 @@ public class Info : MonoBehaviour
 	
 	void Start()
 	{
-		
+		if(bg != null)
+			Destroy(bg);
 		bg = new Texture2D(2,2,TextureFormat.RGBA32,false);
 		bg.SetPixels(0,0,2,2,new Color[4]{Color.black,Color.black,Color.black,Color.black});
 		bg.Apply();

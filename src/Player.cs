@@ -188,6 +188,8 @@ public class Player : hitUnit
 			prjmodel_e = weapon_equip["modelid"];
 			if(weapon_equip.ContainsKey("sound"))
 				prjsound_e = weapon_equip["sound"];
+			else
+				prjsound_e = 0;
 		}
 		
 		if(alsoCharge)

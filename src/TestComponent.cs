@@ -137,7 +137,7 @@ public class TestComponent : MonoBehaviour, ITest {
 		first = false;
 
 		Debug.Log ("start "+Time.time);
-		yield return new WaitForSeconds( 1.0f );
+		yield return new WaitForSeconds( sec );
 		fin = true;
 		Debug.Log ("fin "+Time.time);
 	}
@@ -159,7 +159,7 @@ public class TestComponent : MonoBehaviour, ITest {
 
 		ms = System.Environment.TickCount;
 		for (int i = 0; i < count; ++i) {
-			float dot = v1.x*v2.x - v1.y*v2.y;
+			float dot = v1.x*v2.x + v1.y*v2.y;
 		}
 		diff = System.Environment.TickCount - ms;
 		Debug.Log("root: "+diff+" ms");

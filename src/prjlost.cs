@@ -42,7 +42,7 @@ public class prjlost : MonoBehaviour
 		}
 	}
 
-	void OnDestory()
+	void OnDestroy()
 	{
 		view.NetworkDestroy -= lostEfx;
 		view = null;

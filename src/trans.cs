@@ -51,13 +51,13 @@ public class trans : hitUnit
 			if(transform.localScale.x > xlim)
 			{
 				transform.localScale = new Vector3(xlim,transform.localScale.y,1);
-				tflag = false;
+				transv.x = 0;
 			}
 			
 			if(transform.localScale.y > ylim)
 			{
 				transform.localScale = new Vector3(transform.localScale.x,ylim,1);
-				tflag = false;
+				transv.y = 0;
 			}
 		}
 	}

@@ -204,7 +204,7 @@ namespace VALRAVIO.Scenes
 			if (enemyPosition.x < 0) {
 			distance_x = -enemyPosition.x;
 			} else if (enemyPosition.x > layer.width) {
-			distance_x = enemyPosition.x - layer.width + layer.x;
+			distance_x = enemyPosition.x - layer.width - layer.x;
 			} else {
 			distance_x = 0;
 			}
@@ -213,7 +213,7 @@ namespace VALRAVIO.Scenes
 			if (enemyPosition.y < 0) {
 			distance_y = -enemyPosition.y;
 			} else if (enemyPosition.y >layer.height) {
-			distance_y = enemyPosition.y - layer.height + layer.y;
+			distance_y = enemyPosition.y - layer.height - layer.y;
 			} else {
 			distance_y = 0;
 			}

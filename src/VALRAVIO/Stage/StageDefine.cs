@@ -132,6 +132,7 @@ namespace VALRAVIO.Stage{
                 }
                 playerPos = new Vector2( pos[ 0 ], pos[ 1 ] );
             }
+            def.playerPosition = playerPos;
 
             //ステージ開始地点候補
             if( !src.ContainsKey( "point" ) ){ return null; }
@@ -149,8 +150,6 @@ namespace VALRAVIO.Stage{
             }
             //ウェーブの敵情報を格納
             if( src.ContainsKey( "wave" ) ){
-                def.playerPosition = playerPos;
-
                 string[] waves = src[ "wave" ] as string[];
                 for( int i = 0; i < waves.Length; ++i ){
                     List<EnemyData> queue = new List<EnemyData>();
