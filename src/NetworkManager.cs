@@ -66,7 +66,7 @@ public class NetworkManager : MyMonoBehaviour {
     /// プレイヤーユニットを破棄
     /// </summary>
     public static void RemovePlayerUnit(Player player, INetworkPlayer owner) {
-        if (networkPlayerObjectList != null)
+        if (networkPlayerObjectList != null && owner != null)
         {
             if (networkPlayerObjectList.ContainsKey(owner))
             {
@@ -267,6 +267,7 @@ public class NetworkManager : MyMonoBehaviour {
         MyTag = string.Empty;
         otherPlayers.Clear();
         enemys.Clear();
+        boss = null;
         base.OnDestroy();
     }
 

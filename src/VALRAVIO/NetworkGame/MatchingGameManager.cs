@@ -262,7 +262,7 @@ namespace VALRAVIO.NetworkGame
 
         private void Update()
         {
-            if (!isBR && Time.time - startTime_room > waitTime)
+            if (!isBR && !isLevelLoading && Time.time - startTime_room > waitTime)
             {
                 mainView.RPCMode("ChangeMode", MyRPCMode.All, new object[] { false });
             }
@@ -273,7 +273,7 @@ namespace VALRAVIO.NetworkGame
             isBackGround = !isBackGround;
             if (isBackGround)
             {
-                if (isBR)
+                if (isBR && main.IsHost)
                 {
                     EndBR();
                 }
@@ -475,6 +475,7 @@ namespace VALRAVIO.NetworkGame
                 main.ConnectedToServer -= OnConnected;
                 main.FailedToRoomRequest -= OnFailedToReqest;
                 main.PlayerConnected -= OnMyPlayerConnected;
+                main.PlayerLevelLoaded -= OnPlayerLoaded;
             }
             roomMatching.Clean();
             roomMatching = null;

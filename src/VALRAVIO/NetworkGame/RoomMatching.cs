@@ -68,7 +68,7 @@ namespace VALRAVIO.NetworkGame
 				   && room.comment == RoomState.BR_PLAY.ToString()) continue;
 
 				if(room.playerNum >= room.playerLimit
-				   && room.playerNum >= max) continue;
+				   || room.playerNum >= max) continue;
 
 				string roomID = getRoomID ( room );
 
@@ -80,12 +80,13 @@ namespace VALRAVIO.NetworkGame
 
 					}
 				}
-				ConnectHist = History;
+				if(History.Contains(roomID)) continue;
 
 				roomData info = new roomData();
 				info.room = room;
 				RoomList.Add(info);
 			}
+			ConnectHist = History;
 
 
 
