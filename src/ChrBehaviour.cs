@@ -237,7 +237,7 @@ class ChrBehaviour : BaseBehaviour {
 		selectDressNumber = int.Parse(ID);
 		Destroy(chr);
 		showChr (selectDressNumber);
-		if(isAvailable){
+		if(isAvailable || pdata.IsAvailableDress(selectDressNumber)){
 			pdata.DressNum = selectDressNumber;
 		}else if(pdata.IsDressGoods(selectDressNumber)){
 			showPurchaseDress();

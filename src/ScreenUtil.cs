@@ -47,6 +47,7 @@ using X2D.Animation;
 			if (mySelf)
 			{
 				Destroy(this);
+				return;
 			}
 			mySelf = this;
 			
@@ -151,6 +152,15 @@ using X2D.Animation;
 				DTweener.AddTween(loading , 0,0.5f, 0,1, DTweener.Types.Alpha);
 				DTweener.AddTween(blackScreen , 0,0.5f, 0,1, DTweener.Types.Alpha, callFunc);
 			}
+			else
+			{
+				loading.Color.a = 1;
+				blackScreen.Color.a = 1;
+				if(callFunc != null)
+				{
+					callFunc(new CompleteFuncArg());
+				}
+			}
 		}
 		
 		public static void BlackScreenOut(GUIObj layer, bool isWait = false)
@@ -237,7 +247,8 @@ using X2D.Animation;
 
 		void OnDestroy()
 		{
-			if (mySelf == this) mySelf = null;
+			if (mySelf != this) return;
+			mySelf = null;
 			
 			callChangeOrientation = null;
 		}

@@ -19,7 +19,7 @@ namespace Lib
 					adPlugin.CallStatic("activateGF", new object[]{
 					    activity,    // アクティビティ
 					    false,        // ログ出力の設定
-					    true,         // テストモード時の広告表示
+					    false,        // テストモード時の広告表示
 					    true          // タイトル画面/終了画面へのキャッシュ	
 					});
 				}else{

@@ -238,7 +238,6 @@ namespace VALRAVIO
 			isSetSpriteManager = false;
 			if(!isLayer&&spritecontroller!=null &&spritecontroller.Manager != null && Sprite.client!=null){	
 				spritecontroller.RemoveSprite(this);
-				spritecontroller = null;
 			}
 		}
 		
@@ -251,14 +250,19 @@ namespace VALRAVIO
 				return;
 			}
 			if(this.parent == parent){return;}
-			if(parent != null){
-				parent.children.Remove(this);
+			if(this.parent != null){
+				this.parent.children.Remove(this);
 			}else if(isSetSpriteManager){
 				if(stageSprite.Contains(this)){
 					stageSprite.Remove(this);
 				}
 			}
 			this.parent = parent;
+			if(parent != null){
+				parent.children.Add(this);
+			}else{
+				stageSprite.Add(this);
+			}
 			if(isSetSpriteManager){
 				updateRect();
 				return;

@@ -144,6 +144,10 @@ namespace AG06.Tests
 			Host("click p04", "click yes");
 			Assert.Equal(3, player.DressNum);
 			Assert.False(player.IsAvailableDress(4));
+			// the bought dress is put on from its slot at once
+			Host("click _00", "click p03");
+			Assert.False(Shown("yes"));
+			Assert.Equal(3, player.DressNum);
 			CloseAndLoad();
 
 			// the next run: the bought dress is owned and put on from its slot

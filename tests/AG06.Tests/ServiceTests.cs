@@ -106,6 +106,9 @@ namespace AG06.Tests
 			GameObject.Find((string)Args("loadExitPopupAd")[1]).SendMessage("didFinishGameFeatPopup", "closed");
 			Assert.True(Application.quit);
 			Application.quit = false;
+			// back from a pause: activated again, out of test mode as at first
+			ads.gameObject.SendMessage("OnApplicationPause", false);
+			Assert.False((bool)Args("activateGF")[2]);
 			UnityEngine.Object.Destroy(ads.gameObject);
 		}
 

@@ -138,6 +138,13 @@ namespace AG06.Tests
 		[Fact]
 		public void BlackScreenFadesInAndOutWithTheFrameLoop()
 		{
+			// a second ScreenUtil leaves the first one in place
+			ScreenUtil first = ScreenUtil.instance;
+			GameObject second = new GameObject("second");
+			second.AddComponent<ScreenUtil>();
+			Engine.Step();
+			Assert.Same(first, ScreenUtil.instance);
+			Object.Destroy(second);
 			GUIObj button = SceneManager.ScreenStage.AddChild(new GUIObj(new Rect(0, 0, 800, 480)));
 			button.IsMouseEnabled = true;
 			button.ID = "button";
@@ -165,6 +172,12 @@ namespace AG06.Tests
 			}
 			Assert.Equal(0, SceneManager.OverScreen.NumChild);
 			Assert.Equal(new[] { "down button", "up button" }, Touch(400, 240));
+			// without the fade the screen is black at once
+			ScreenUtil.BlackScreenOn(null, a => called++, false);
+			Assert.Equal(2, called);
+			Assert.Equal(1f, SceneManager.OverScreen.GetChildAt(0).Color.a);
+			ScreenUtil.BlackScreenRemove();
+			SceneManager.IsLoading = false;
 			button.Dispose();
 		}
 
@@ -251,6 +264,12 @@ namespace AG06.Tests
 			Assert.Equal(100f, button.Rect.y);
 			Assert.Equal(110f, label.Rect.y);
 			Assert.Equal(y, button.Sprite.client.transform.position.y, 3);
+			// moved, it goes down where it is
+			button.SetPostion(new Vector2(300, 100));
+			MoveTo(350, 120);
+			Press(true);
+			Assert.Equal(new Rect(300, 105, 100, 40), button.Rect);
+			Press(false);
 			button.Dispose();
 			label.Dispose();
 		}
@@ -289,6 +308,36 @@ namespace AG06.Tests
 			Press(false);
 			Assert.False(front.IsDown);
 			Assert.Equal(Color.white, front.Color);
+
+			// a sprite moved to another parent follows it; sprites deleted one after another all leave the manager
+			SpriteObjectT rank = (SpriteObjectT)sprites.Get("rank11");
+			((SpriteObjectT)front).AddSprite(rank);
+			float x = rank.Rect.x;
+			((SpriteObjectT)front).MoveVector(10, 0);
+			Assert.Equal(x + 10, rank.Rect.x, 3);
+			SpriteObjectT stage11 = (SpriteObjectT)sprites.Get("stage11");
+			stage11.DeleteSprite((SpriteObjectT)sprites.Get("bar11"));
+			stage11.DeleteSprite((SpriteObjectT)sprites.Get("num11"));
+			Assert.Null(sprites.Get("num11"));
+			Object.Destroy(go);
+			SpriteObjectT.stageDispose();
+			SpriteObjectT.ResetClient();
+			sprites.RemoveSpriteAll();
+			Engine.Step();
+
+			// on a tilted circle a drag of 40 degrees also selects the next bar
+			go = new GameObject("tilted");
+			circle = go.AddComponent<SelectCircle>();
+			layer = new SpriteObjectT("layer", new Rect(), new Rect(), 0);
+			layer.SetLayer();
+			layer.AddToStage();
+			circle.Init(6, 2, 120, Quaternion.Euler(45, 0, 0), layer, new Vector2(400, 240));
+			MoveTo(400, 240);
+			circle.StartRotation();
+			MoveTo(360, 240);
+			Engine.Step();
+			circle.StopRotation();
+			Assert.True(sprites.Get("stage12").IsMouseEnabled);
 			Object.Destroy(go);
 			SpriteObjectT.stageDispose();
 			SpriteObjectT.ResetClient();

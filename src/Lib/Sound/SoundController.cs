@@ -108,7 +108,7 @@ namespace Lib.Sound
             }
             float t = fadeTime > 0 ? Mathf.Clamp01((Time.time - fadeStart) / fadeTime) : 1;
             source.volume = fadeFrom + (fadeTo - fadeFrom) * t;
-            if (source.volume == 0)
+            if (source.volume == 0 && fadeTo == 0)
             {
                 source.Stop();
             }

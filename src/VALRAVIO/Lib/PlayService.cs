@@ -117,8 +117,10 @@ namespace VALRAVIO.Lib
         public static void Clean()
         {
             mHelper.Dispose();
+            leaderboards.Dispose();
 
             mHelper = null;
+            leaderboards = null;
         }
 
         //================================================

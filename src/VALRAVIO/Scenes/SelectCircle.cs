@@ -163,7 +163,7 @@ namespace VALRAVIO.Scenes
 			}
 			
 			if(isRotation){
-				Quaternion q = transform.rotation * Quaternion.Inverse(axis);
+				Quaternion q = Quaternion.Inverse(axis) * transform.rotation;
 				float rdgt = q.eulerAngles.y;
 				int barIndex = Mathf.RoundToInt(rdgt /dAngle);
 				if(barIndex >= barNum) barIndex =0;
@@ -194,7 +194,7 @@ namespace VALRAVIO.Scenes
 				Vector3 dVec = midPoint - g.setCenter;
 				
 				g.setCenter = midPoint;
-				if(dVec.sqrMagnitude ==0f){return;}
+				if(dVec.sqrMagnitude ==0f){continue;}
 				g.parent.MoveVector(dVec.x,dVec.y);
 				
 				setGroupStatus(g);

@@ -93,6 +93,8 @@ namespace X2D.DSpriteManager
 
 		public virtual void SetSize(float width, float height)
 		{
+			downRect.width += width - Rect.width;
+			downRect.height += height - Rect.height;
 			Rect.width = width;
 			Rect.height = height;
 			UpdatePosition();
@@ -100,6 +102,8 @@ namespace X2D.DSpriteManager
 
 		public void SetPostion(Vector2 pos)
 		{
+			downRect.x += pos.x - Rect.x;
+			downRect.y += pos.y - Rect.y;
 			Rect.x = pos.x;
 			Rect.y = pos.y;
 			UpdatePosition();

@@ -7,6 +7,7 @@ namespace VALRAVIO.Scenes.parts
 	internal class RankObjectParent: GUIObj
 	{
 		GUIObj rankParent;
+		GUIObj drag;
 		GUIObj mask;
 		public RankObjectParent():base(new Rect())
 		{
@@ -32,13 +33,14 @@ namespace VALRAVIO.Scenes.parts
 			if(rankParent != null)
 			{
 				rankParent.Dispose();
+				drag.Dispose();
 			}
 			int max = 50 * datas.Count - 310 + 15;//+15は余分
 			if(max < 0)
 				max = 0;
 
 			rankParent = mask.AddChild(new GUIObj(new Rect()));
-			mask.AddChild(new DragObject(new Rect(282,124,436,310)
+			drag = mask.AddChild(new DragObject(new Rect(282,124,436,310)
 			                                    ,new Rect(0,-max,0,max)
 			                                    ,rankParent
 			                                    ,null));
