@@ -21,6 +21,19 @@ namespace AG06.Tests
 		}
 
 		public Transform bullet { get { return moveObject == null ? null : moveObject.transform; } }
+		public List<object> summons = new List<object>();
+
+		// a clash with what it hit, as the game's collision would make it
+		public void Clash(IHitTarget target)
+		{
+			hitTarget = target;
+			destruction(ForceHitType.Enemy);
+		}
+
+		protected override void Summon(object summonData = null)
+		{
+			summons.Add(summonData);
+		}
 
 		protected override void OnCollision(IHitTarget hitTarget)
 		{
@@ -123,6 +136,7 @@ namespace AG06.Tests
 			BaseHitTarget first = Target("first", new Vector3(1, 0, 0), 0.1f);
 			BaseHitTarget second = Target("second", new Vector3(2, 3, 0), 0.1f);
 			BaseHitTarget late = Target("late", new Vector3(5, 3, 0), 0.1f);
+			BaseHitTarget after = Target("after", new Vector3(9, 3, 0), 0.1f);
 			GameObject owner = new GameObject("owner");
 			BaseSkillData data = Skill(TimerType.Interval, new[] { 0.105f }, new Vector3(1, 0, 0), new Vector3(2, 0, 0), new Vector3(9, 0, 0), new Vector3(5, 0, 0));
 			data.isFollow = true;
@@ -131,14 +145,21 @@ namespace AG06.Tests
 
 			// ticks at the 6th, 11th and 16th fixed step
 			RecordingSkill skill = new RecordingSkill(data, owner.transform);
+			// a skill that waits a second after a hit, beside late
+			BaseSkillData waits = Skill(TimerType.Interval, new[] { 0.105f }, Vector3.zero, Vector3.zero, Vector3.zero);
+			waits.hitWait = 1;
+			RecordingSkill waiting = new RecordingSkill(waits, new Vector3(5, 3, 0));
 			Given.Frames(8);
 			owner.transform.position = new Vector3(0, 3, 0);
 			Given.Frames(30);
 
 			Assert.Equal(new IHitTarget[] { first, second }, skill.hits);
+			Assert.Equal(new IHitTarget[] { late }, waiting.hits);
+			waiting.Dispose();
 			first.Destroy();
 			second.Destroy();
 			late.Destroy();
+			after.Destroy();
 		}
 
 		[Fact]
@@ -163,6 +184,27 @@ namespace AG06.Tests
 			Assert.True(body == null);
 			Assert.Empty(skill.hits);
 			target.Destroy();
+		}
+
+		[Fact]
+		public void ClashingSkillAndTargetEachLoseTheSmallerEndurance()
+		{
+			HitManager.Reset();
+			BaseHitTarget target = Target("target", new Vector3(0, 0, 0), 0.5f);
+			target.endurance = 5;
+			BaseSkillData data = Skill(TimerType.Interval, new[] { 0.1f }, Vector3.zero);
+			data.endurance = 3;
+			data.destructionMaxTarget = 1;
+			data.destructionHitTargetClassType = new[] { 1 };
+			data.summonDataLast = "last";
+			RecordingSkill skill = new RecordingSkill(data, Vector3.zero);
+
+			// its endurance and its one target both end the skill: it summons its last once
+			skill.Clash(target);
+
+			Assert.Equal(2, target.endurance);
+			Assert.Equal(new object[] { "last" }, skill.summons);
+			Given.Frames(1);
 		}
 
 		[Fact]

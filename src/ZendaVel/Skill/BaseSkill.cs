@@ -28,6 +28,8 @@ namespace ZendaVel.Skill
 		protected int currentTarget;       // 現在の対象数.
 		
 		protected float waitHitTime;
+		private float lastPassedTime; // 前回のタイマー実行時の経過時間
+		private bool isDestroy;       // 破棄済み
 		
 		/// <summary>
 		/// コンストラクタ.
@@ -133,7 +135,9 @@ namespace ZendaVel.Skill
 		/// </summary>
 		protected virtual void OnTimerExec(TTimerEventArg arg)
 		{
-			waitHitTime -= arg.passedTime;
+			// passedTimeはタイマー開始からの経過時間なので、前回からの差分を引く.
+			waitHitTime -= arg.passedTime - lastPassedTime;
+			lastPassedTime = arg.passedTime;
 			if (waitHitTime > 0f)
 			{
 				return;
@@ -144,6 +148,7 @@ namespace ZendaVel.Skill
 				arg.passedTime > skillData.destructionValue)
 			{
 				Destroy();
+				return;
 			}
 			
 			if (skillData.skillEffectExecType == SkillEffectExecType.None)
@@ -218,7 +223,7 @@ namespace ZendaVel.Skill
 		{
 			if (this.endurance > 0 && this.hitTarget.endurance > 0)
 			{
-				var common = Mathf.Abs(this.endurance - this.hitTarget.endurance);
+				var common = Mathf.Min(this.endurance, this.hitTarget.endurance);
 				this.endurance -= common;
 				this.hitTarget.endurance -= common;
 				
@@ -322,6 +327,11 @@ namespace ZendaVel.Skill
 		/// </summary>
 		public void Destroy()
 		{
+			if (this.isDestroy || skillData == null)
+			{
+				return;
+			}
+			this.isDestroy = true;
 			Debug.Log("destroy " + skillData.name);
 			
 			if (skillData != null && skillData.summonDataLast != null)

@@ -14,6 +14,7 @@ namespace ZendaVel.Skill
         {
             this.skillData = skillData;
             this.origin = origin;
+            this.follow = follow;
         }
     }
 }
