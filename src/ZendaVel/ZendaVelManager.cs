@@ -44,6 +44,7 @@ namespace ZendaVel
 				return;
 			}
 			
+			Dispose(true);
 			disposed = true;
 			GC.SuppressFinalize(this);
 		}

@@ -27,7 +27,7 @@ namespace ZendaVel.TDebug
 		/// <param name='obj'>対象の変数.</param>
 		public string var_export(object obj)
 		{
-			return _var_export(obj, 0);
+			return obj == null ? "null" : _var_export(obj, 0);
 		}
 		
 		/// <summary>

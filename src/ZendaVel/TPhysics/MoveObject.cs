@@ -59,7 +59,7 @@ namespace ZendaVel.TPhysics
 			case MoveType.Homing:
 				
 				var direction = (target.position - transform.position).normalized;
-				target.position += direction * speed * time;
+				transform.position += direction * speed * time;
 				
 				break;
 			}
@@ -99,6 +99,7 @@ namespace ZendaVel.TPhysics
 		{
 			this.moveType = MoveType.Follow;
 			target = follow;
+			this.speed = speed;
 		}
 		
 		/// <summary>
@@ -158,6 +159,11 @@ namespace ZendaVel.TPhysics
 		/// </summary>
 		public static void CleanPool()
 		{
+			foreach (var moveObject in moveObjectPool)
+			{
+				UnityEngine.Object.Destroy(moveObject.transform.gameObject);
+				moveObject.Dispose();
+			}
 			moveObjectPool.Clear();
 			moveObjectPool = null;
 		}
@@ -172,6 +178,10 @@ namespace ZendaVel.TPhysics
 			if (moveObjectPool.Count > 0)
 			{
 				result = moveObjectPool.Pop();
+				// 前回の移動を引き継がない.
+				result.Stop();
+				result.velocity = Vector3.zero;
+				result.target = null;
 				TTimeManager.SetUpdate(result.timeType, result._FixedUpdate);
 			}
 			else
@@ -183,6 +193,7 @@ namespace ZendaVel.TPhysics
 				result = new MoveObject(gameObject.transform);
 			}
 			
+			result.transform.gameObject.name = name;
 			result.transform.gameObject.SetActive(true);
 			
 			result.transform.position = position;

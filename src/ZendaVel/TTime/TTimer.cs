@@ -86,7 +86,7 @@ namespace ZendaVel.TTime
 				}
 				break;
 			case TimerType.Interval:
-				while (Timer != null && passedTime >= nextTime)
+				while (passedTime >= nextTime)
 				{
 					nextTime += interval;
 					OnTimer(Timer);
