@@ -97,7 +97,8 @@ public class MyNetworkRigidbody : Observed {
 
             State state = new State(pos, velocity, rot, angularVelocity, info.timestamp);
 
-            int insertIndex = 0;
+            // A state older than every buffered one goes last.
+            int insertIndex = Mathf.Min(m_BufferCount, m_BufferedState.Length - 1);
             for (int i = 0; i < m_BufferCount; ++i)
             {
                 if (state.timestamp >= m_BufferedState[i].timestamp)

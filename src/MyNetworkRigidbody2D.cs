@@ -113,7 +113,8 @@ public class MyNetworkRigidbody2D : Observed
                 Quaternion.Euler(new Vector3(0,0,z)),
                 info.timestamp);
             //情報の格納場所は時刻変数を元に決める
-            int sendNum = 0;
+            //どの状態より古いものは末尾に入れる
+            int sendNum = Mathf.Min(m_BufferCount, m_BufferedState.Length - 1);
             for (int i = 0; i < m_BufferCount; i++)
             {
                 if (sendState.timestamp >= m_BufferedState[i].timestamp)

@@ -58,7 +58,8 @@ public class MyNetworkTransform : Observed {
 
             State state = new State(pos, rot, info.timestamp);
 
-            int insertIndex = 0;
+            // A state older than every buffered one goes last.
+            int insertIndex = Mathf.Min(m_BufferCount, m_BufferedState.Length - 1);
             for (int i = 0; i < m_BufferCount; ++i)
             {
                 if (state.timestamp >= m_BufferedState[i].timestamp)

@@ -296,7 +296,7 @@ namespace NetworkLib
         {
             GameObject gameObject = (GameObject)Resources.Load(prefabName, typeof(GameObject));
             GameObject gameObject2 = (GameObject)UnityEngine.Object.Instantiate(gameObject, position, rotation);
-            MyNetworkView[] array = (MyNetworkView[])gameObject2.GetComponentsInChildren<MyNetworkView>();
+            MyNetworkView[] array = (MyNetworkView[])gameObject2.GetComponentsInChildren<MyNetworkView>(true);
             if (array.Length == 0)
             {
                 MyNetworkView myNetworkView = gameObject2.AddComponent<MyNetworkView>();

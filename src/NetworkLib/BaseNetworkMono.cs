@@ -285,7 +285,7 @@ namespace NetworkLib
 					GameObject obj = oi2.obj;
 					if(obj == null)
 					{
-						return;
+						continue;
 					}
 					setRenderEnable(obj.transform, oi2.render, oi2.collider);
 					obj.transform.localPosition = oi2.localPostion;

@@ -50,6 +50,10 @@ namespace NetworkLib
                 readData = writeData.ToArray();
                 this.network = network;
             }
+            else
+            {
+                writeData = new List<byte>( readData );
+            }
         }
 
         public void readByteClear()

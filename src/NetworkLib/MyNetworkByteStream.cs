@@ -315,6 +315,8 @@ namespace NetworkLib
 					if (last is float && Mathf.Abs((float)last - value) < MaxDelta)
 					{
 						compress();
+						//keep the last sent value, as the reader does
+						return;
 					}
 					else
 					{

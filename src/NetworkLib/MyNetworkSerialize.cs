@@ -22,7 +22,7 @@ namespace NetworkLib
 
 		public string classKey = string.Empty;
 
-		float nextSendTime = Time.time;
+		float nextSendTime;
 		List<object> lastData = new List<object>();
 		public bool isNetwork;
 		double sTime;
@@ -50,6 +50,7 @@ namespace NetworkLib
 
 		void Awake()
 		{
+			nextSendTime = Time.time;
 			StartCoroutine(waitFixedUpdate());
 		}
 
@@ -206,10 +207,12 @@ namespace NetworkLib
 					}
 					else
 					{
-						if (dummyObserved != null)
+						if (dummyObserved == null)
 						{
-							sendSerializeMessage(dummyObserved, stream, info);
+							dummyObserved = (Observed)gameObject.AddComponent(Type.GetType(classKey.Remove(classKey.LastIndexOf('_'))));
+							dummyObserved.enabled = false;
 						}
+						sendSerializeMessage(dummyObserved, stream, info);
 					}
 				}
 			}

@@ -294,7 +294,7 @@ namespace NetworkLib
 			// 基本的にこれ以下のセーブは生成側以外がやってきても何もしません
 
 
-			if(network.IsHost && view.isServer){
+			if(network.IsHost && !view.isServer){
 				return false;
 			}
 
@@ -351,16 +351,17 @@ namespace NetworkLib
 		internal int AllocatedFreeID()
 		{
 			int localID = lastAllocatedID + 1;
+			int maxID = network.MyPlayer.isServer ? MyNetworkViewID.MAX_SERVER_VIEW : MyNetworkViewID.MAX_CLIENT_VIEW;
 
-			// 次に割り当てる空きIDがすでに割り当て済みであるかを判定する
-			while ( allocatedIDs.ContainsKey ( localID ) )
+			// 次に割り当てる空きIDが最大値を超えているか、すでに割り当て済みであるかを判定する
+			while ( localID > maxID || allocatedIDs.ContainsKey ( localID ) )
 			{
 				localID++;
 
-				//最大値を超えないようにする
-				if ( (network.MyPlayer.isServer && localID > MyNetworkViewID.MAX_SERVER_VIEW) || (!network.MyPlayer.isServer && localID > MyNetworkViewID.MAX_CLIENT_VIEW) ) 
+				//最大値を超えないようにする（０は飛ばす）
+				if ( localID > maxID ) 
 				{
-					localID = 0;
+					localID = 1;
 				}
 			}
 			

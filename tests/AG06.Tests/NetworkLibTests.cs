@@ -34,7 +34,7 @@ namespace AG06.Tests
 			int innerValue = 42;
 			inner.Serialize(ref innerValue);
 			MyNetworkViewID viewID = network.viewManager.AllocateViewID();
-			object[] values = { true, 'x', (short)-7, 123456, 1.5f, new Quaternion(0, 0, 0.6f, 0.8f), new Vector2(1, -2), new Vector3(3, 4, 5), "テスト", network.MyPlayer, new byte[] { 1, 2, 3 }, inner, viewID };
+			object[] values = { true, 'x', (short)-7, 123456, 1.5f, new Quaternion(0, 0, 0.6f, 0.8f), new Vector2(1, -2), new Vector3(3, 4, 5), "テスト", network.MyPlayer, new byte[] { 1, 2, 3 }, inner, viewID, null };
 
 			byte[] bytes = NetworkLib.Base.NetworkUtil.parametersToByteArray(values);
 			object[] read = (object[])NetworkLib.Base.NetworkUtil.byteArrayToParameters(bytes, network)[0];
@@ -49,6 +49,11 @@ namespace AG06.Tests
 			((MyByteStream)read[11]).Serialize(ref readInner);
 			Assert.Equal(42, readInner);
 			Assert.Equal(viewID.ID, ((MyNetworkViewID)read[12]).ID);
+			Assert.Null(read[13]);
+			// a received stream takes writes after it is switched to writing
+			((MyByteStream)read[11]).changeReadWrite(network);
+			((MyByteStream)read[11]).Serialize(ref readInner);
+			Assert.Equal(8, ((MyByteStream)read[11]).ToArray().Length);
 
 			MyByteStream s = new MyByteStream();
 			byte b = 200;
@@ -85,8 +90,12 @@ namespace AG06.Tests
 			view.RPCMode("Hello", MyRPCMode.All, 5, "five");
 			view.RPCMode("Hello", MyRPCMode.Others, 6, "others");
 			view.RPC("WithInfo", network.MyPlayer, new Vector3(1, 2, 3));
+			// arguments that do not fit the method call nothing; a null argument is passed on
+			view.RPCMode("Hello", MyRPCMode.All, "seven", "text");
+			view.RPCMode("Hello", MyRPCMode.All, 8);
+			view.RPCMode("Hello", MyRPCMode.All, 9, null);
 
-			Assert.Equal(new[] { "Hello 5 five", "WithInfo (1.0, 2.0, 3.0) from 1" }, target.calls);
+			Assert.Equal(new[] { "Hello 5 five", "WithInfo (1.0, 2.0, 3.0) from 1", "Hello 9 " }, target.calls);
 		}
 
 		[Fact]
@@ -106,6 +115,84 @@ namespace AG06.Tests
 			Assert.Empty(target.calls);
 			Engine.Step();
 			Assert.Equal(new[] { "Hello 1 late" }, target.calls);
+		}
+
+		[Fact]
+		public void UnreliableSyncReachesEachViewInTimeOrder()
+		{
+			MyNetwork network = new MyNetwork(NetworkType.Library, false);
+			GameObject go = new GameObject("synced");
+			MyNetworkView view = go.AddComponent<MyNetworkView>();
+			MyNetworkTransform2D sync = go.AddComponent<MyNetworkTransform2D>();
+			view.viewID = network.viewManager.AllocateViewID();
+			view.changeSyncType(ViewSynchronization.Unreliable, sync);
+			MyNetworkSerialize serialize = System.Linq.Enumerable.Single(network.viewManager.GetSyncNetworkList()).networkSerialize;
+
+			// a message with a view unknown here before this view, then one older than every state of this view
+			serialize.r2(Message(network, 9999, 5, view.viewID.ID, 1), new NetworkLib.Base.BaseMessageInfo(network.MyPlayer, network.Time - 1, network));
+			serialize.r2(Message(network, view.viewID.ID, 2), new NetworkLib.Base.BaseMessageInfo(network.MyPlayer, network.Time - 2, network));
+			Engine.Step();
+			Assert.Equal(new Vector3(1, 1, 0), go.transform.localPosition);
+		}
+
+		// the views' MyNetworkTransform2D states, as a view's owner sends them: each view's ID and its position (x = y)
+		static MyByteStream Message(MyNetwork network, params int[] idsAndPositions)
+		{
+			MyNetworkStream stream = new MyNetworkStream();
+			int count = idsAndPositions.Length / 2;
+			stream.Serialize(ref count);
+			for (int i = 0; i < idsAndPositions.Length; i += 2)
+			{
+				byte xy = 0x03;
+				float position = idsAndPositions[i + 1];
+				stream.Serialize(ref idsAndPositions[i]);
+				stream.Serialize(ref xy);
+				stream.Serialize(ref position);
+				stream.Serialize(ref position);
+			}
+			stream.stream.changeReadWrite(network);
+			return stream.stream;
+		}
+
+		[Fact]
+		public void DeltaCompressedSyncSendsAValueThatCreepsOnceItAddsUp()
+		{
+			MyNetwork network = new MyNetwork(NetworkType.Library, false);
+			List<object> sent = new List<object>(), received = new List<object>();
+			float read = 0;
+			for (float x = 0; x < 0.00002f; x += 0.000006f)
+			{
+				MyNetworkByteStream writer = new MyNetworkByteStream(sent);
+				writer.Serialize(ref x);
+				MyNetworkByteStream reader = new MyNetworkByteStream(writer.stream.ToArray(), writer.costream.ToArray(), received, writer.comShortStartIndex, network);
+				reader.Serialize(ref read);
+				Assert.True(Mathf.Abs(x - read) < 0.00001f, x + " read as " + read);
+			}
+		}
+
+		[Fact]
+		public void ViewIDsStartAgainFromTheFirstFreeOneAfterTheLast()
+		{
+			MyNetwork network = new MyNetwork(NetworkType.Library, false);
+			MyNetworkView view = new GameObject("first").AddComponent<MyNetworkView>();
+			view.viewID = network.viewManager.AllocateViewID();
+			int first = view.viewID.getInternalID(), last = first, next;
+			Object.Destroy(view.gameObject);
+			Engine.Step();
+			while ((next = network.viewManager.AllocateViewID().getInternalID()) > last)
+			{
+				last = next;
+			}
+			Assert.Equal(first, next);
+		}
+
+		[Fact]
+		public void AnInactiveViewOfAnInstantiatedPrefabGetsItsViewID()
+		{
+			MyNetwork network = new MyNetwork(NetworkType.Library, false);
+			string prefab = Given.Resource("tests/two_views", ".prefab", "{\"name\": \"two_views\", \"components\": [\"MyNetworkView\"], \"children\": [{\"name\": \"off\", \"active\": false, \"components\": [\"MyNetworkView\"]}]}");
+			GameObject go = network.Instantiate(prefab, Vector3.zero, Quaternion.identity, false);
+			Assert.NotEqual(0, go.transform.GetChild(0).GetComponent<MyNetworkView>().viewID.ID);
 		}
 	}
 }

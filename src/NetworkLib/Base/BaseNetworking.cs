@@ -81,7 +81,7 @@ namespace NetworkLib.Base
 			System.Type[] parameterTypes = new System.Type[parameters.Length];
 			for(int i = 0; i < parameterTypes.Length; i ++)
 			{
-				parameterTypes[i] = parameters[i].GetType();
+				parameterTypes[i] = parameters[i] == null ? null : parameters[i].GetType();
 				if(parameters[i] is MyByteStream)
 				{
 					parameters[i] = new MyByteStream((parameters[i] as MyByteStream).ToArray(), network);

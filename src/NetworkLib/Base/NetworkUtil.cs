@@ -18,11 +18,16 @@ namespace NetworkLib.Base
 			for(int i = 0; i < len; i ++)
 			{
 				object param = parameters[i];
-				System.Type type = param.GetType();
+				// null goes as a null string, which the receiver reads back as null
+				System.Type type = param == null ? typeof(string) : param.GetType();
 				RPCparamType pt = RPCparamType.boolT;
 				if(type == typeof(bool))
 				{
 					pt = RPCparamType.boolT;
+				}
+				else if(type == typeof(byte))
+				{
+					pt = RPCparamType.byteT;
 				}
 				else if(type == typeof(char))
 				{
@@ -39,6 +44,10 @@ namespace NetworkLib.Base
 				else if(type == typeof(float))
 				{
 					pt = RPCparamType.floatT;
+				}
+				else if(type == typeof(double))
+				{
+					pt = RPCparamType.doubleT;
 				}
 				else if(type == typeof(Quaternion))
 				{
@@ -114,14 +123,14 @@ namespace NetworkLib.Base
 		}
 		public static bool CheckTypeMatch(ParameterInfo[] parameters, System.Type[] types)
 		{
-			if(parameters.Length < types.Length)
+			if(parameters.Length < types.Length || (parameters.Length > types.Length && parameters[types.Length].ParameterType != typeof(INetworkMessageInfo)))
 			{
 				return false;
 			}
 			int i = 0;
 			foreach(System.Type type in types)
 			{
-				if(type != null && parameters[i].ParameterType.IsSubclassOf(type))
+				if(type != null && !parameters[i].ParameterType.IsAssignableFrom(type))
 				{
 					return false;
 				}
