@@ -1163,28 +1163,22 @@ public class GameBehaviour : BaseBehaviour
     {
         ScreenUtil.BlackScreenOn(layer, delegate(CompleteFuncArg a)
         {
-            leaveNetwork();
+            if (NetworkManager.useNetwork.IsConnected)
+            {
+                MatchingGameManager m = GetComponent<MatchingGameManager>();
+                if (m != null)
+                {
+                    m.OnGameEnd();
+                }
+                else
+                {
+                    NetworkManager.useNetwork.Disconnect();
+                }
+
+
+            }
             SceneManager.LoadScene(menu);
         }, true);
-    }
-
-    // つながっていればゲームを抜ける (バトルロイヤルはマッチングが終わらせる)
-    private void leaveNetwork()
-    {
-        if (NetworkManager.useNetwork.IsConnected)
-        {
-            MatchingGameManager m = GetComponent<MatchingGameManager>();
-            if (m != null)
-            {
-                m.OnGameEnd();
-            }
-            else
-            {
-                NetworkManager.useNetwork.Disconnect();
-            }
-
-
-        }
     }
 
 
