@@ -228,9 +228,10 @@ public class CEnemy : NetworkLib.MyMonoBehaviour
 						OnDamage (dmg, disTime);
 	
 				if (health <= 0) {
+						bool died = !isDead;
 						isDead = true;
 						health = 0;
-						if (OnDead != null)
+						if (died && OnDead != null)
 								OnDead ();
 				}
 		}

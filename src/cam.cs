@@ -163,6 +163,8 @@ public class cam : MonoBehaviour {
 			}
 		}
 		boss.jModel.SetActive(false);
+		Time.timeScale = 1;
+		isShowBoss = false;
 	}
 	
  

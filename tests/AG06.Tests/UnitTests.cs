@@ -285,6 +285,10 @@ namespace AG06.Tests
 			}
 
 			Assert.True(me.health < me.maxhealth);
+			// its reveal freezes the game only while it runs
+			cam.currentCam.prepairBoss();
+			Given.Frames(30);
+			Assert.Equal(1, Time.timeScale);
 			// its death takes its boss display with its model
 			boss.damage(1000000, Vector3.zero, "pl1");
 			Given.Frames(10);
