@@ -180,9 +180,13 @@ public class MyNetworkTransform2D :  Observed
             {
                 scale.y = oldState.scale.y;
             }
-            oldState.pos = pos;
-            oldState.angle = angle;
-            oldState.scale = scale;
+            //新しい状態より古いものは差分の基準にしない
+            if (m_BufferCount == 0 || info.timestamp >= m_BufferedState[0].timestamp)
+            {
+                oldState.pos = pos;
+                oldState.angle = angle;
+                oldState.scale = scale;
+            }
 
             //情報を設定用クラスに格納
             State sendState = new State(pos, Quaternion.Euler(new Vector3(0, 0, angle)), scale, info.timestamp);

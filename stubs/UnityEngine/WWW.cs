@@ -28,7 +28,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class WWW : IEnumerator
+	public class WWW : IEnumerator, IDisposable
 	{
 		// the loopback port every http address goes to (0: the address's own port)
 		public static int port;
@@ -68,6 +68,11 @@ namespace UnityEngine
 		public string error { get { return request.IsFaulted ? request.Exception.InnerException.Message : null; } }
 
 		public string text { get { return request.IsCompletedSuccessfully ? request.Result : string.Empty; } }
+
+		// nothing native is held here: the request is left to finish on its own
+		public void Dispose()
+		{
+		}
 
 		// the coroutine that yields it waits while the request runs
 		object IEnumerator.Current { get { return null; } }

@@ -133,6 +133,20 @@ namespace AG06.Tests
 			serialize.r2(Message(network, view.viewID.ID, 2), new NetworkLib.Base.BaseMessageInfo(network.MyPlayer, network.Time - 2, network));
 			Engine.Step();
 			Assert.Equal(new Vector3(1, 1, 0), go.transform.localPosition);
+
+			// then a state that sends only x keeps the y of the newest state, not of the late one
+			MyNetworkStream xOnly = new MyNetworkStream();
+			int one = 1, id = view.viewID.ID;
+			byte x = 0x01;
+			float position = 3;
+			xOnly.Serialize(ref one);
+			xOnly.Serialize(ref id);
+			xOnly.Serialize(ref x);
+			xOnly.Serialize(ref position);
+			xOnly.stream.changeReadWrite(network);
+			serialize.r2(xOnly.stream, new NetworkLib.Base.BaseMessageInfo(network.MyPlayer, network.Time - 0.5f, network));
+			Engine.Step();
+			Assert.Equal(new Vector3(3, 1, 0), go.transform.localPosition);
 		}
 
 		// the views' MyNetworkTransform2D states, as a view's owner sends them: each view's ID and its position (x = y)

@@ -264,11 +264,12 @@ namespace AG06.Tests
 			Assert.Equal(100f, button.Rect.y);
 			Assert.Equal(110f, label.Rect.y);
 			Assert.Equal(y, button.Sprite.client.transform.position.y, 3);
-			// moved, it goes down where it is
+			// moved and resized, it goes down where it is, at its size
 			button.SetPostion(new Vector2(300, 100));
+			button.SetSize(120, 40);
 			MoveTo(350, 120);
 			Press(true);
-			Assert.Equal(new Rect(300, 105, 100, 40), button.Rect);
+			Assert.Equal(new Rect(300, 105, 120, 40), button.Rect);
 			Press(false);
 			button.Dispose();
 			label.Dispose();
@@ -309,12 +310,14 @@ namespace AG06.Tests
 			Assert.False(front.IsDown);
 			Assert.Equal(Color.white, front.Color);
 
-			// a sprite moved to another parent follows it; sprites deleted one after another all leave the manager
+			// a sprite moved to another parent follows it and, disposed, leaves its old parent too; sprites deleted one after another all leave the manager
 			SpriteObjectT rank = (SpriteObjectT)sprites.Get("rank11");
 			((SpriteObjectT)front).AddSprite(rank);
 			float x = rank.Rect.x;
 			((SpriteObjectT)front).MoveVector(10, 0);
 			Assert.Equal(x + 10, rank.Rect.x, 3);
+			rank.Dispose();
+			SpriteObjectT.UpdateDepth(true);
 			SpriteObjectT stage11 = (SpriteObjectT)sprites.Get("stage11");
 			stage11.DeleteSprite((SpriteObjectT)sprites.Get("bar11"));
 			stage11.DeleteSprite((SpriteObjectT)sprites.Get("num11"));

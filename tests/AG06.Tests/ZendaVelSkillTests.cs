@@ -156,6 +156,7 @@ namespace AG06.Tests
 			Assert.Equal(new IHitTarget[] { first, second }, skill.hits);
 			Assert.Equal(new IHitTarget[] { late }, waiting.hits);
 			waiting.Dispose();
+			waiting.Destroy(); // a disposed skill told to end does nothing
 			first.Destroy();
 			second.Destroy();
 			late.Destroy();

@@ -83,6 +83,7 @@ namespace VALRAVIO.Lib
 					callback.Invoke(null);
 				}
 			}
+			www.Dispose();
 		}
 		
 		static IEnumerator test()

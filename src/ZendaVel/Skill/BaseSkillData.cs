@@ -262,8 +262,13 @@ namespace ZendaVel.Skill
 				else
 				if (object.ReferenceEquals(node.Name, Effects))
 				{
-					this.setSkillEffects(node);
+					sucess &= this.setSkillEffects(node);
 				}
+			}
+			
+			if (!sucess)
+			{
+				throw new FormatException("skill " + this.skillKey + ": a value cannot be parsed");
 			}
 		}
 		
