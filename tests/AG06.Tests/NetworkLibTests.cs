@@ -129,40 +129,37 @@ namespace AG06.Tests
 			MyNetworkSerialize serialize = System.Linq.Enumerable.Single(network.viewManager.GetSyncNetworkList()).networkSerialize;
 
 			// a message with a view unknown here before this view, then one older than every state of this view
-			serialize.r2(Message(network, 9999, 5, view.viewID.ID, 1), new NetworkLib.Base.BaseMessageInfo(network.MyPlayer, network.Time - 1, network));
-			serialize.r2(Message(network, view.viewID.ID, 2), new NetworkLib.Base.BaseMessageInfo(network.MyPlayer, network.Time - 2, network));
+			serialize.r2(Message(network, 0x03, 9999, 5, view.viewID.ID, 1), new NetworkLib.Base.BaseMessageInfo(network.MyPlayer, network.Time - 1, network));
+			serialize.r2(Message(network, 0x03, view.viewID.ID, 2), new NetworkLib.Base.BaseMessageInfo(network.MyPlayer, network.Time - 2, network));
 			Engine.Step();
 			Assert.Equal(new Vector3(1, 1, 0), go.transform.localPosition);
 
 			// then a state that sends only x keeps the y of the newest state, not of the late one
-			MyNetworkStream xOnly = new MyNetworkStream();
-			int one = 1, id = view.viewID.ID;
-			byte x = 0x01;
-			float position = 3;
-			xOnly.Serialize(ref one);
-			xOnly.Serialize(ref id);
-			xOnly.Serialize(ref x);
-			xOnly.Serialize(ref position);
-			xOnly.stream.changeReadWrite(network);
-			serialize.r2(xOnly.stream, new NetworkLib.Base.BaseMessageInfo(network.MyPlayer, network.Time - 0.5f, network));
+			serialize.r2(Message(network, 0x01, view.viewID.ID, 3), new NetworkLib.Base.BaseMessageInfo(network.MyPlayer, network.Time - 0.5f, network));
 			Engine.Step();
 			Assert.Equal(new Vector3(3, 1, 0), go.transform.localPosition);
 		}
 
-		// the views' MyNetworkTransform2D states, as a view's owner sends them: each view's ID and its position (x = y)
-		static MyByteStream Message(MyNetwork network, params int[] idsAndPositions)
+		// the views' MyNetworkTransform2D states, as a view's owner sends them: each view's ID and its position,
+		// in the fields that the flags name (0x01 x, 0x02 y)
+		static MyByteStream Message(MyNetwork network, byte fields, params int[] idsAndPositions)
 		{
 			MyNetworkStream stream = new MyNetworkStream();
 			int count = idsAndPositions.Length / 2;
 			stream.Serialize(ref count);
 			for (int i = 0; i < idsAndPositions.Length; i += 2)
 			{
-				byte xy = 0x03;
 				float position = idsAndPositions[i + 1];
 				stream.Serialize(ref idsAndPositions[i]);
-				stream.Serialize(ref xy);
-				stream.Serialize(ref position);
-				stream.Serialize(ref position);
+				stream.Serialize(ref fields);
+				if ((fields & 0x01) != 0)
+				{
+					stream.Serialize(ref position);
+				}
+				if ((fields & 0x02) != 0)
+				{
+					stream.Serialize(ref position);
+				}
 			}
 			stream.stream.changeReadWrite(network);
 			return stream.stream;
