@@ -256,16 +256,16 @@ public class Player : hitUnit
 		Quaternion rot = Quaternion.LookRotation(Vector3.forward,vec);
 		
 		string tag = this.tag;
-		MyNetworkView m2v = shootFromChr(pos,rot ,id,sound,tag);
-		m2v.tag = tag;
+		MyNetworkView bulletView = shootFromChr(pos,rot ,id,sound,tag);
+		bulletView.tag = tag;
 		
 		energy = 0;
 		
-		hitUnit hijk = (hitUnit)m2v.gameObject.AddComponent(script);
-		hijk.networkView = m2v;
-		hijk.hitlevel = power;
+		hitUnit bullet = (hitUnit)bulletView.gameObject.AddComponent(script);
+		bullet.networkView = bulletView;
+		bullet.hitlevel = power;
 		
-		hijk.setPrjPrm(prms);
+		bullet.setPrjPrm(prms);
 		
 		rigidbody.AddForce(-vec * recoil * fc);
 	}

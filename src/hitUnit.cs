@@ -185,14 +185,14 @@ public class hitUnit : MyMonoBehaviour
 			if(h.ContainsKey("sound"))
 				sound = h["sound"];
 		}
-		MyNetworkView m2v = InstantiateBullet(pos, rot, model, sound, tag);
-		m2v.tag = tag;
+		MyNetworkView bulletView = InstantiateBullet(pos, rot, model, sound, tag);
+		bulletView.tag = tag;
 
-		hitUnit hijk = (hitUnit)m2v.gameObject.AddComponent(script);
-		hijk.networkView = m2v;
-		hijk.hitlevel = level;
-		hijk.gen_count = gen;
-		hijk.setPrjPrm(h);
-		return hijk;
+		hitUnit bullet = (hitUnit)bulletView.gameObject.AddComponent(script);
+		bullet.networkView = bulletView;
+		bullet.hitlevel = level;
+		bullet.gen_count = gen;
+		bullet.setPrjPrm(h);
+		return bullet;
 	}
 }

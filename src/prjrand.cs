@@ -55,14 +55,14 @@ public class prjrand : hitUnit
 		Quaternion rot = Quaternion.LookRotation(Vector3.forward,v);
 		
 		string tag = this.tag;
-		MyNetworkView m2v = InstantiateBullet(pos,rot ,mid,sound,tag);
-		m2v.tag = tag;
+		MyNetworkView bulletView = InstantiateBullet(pos,rot ,mid,sound,tag);
+		bulletView.tag = tag;
 		
-		hitUnit hijk = (hitUnit)m2v.gameObject.AddComponent(script);
-		hijk.networkView = m2v;
-		hijk.hitlevel = hitlevel;
-		hijk.gen_count = gen_count+1;
-		hijk.setPrjPrm(p);
+		hitUnit bullet = (hitUnit)bulletView.gameObject.AddComponent(script);
+		bullet.networkView = bulletView;
+		bullet.hitlevel = hitlevel;
+		bullet.gen_count = gen_count+1;
+		bullet.setPrjPrm(p);
 		
 		network.Destroy(this.networkView,0);
 	}
