@@ -308,12 +308,12 @@ public class Player : hitUnit
 			
 			dmgSend(d,realDisturbTime);
 			
-			bool isN = health <= 0;
-			manager.dmg(atackTag,tag,d,isN);
+			bool isdead = health <= 0;
+			manager.dmg(atackTag,tag,d,isdead);
 		
 			if(health <= 0)
 			{
-				isN = true;
+				isdead = true;
 				manager.deadPlayer(this);
 				health = 0;
 				energy = 0;
