@@ -285,7 +285,7 @@ public class GameManager : MyMonoBehaviour {
 				StartCoroutine( bossAppear( (Vector3)npos, ed, prepareBossTime, 3f ) );
 			}
 			else {
-				GameObject enm = instantiateEnemy( npos, ed );
+				instantiateEnemy( npos, ed );
 			}
 		}
 	}
@@ -344,7 +344,7 @@ public class GameManager : MyMonoBehaviour {
 		int index = Random.Range(0, poslist.Count);
 		Vector2 npos = poslist[index];
 
-		GameObject enm = instantiateEnemy( npos, edata );
+		instantiateEnemy( npos, edata );
 
 		enmCount--;
 	}

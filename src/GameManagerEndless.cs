@@ -72,8 +72,6 @@ public class GameManagerEndless : GameManager {
 	}
 	
 	void enmCheck() {
-		int playerNum = NetworkManager.GetOtherPlayer().Count;
-		
 		List<Vector2> posList = getPosList();
 		
 		// 敵が足りなかったら増やす
@@ -89,7 +87,7 @@ public class GameManagerEndless : GameManager {
 			int index = Random.Range(0, posList.Count);
 			Vector2 npos = posList[index];
 			
-			GameObject enm = instantiateEnemy( npos, ed );
+			instantiateEnemy( npos, ed );
 		}
 	}
 

@@ -124,7 +124,7 @@ public class GameManagerNew : GameManager {
 				oldTime += prepareBossTime / 2.0f;
 			}
 			else {
-				GameObject enm = instantiateEnemy( npos, ed );
+				instantiateEnemy( npos, ed );
 			}
 		}
 

@@ -99,7 +99,6 @@ public class Player : hitUnit
 		Vector3 v = rigidbody.velocity;
 		if(v.magnitude > maxspd)
 		{
-			float m = v.magnitude;
 			v.Normalize();
 			v *= maxspd;
 			rigidbody.velocity = v;
