@@ -349,7 +349,7 @@ public class GameBehaviour : BaseBehaviour
 
     private void StartAnim()
     {
-        X2D.DSpriteManager.SpriteObject start = (X2D.DSpriteManager.SpriteObject)spriteController.Get("start");
+        X2D.DSpriteManager.SpriteObject start = spriteController.Get("start");
         DTweener.AddTween(start, 1.5f, 0.5f, 1f, 0f, DTweener.Types.Alpha, delegate(CompleteFuncArg a)
         {
             start.SetHidden(true);
@@ -641,8 +641,7 @@ public class GameBehaviour : BaseBehaviour
 
                 case "end":
                     UnityEngine.Time.timeScale = 1f;
-                    bool b = firstEnd();
-                    if (b)
+                    if (firstEnd())
                     {
                         smoothPauseEnd();
                         return;
@@ -1112,7 +1111,7 @@ public class GameBehaviour : BaseBehaviour
             char[] w = new char[] { 'y', 'b', 'k' };
             char n = w[(stage.release_weapon[1] - 3)];
             string pass = ("0" + chr) + n;
-            X2D.Display.Bitmap p = SetGUI(layer, true, "01k", pass, true);
+            SetGUI(layer, true, "01k", pass, true);
 
         }
 
@@ -1237,7 +1236,6 @@ public class GameBehaviour : BaseBehaviour
         n.transform.localPosition = t.localPosition;
         n.transform.localRotation = t.localRotation;
 
-        var o = spriteController.Manager;
         n.gameObject.layer = 9;
         spriteController.Manager = n;
     }
