@@ -324,7 +324,7 @@ public abstract class BaseBehaviour : MonoBehaviour
     //スクリーンオーバーレイ
     protected virtual void setLayout()
     {
-        addPlate("layout/part/bb", new UnityEngine.Rect(0, 0, 800, 480), -2);
+        addPlate("layout/part/bb", DScreen.BaseRect, -2);
         if(SoundController._bgmch.ID != "garage")
             sound.playBGM("garage", 1);
         // GUIボタンを配置

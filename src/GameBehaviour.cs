@@ -1135,7 +1135,7 @@ public class GameBehaviour : BaseBehaviour
 
         DTweener.AddTween(null, 0f, time, 0f, 0f, DTweener.Types.Timer, delegate(CompleteFuncArg a)
         {
-            GUIObj g = layer.AddChild(new GUIObj(new Rect(0f, 0f, 800f, 480f)));
+            GUIObj g = layer.AddChild(new GUIObj(DScreen.BaseRect));
             g.ID = "end";
             g.IsMouseEnabled = true;
         });
