@@ -298,7 +298,7 @@ public abstract class BaseBehaviour : MonoBehaviour
         
         currentLang = PlayerData.Lang;
         
-        string postLang = MsgLib.changeLang(PlayerData.Lang);
+        MsgLib.changeLang(PlayerData.Lang);
         
         setLangpath();
         
