@@ -339,14 +339,14 @@ public abstract class BaseBehaviour : MonoBehaviour
         {
             setButton(tag, 5);
         }
-        var zc = tag;
+        var charaButton = tag;
         
         tag = spriteController.Get("stage");
         if (SceneManager.currentScene != Scene.Stage)
         {
             setButton(tag, 5);
         }
-        var ss = tag;
+        var stageButton = tag;
         
         tag = spriteController.Get("kesi");
         setButton(tag, 5);
@@ -358,10 +358,10 @@ public abstract class BaseBehaviour : MonoBehaviour
         spriteController.setLayoutDictionary("sys/layout/title_" + MsgLib.langKey);
         
         if (stageRelease)
-            showCheck(ss.Rect);
+            showCheck(stageButton.Rect);
 
         if (chrRelease)
-            showCheck(zc.Rect);
+            showCheck(charaButton.Rect);
 
         var dt = System.DateTime.Today;
         PlayerData mine = SceneManager.MyplayerData;
