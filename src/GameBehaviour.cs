@@ -1077,12 +1077,12 @@ public class GameBehaviour : BaseBehaviour
         result.SetHidden(false);
 
         string key = gold.ToString();
-        int iii=0;
+        int digit=0;
         for (int i = key.Length - 1; i >= 0; i--)
         {
-            result_gold[iii].SetHidden(false);
-            setSpriteOverride(result_gold[iii], "z" + key[i], TextAnchor.LowerCenter, false);
-            iii++;
+            result_gold[digit].SetHidden(false);
+            setSpriteOverride(result_gold[digit], "z" + key[i], TextAnchor.LowerCenter, false);
+            digit++;
         }
 
         if (clear > 0 && !stage.isBossRush)
