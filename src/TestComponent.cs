@@ -206,9 +206,9 @@ public class TestComponent : MonoBehaviour, ITest {
 		ms = System.Environment.TickCount;
 		for (int i = 0; i < 400; ++i) {
 			g = new GameObject ();
-			SphereCollider col = g.AddComponent< SphereCollider >() as SphereCollider;
-			MeshRenderer ren = g.AddComponent< MeshRenderer >() as MeshRenderer;
-			Rigidbody rig = g.AddComponent< Rigidbody >() as Rigidbody;
+			SphereCollider col = g.AddComponent< SphereCollider >();
+			MeshRenderer ren = g.AddComponent< MeshRenderer >();
+			Rigidbody rig = g.AddComponent< Rigidbody >();
 
 			col.enabled = true;
 			ren.enabled = true;
