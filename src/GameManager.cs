@@ -282,7 +282,7 @@ public class GameManager : MyMonoBehaviour {
 			Vector2 npos = posList[index];
 
 			if ( ed.isBoss ) {
-				StartCoroutine( bossAppear( (Vector3)npos, ed, prepareBossTime, 3f ) );
+				StartCoroutine( bossAppear( npos, ed, prepareBossTime, 3f ) );
 			}
 			else {
 				instantiateEnemy( npos, ed );
@@ -361,7 +361,7 @@ public class GameManager : MyMonoBehaviour {
 		stream.Serialize(ref id);
 
 		// インスタント生成
-		MyNetworkView networkView = network.Instantiate(2, (Vector3)pos, Quaternion.identity, eData.model, stream, true);
+		MyNetworkView networkView = network.Instantiate(2, pos, Quaternion.identity, eData.model, stream, true);
 		GameObject enmObj = networkView.gameObject;
 
 		// コンポーネント取得
@@ -647,7 +647,7 @@ public class GameManager : MyMonoBehaviour {
 	public virtual MyNetworkView spawnPlayer(INetworkPlayer owner, MyByteStream pDataStream, bool isChangeWeapon) {
 		// 初期位置の生成
 		Vector3 position;
-		position = (Vector3)stage.playerPosition;
+		position = stage.playerPosition;
 
 		return spawnPlayer( owner, pDataStream, position, Quaternion.identity, isChangeWeapon, 0 );
 	}
@@ -713,7 +713,7 @@ public class GameManager : MyMonoBehaviour {
 		int index = Random.Range(0, posList.Count);
 
 		spawnPlayer( owner, networkPlayerData[owner],
-					(Vector3)posList[index],
+					posList[index],
 					Quaternion.identity, isChangeWeapon, player.id );
 
 	}
@@ -729,7 +729,7 @@ public class GameManager : MyMonoBehaviour {
 		List<Vector2> posList = getPosList();
 		int index = Random.Range(0, posList.Count);
 		
-		instantiateNPC(edata, e.tag, e.powlv, e.hplv, e.stalv, (Vector3)posList[index], e.id);
+		instantiateNPC(edata, e.tag, e.powlv, e.hplv, e.stalv, posList[index], e.id);
 		
 		network.Destroy(e.networkView);
 	}

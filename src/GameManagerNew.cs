@@ -120,7 +120,7 @@ public class GameManagerNew : GameManager {
 			Vector2 npos = posList[index];
 			
 			if ( ed.isBoss ) {
-				StartCoroutine( bossAppear( (Vector3)npos, ed, prepareBossTime / 2.0f, 0f ) );
+				StartCoroutine( bossAppear( npos, ed, prepareBossTime / 2.0f, 0f ) );
 				oldTime += prepareBossTime / 2.0f;
 			}
 			else {
@@ -252,7 +252,7 @@ public class GameManagerNew : GameManager {
 
 	[MyRPC]
 	public override MyNetworkView spawnPlayer(INetworkPlayer owner, MyByteStream pDataStream, INetworkMessageInfo info) {
-		Vector3 position = (Vector3)stage.playerPosition;
+		Vector3 position = stage.playerPosition;
 		int id = 0;
 		bool isChangeWeapon = false;
 		MyNetworkView view = base.spawnPlayer(owner, pDataStream, position, Quaternion.identity, isChangeWeapon, id );
