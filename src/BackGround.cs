@@ -40,7 +40,7 @@ class BackGround : MonoBehaviour {
 		
 		sm.renderer.material = material;
 		if(!isReverse){
-			bg = sm.AddSprite(gameObject,width,height,Vector2.zero,new Vector2((float)width/mw,(float)height/mh),false);
+			bg = sm.AddSprite(gameObject,width,height,Vector2.zero,new Vector2(width/mw,height/mh),false);
 		}else{
 			for(int i=0;i<hBlock;++i){
 				int rot = 0;
