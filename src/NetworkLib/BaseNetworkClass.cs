@@ -410,16 +410,16 @@ namespace NetworkLib
                 Vector3 position = current.transform.position;
                 Quaternion rotation = current.transform.rotation;
                 INetworkPlayer owner = current.owner;
-                bool flag = true;
+                bool isPrefab = true;
                 if (current.prefabPath != null)
                 {
-                    myByteStream.Serialize(ref flag);
+                    myByteStream.Serialize(ref isPrefab);
                     myByteStream.Serialize(ref current.prefabPath);
                 }
                 else
                 {
-                    flag = false;
-                    myByteStream.Serialize(ref flag);
+                    isPrefab = false;
+                    myByteStream.Serialize(ref isPrefab);
                     myByteStream.Serialize(ref current.instanceID);
                     myByteStream.Serialize(ref current.modelID);
                     myByteStream.Serialize(ref current.param);
@@ -428,12 +428,11 @@ namespace NetworkLib
                 myByteStream.Serialize(ref rotation);
                 myByteStream.Serialize(ref owner);
                 MyNetworkView[] componentsInChildren = current.GetComponentsInChildren<MyNetworkView>(true);
-                int num = componentsInChildren.Length;
-                myByteStream.Serialize(ref num);
-                MyNetworkView[] array = componentsInChildren;
-                for (int i = 0; i < array.Length; i++)
+                int viewNum = componentsInChildren.Length;
+                myByteStream.Serialize(ref viewNum);
+                for (int i = 0; i < componentsInChildren.Length; i++)
                 {
-                    MyNetworkView myNetworkView = array[i];
+                    MyNetworkView myNetworkView = componentsInChildren[i];
                     int internalID = myNetworkView.viewID.getInternalID();
                     myByteStream.Serialize(ref internalID);
                 }
@@ -449,55 +448,55 @@ namespace NetworkLib
         [MyRPC]
         private void DoBufferInstantiate(MyByteStream stream, INetworkMessageInfo info)
         {
-            int num = 0;
-            stream.Serialize(ref num);
-            for (int i = 0; i < num; i++)
+            int count = 0;
+            stream.Serialize(ref count);
+            for (int i = 0; i < count; i++)
             {
-                string empty = string.Empty;
-                int num2 = -1;
+                string prefabPath = string.Empty;
                 int instanceID = -1;
+                int modelID = -1;
                 MyByteStream param = null;
-                Vector3 zero = Vector3.zero;
-                Quaternion identity = Quaternion.identity;
-                INetworkPlayer networkPlayer = null;
-                int internalID = 0;
-                bool flag = true;
-                stream.Serialize(ref flag);
-                if (flag)
+                Vector3 position = Vector3.zero;
+                Quaternion rotation = Quaternion.identity;
+                INetworkPlayer owner = null;
+                int viewNum = 0;
+                bool isPrefab = true;
+                stream.Serialize(ref isPrefab);
+                if (isPrefab)
                 {
-                    stream.Serialize(ref empty);
+                    stream.Serialize(ref prefabPath);
                 }
                 else
                 {
-                    stream.Serialize(ref num2);
                     stream.Serialize(ref instanceID);
+                    stream.Serialize(ref modelID);
                     stream.Serialize(ref param);
                 }
-                stream.Serialize(ref zero);
-                stream.Serialize(ref identity);
-                stream.Serialize(ref networkPlayer);
-                stream.Serialize(ref internalID);
-                MyNetworkViewID[] array = new MyNetworkViewID[internalID];
-                for (int j = 0; j < internalID; j++)
+                stream.Serialize(ref position);
+                stream.Serialize(ref rotation);
+                stream.Serialize(ref owner);
+                stream.Serialize(ref viewNum);
+                MyNetworkViewID[] viewIDList = new MyNetworkViewID[viewNum];
+                for (int j = 0; j < viewNum; j++)
                 {
-                    int internalID2 = 0;
-                    stream.Serialize(ref internalID2);
-                    MyNetworkViewID myNetworkViewID = MyNetworkViewID.equalCreate(internalID2, networkPlayer.ID, this.network);
-                    array[j] = myNetworkViewID;
+                    int internalID = 0;
+                    stream.Serialize(ref internalID);
+                    MyNetworkViewID myNetworkViewID = MyNetworkViewID.equalCreate(internalID, owner.ID, this.network);
+                    viewIDList[j] = myNetworkViewID;
                 }
-                INetworkMessageInfo info2 = new BaseMessageInfo(networkPlayer, info.timestamp, this.network);
-                if (flag)
+                INetworkMessageInfo ownerInfo = new BaseMessageInfo(owner, info.timestamp, this.network);
+                if (isPrefab)
                 {
-                    this.DoInstantiate(empty, zero, identity, array, info2);
+                    this.DoInstantiate(prefabPath, position, rotation, viewIDList, ownerInfo);
                 }
                 else
                 {
-                    this.DoInstantiate(num2, zero, identity, instanceID, param, array, info2);
+                    this.DoInstantiate(instanceID, position, rotation, modelID, param, viewIDList, ownerInfo);
                 }
-                MyByteStream stream2 = new MyByteStream();
-                stream.Serialize(ref stream2);
-                MyNetworkView view = this.viewManager.GetView(array[0].ID);
-                view.OnMyBufferInstantiate(stream2);
+                MyByteStream bufferInstantiateData = new MyByteStream();
+                stream.Serialize(ref bufferInstantiateData);
+                MyNetworkView view = this.viewManager.GetView(viewIDList[0].ID);
+                view.OnMyBufferInstantiate(bufferInstantiateData);
             }
         }
         public void DestroyPlayerObjects(INetworkPlayer Player, bool isDelay)
