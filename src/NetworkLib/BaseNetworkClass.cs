@@ -79,18 +79,18 @@ namespace NetworkLib
         }
         public void execRPCBuffer(MyByteStream msg, INetworkMessageInfo info)
         {
-            int num = 0;
-            msg.Serialize(ref num);
-            for (int i = 0; i < num; i++)
+            int count = 0;
+            msg.Serialize(ref count);
+            for (int i = 0; i < count; i++)
             {
                 MyRPCBufferParams myRPCBufferParams = new MyRPCBufferParams(string.Empty, 0, null, null);
                 msg.Serialize(ref myRPCBufferParams.methodName);
                 msg.Serialize(ref myRPCBufferParams.ViewID);
                 msg.Serialize(ref myRPCBufferParams.msg);
                 msg.Serialize(ref myRPCBufferParams.sender);
-                object[] array = NetworkUtil.byteArrayToParameters(myRPCBufferParams.msg, network);
-                object[] args = (object[])array[0];
-                System.Type[] types = (System.Type[])array[1];
+                object[] argsAndTypes = NetworkUtil.byteArrayToParameters(myRPCBufferParams.msg, network);
+                object[] args = (object[])argsAndTypes[0];
+                System.Type[] types = (System.Type[])argsAndTypes[1];
                 networking.doExecRPC(myRPCBufferParams.methodName, myRPCBufferParams.ViewID, false, MyRPCDelayMode.None, args, types, info);
             }
         }
@@ -109,11 +109,11 @@ namespace NetworkLib
             myByteStream.Serialize(ref myPlayer);
             IInstantiate instantiate = MyNetwork.InstantiateMasterLib[instanceID];
             int viewNum = instantiate.ViewNum;
-            MyNetworkViewID[] array = new MyNetworkViewID[viewNum];
+            MyNetworkViewID[] viewIDList = new MyNetworkViewID[viewNum];
             for (int i = 0; i < viewNum; i++)
             {
                 MyNetworkViewID myNetworkViewID = this.viewManager.AllocateViewID();
-                array[i] = myNetworkViewID;
+                viewIDList[i] = myNetworkViewID;
                 int internalID = myNetworkViewID.getInternalID();
                 myByteStream.Serialize(ref internalID);
             }
@@ -132,7 +132,7 @@ namespace NetworkLib
                     return null;
                 }
                 INetworkMessageInfo info = new BaseMessageInfo(this.network.MyPlayer, this.network.Time, this.network);
-                MyNetworkView myNetworkView = this.DoInstantiate(instanceID, position, rotation, modelID, param, array, info);
+                MyNetworkView myNetworkView = this.DoInstantiate(instanceID, position, rotation, modelID, param, viewIDList, info);
                 if (isDelay)
                 {
                     this.networkMono.InstantiateEnqueue(myNetworkView.gameObject, info.timestamp);
@@ -141,41 +141,41 @@ namespace NetworkLib
                 {
                     param.readByteClear();
                 }
-                MyNetworkViewID[] viewIDList = this.viewManager.CloneInnnerView(array);
+                MyNetworkViewID[] innerViewIDList = this.viewManager.CloneInnnerView(viewIDList);
 
-                MyNetworkView myNetworkView2 = this.DoInstantiate(instanceID, position + this.network.serverObjVec, rotation, modelID, param, viewIDList, info);
+                MyNetworkView myNetworkView2 = this.DoInstantiate(instanceID, position + this.network.serverObjVec, rotation, modelID, param, innerViewIDList, info);
                 myNetworkView2.transform.parent = this.network.serverRootObj.transform;
                 return myNetworkView2;
             }
             INetworkMessageInfo info2 = new BaseMessageInfo(this.network.MyPlayer, this.network.Time, this.network);
-            return this.DoInstantiate(instanceID, position, rotation, modelID, param, array, info2);
+            return this.DoInstantiate(instanceID, position, rotation, modelID, param, viewIDList, info2);
         }
         private void DoInstantiateID(MyByteStream stream, INetworkMessageInfo info)
         {
-            int num = -1;
+            int instanceID = -1;
             Vector3 position = Vector3.zero;
             Quaternion rotation = Quaternion.identity;
             int modelID = -1;
             MyByteStream param = null;
             INetworkPlayer owner = null;
             bool isDelay = false;
-            stream.Serialize(ref num);
+            stream.Serialize(ref instanceID);
             stream.Serialize(ref position);
             stream.Serialize(ref rotation);
             stream.Serialize(ref modelID);
             stream.Serialize(ref param);
             stream.Serialize(ref isDelay);
             stream.Serialize(ref owner);
-            IInstantiate instantiate = MyNetwork.InstantiateMasterLib[num];
-            MyNetworkViewID[] array = new MyNetworkViewID[instantiate.ViewNum];
+            IInstantiate instantiate = MyNetwork.InstantiateMasterLib[instanceID];
+            MyNetworkViewID[] viewIDList = new MyNetworkViewID[instantiate.ViewNum];
             for (int i = 0; i < instantiate.ViewNum; i++)
             {
                 int internalID = 0;
                 stream.Serialize(ref internalID);
-                MyNetworkViewID item = MyNetworkViewID.equalCreate(internalID, owner.ID, this.network);
-                array[i] = item;
+                MyNetworkViewID viewID = MyNetworkViewID.equalCreate(internalID, owner.ID, this.network);
+                viewIDList[i] = viewID;
             }
-            MyNetworkView myNetworkView = this.DoInstantiate(num, position, rotation, modelID, param, array, info);
+            MyNetworkView myNetworkView = this.DoInstantiate(instanceID, position, rotation, modelID, param, viewIDList, info);
             if (isDelay)
             {
                 this.networkMono.InstantiateEnqueue(myNetworkView.gameObject, info.timestamp);
@@ -189,34 +189,33 @@ namespace NetworkLib
             {
                 isCreateMy = !viewIDList[0].isInnnerServer;
             }
-            MyNetworkView[] array = instantiate.CreateSyncObject(position, rotation, viewIDList, modelID, param, isCreateMy);
+            MyNetworkView[] views = instantiate.CreateSyncObject(position, rotation, viewIDList, modelID, param, isCreateMy);
             if (this.network.MyPlayer.isServer)
             {
                 if (!viewIDList[0].isInnnerServer)
                 {
-                    MyNetworkView myNetworkView = array[0];
+                    MyNetworkView myNetworkView = views[0];
                     myNetworkView.instanceID = instanceID;
                     myNetworkView.modelID = modelID;
                     myNetworkView.param = param;
                     this.viewManager.AddInstantiateBuffer(myNetworkView);
                 }
             }
-            MyNetworkView[] array2 = array;
-            for (int i = 0; i < array2.Length; i++)
+            for (int i = 0; i < views.Length; i++)
             {
-                MyNetworkView myNetworkView2 = array2[i];
-                myNetworkView2.OnMyNetworkInstantiate(info, array);
+                MyNetworkView myNetworkView2 = views[i];
+                myNetworkView2.OnMyNetworkInstantiate(info, views);
             }
-            return array[0];
+            return views[0];
         }
         public GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, bool isDelay)
         {
-            GameObject gameObject = (GameObject)Resources.Load(prefabName, typeof(GameObject));
-            if (gameObject == null)
+            GameObject prefab = (GameObject)Resources.Load(prefabName, typeof(GameObject));
+            if (prefab == null)
             {
                 return null;
             }
-            MyNetworkView[] componentsInChildren = gameObject.GetComponentsInChildren<MyNetworkView>(true);
+            MyNetworkView[] componentsInChildren = prefab.GetComponentsInChildren<MyNetworkView>(true);
             if (componentsInChildren.Length == 0)
             {
                 componentsInChildren = new MyNetworkView[1];
@@ -230,13 +229,13 @@ namespace NetworkLib
             myByteStream.Serialize(ref isDelay);
             INetworkPlayer myPlayer = this.network.MyPlayer;
             myByteStream.Serialize(ref myPlayer);
-            MyNetworkViewID[] array = new MyNetworkViewID[componentsInChildren.Length];
-            int num = componentsInChildren.Length;
-            myByteStream.Serialize(ref num);
-            for (int i = 0; i < num; i++)
+            MyNetworkViewID[] viewIDList = new MyNetworkViewID[componentsInChildren.Length];
+            int viewNum = componentsInChildren.Length;
+            myByteStream.Serialize(ref viewNum);
+            for (int i = 0; i < viewNum; i++)
             {
                 MyNetworkViewID myNetworkViewID = this.viewManager.AllocateViewID();
-                array[i] = myNetworkViewID;
+                viewIDList[i] = myNetworkViewID;
                 int internalID = myNetworkViewID.getInternalID();
                 myByteStream.Serialize(ref internalID);
             }
@@ -251,18 +250,18 @@ namespace NetworkLib
                     return null;
                 }
                 INetworkMessageInfo info = new BaseMessageInfo(this.network.MyPlayer, this.network.Time, this.network);
-                GameObject gameObject2 = this.DoInstantiate(prefabName, position, rotation, array, info);
+                GameObject gameObject2 = this.DoInstantiate(prefabName, position, rotation, viewIDList, info);
                 if (isDelay)
                 {
                     this.networkMono.InstantiateEnqueue(gameObject2, info.timestamp);
                 }
-                MyNetworkViewID[] viewIDList = this.viewManager.CloneInnnerView(array);
-                GameObject gameObject3 = this.DoInstantiate(prefabName, position + this.network.serverObjVec, rotation, viewIDList, info);
+                MyNetworkViewID[] innerViewIDList = this.viewManager.CloneInnnerView(viewIDList);
+                GameObject gameObject3 = this.DoInstantiate(prefabName, position + this.network.serverObjVec, rotation, innerViewIDList, info);
                 gameObject3.transform.parent = this.network.serverRootObj.transform;
                 return gameObject3;
             }
             INetworkMessageInfo info2 = new BaseMessageInfo(this.network.MyPlayer, this.network.Time, this.network);
-            return this.DoInstantiate(prefabName, position, rotation, array, info2);
+            return this.DoInstantiate(prefabName, position, rotation, viewIDList, info2);
         }
         private void DoInstantiate(MyByteStream stream, INetworkMessageInfo info)
         {
@@ -270,62 +269,61 @@ namespace NetworkLib
             Vector3 position = Vector3.zero;
             Quaternion rotation = Quaternion.identity;
             INetworkPlayer owner = null;
-            int num = 0;
+            int viewNum = 0;
             bool isDelay = false;
             stream.Serialize(ref prefabName);
             stream.Serialize(ref position);
             stream.Serialize(ref rotation);
             stream.Serialize(ref isDelay);
             stream.Serialize(ref owner);
-            stream.Serialize(ref num);
-            MyNetworkViewID[] array = new MyNetworkViewID[num];
-            for (int i = 0; i < num; i++)
+            stream.Serialize(ref viewNum);
+            MyNetworkViewID[] viewIDList = new MyNetworkViewID[viewNum];
+            for (int i = 0; i < viewNum; i++)
             {
                 int internalID = 0;
                 stream.Serialize(ref internalID);
-                MyNetworkViewID item = MyNetworkViewID.equalCreate(internalID, owner.ID, this.network);
-                array[i] = item;
+                MyNetworkViewID viewID = MyNetworkViewID.equalCreate(internalID, owner.ID, this.network);
+                viewIDList[i] = viewID;
             }
-            GameObject gameObject = this.DoInstantiate(prefabName, position, rotation, array, info);
+            GameObject instance = this.DoInstantiate(prefabName, position, rotation, viewIDList, info);
             if (isDelay)
             {
-                this.networkMono.InstantiateEnqueue(gameObject, info.timestamp);
+                this.networkMono.InstantiateEnqueue(instance, info.timestamp);
             }
         }
         private GameObject DoInstantiate(string prefabName, Vector3 position, Quaternion rotation, MyNetworkViewID[] viewIDList, INetworkMessageInfo info)
         {
-            GameObject gameObject = (GameObject)Resources.Load(prefabName, typeof(GameObject));
-            GameObject gameObject2 = (GameObject)UnityEngine.Object.Instantiate(gameObject, position, rotation);
-            MyNetworkView[] array = (MyNetworkView[])gameObject2.GetComponentsInChildren<MyNetworkView>(true);
-            if (array.Length == 0)
+            GameObject prefab = (GameObject)Resources.Load(prefabName, typeof(GameObject));
+            GameObject instance = (GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation);
+            MyNetworkView[] views = instance.GetComponentsInChildren<MyNetworkView>(true);
+            if (views.Length == 0)
             {
-                MyNetworkView myNetworkView = gameObject2.AddComponent<MyNetworkView>();
-                array = new MyNetworkView[]
+                MyNetworkView myNetworkView = instance.AddComponent<MyNetworkView>();
+                views = new MyNetworkView[]
                 {
                     myNetworkView
                 };
             }
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < views.Length; i++)
             {
-                MyNetworkView myNetworkView2 = array[i];
+                MyNetworkView myNetworkView2 = views[i];
                 myNetworkView2.viewID = viewIDList[i];
             }
             if (this.network.MyPlayer.isServer)
             {
                 if (!viewIDList[0].isInnnerServer)
                 {
-                    MyNetworkView myNetworkView3 = array[0];
+                    MyNetworkView myNetworkView3 = views[0];
                     myNetworkView3.prefabPath = prefabName;
                     this.viewManager.AddInstantiateBuffer(myNetworkView3);
                 }
             }
-            MyNetworkView[] array2 = array;
-            for (int j = 0; j < array2.Length; j++)
+            for (int j = 0; j < views.Length; j++)
             {
-                MyNetworkView myNetworkView4 = array2[j];
-                myNetworkView4.OnMyNetworkInstantiate(info, array);
+                MyNetworkView myNetworkView4 = views[j];
+                myNetworkView4.OnMyNetworkInstantiate(info, views);
             }
-            return gameObject2;
+            return instance;
         }
         public void Destroy(MyNetworkView view, bool isDelay, float time)
         {
@@ -526,13 +524,13 @@ namespace NetworkLib
             INetworkMessageInfo info = new BaseMessageInfo(this.network.MyPlayer, this.network.Time, this.network);
             while (true)
             {
-                int num = -1;
-                stream.Serialize(ref num);
-                if (num == -1)
+                int id = -1;
+                stream.Serialize(ref id);
+                if (id == -1)
                 {
                     break;
                 }
-                this.DoDestroy(num, isDelay, info);
+                this.DoDestroy(id, isDelay, info);
             }
         }
         public void addSyncNetwork(string classKey, ViewSynchronization type)
@@ -721,9 +719,9 @@ namespace NetworkLib
         private void DoChangePlayerPropaty(MyByteStream stream, INetworkMessageInfo info)
         {
             INetworkPlayer player = info.sender;
-            int num = 0;
-            stream.Serialize(ref num);
-            switch (num)
+            int dataMode = 0;
+            stream.Serialize(ref dataMode);
+            switch (dataMode)
             {
                 case 1:
                     {
