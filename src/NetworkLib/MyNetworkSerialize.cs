@@ -254,51 +254,51 @@ namespace NetworkLib
 
 			MyByteStream stream = new MyByteStream();
 			
-			int viewNum = parameters.Length;
+			int paramNum = parameters.Length;
 
-			stream.Serialize(ref viewNum);
+			stream.Serialize(ref paramNum);
 
-			for (int i = 0; i < viewNum; i++)
+			for (int i = 0; i < paramNum; i++)
 			{
 				object value = parameters[i];
 				Type type = value.GetType();
-				RPCparamType viewType = RPCparamType.boolT;
+				RPCparamType paramType = RPCparamType.boolT;
 				if (type == typeof(bool))
 				{
-					viewType = RPCparamType.boolT;
+					paramType = RPCparamType.boolT;
 				}
 				else if (type == typeof(char))
 				{
-					viewType = RPCparamType.charT;
+					paramType = RPCparamType.charT;
 				}
 				else if (type == typeof(short))
 				{
-					viewType = RPCparamType.shortT;
+					paramType = RPCparamType.shortT;
 				}
 				else if (type == typeof(int))
 				{
-					viewType = RPCparamType.intT;
+					paramType = RPCparamType.intT;
 				}
 				else if (type == typeof(float))
 				{
-					viewType = RPCparamType.floatT;
+					paramType = RPCparamType.floatT;
 				}
 				else if (type == typeof(Quaternion))
 				{
-					viewType = RPCparamType.QuaternionT;
+					paramType = RPCparamType.QuaternionT;
 				}
 				else if (type == typeof(Vector2))
 				{
-					viewType = RPCparamType.Vector2T;
+					paramType = RPCparamType.Vector2T;
 				}
 				else if (type == typeof(Vector3))
 				{
-					viewType = RPCparamType.Vector3T;
+					paramType = RPCparamType.Vector3T;
 				}
 
-				byte b = (byte)viewType;
+				byte b = (byte)paramType;
 				stream.Serialize(ref b);
-				stream.Serialize(ref value, viewType);
+				stream.Serialize(ref value, paramType);
 
 			}
 
@@ -310,26 +310,26 @@ namespace NetworkLib
 			MyByteStream stream = new MyByteStream(msg, network);
 			
 
-			int viewNum = 0;
+			int paramNum = 0;
 		
-			stream.Serialize(ref viewNum);
-			if (viewNum < 0 || viewNum > msg.Length)
+			stream.Serialize(ref paramNum);
+			if (paramNum < 0 || paramNum > msg.Length)
 			{
-				viewNum = 0;
+				paramNum = 0;
 			}
-			object[] objList = new object[viewNum];
-			if (viewNum > 0)
+			object[] objList = new object[paramNum];
+			if (paramNum > 0)
 			{
-				for (int i = 0; i < viewNum; i++)
+				for (int i = 0; i < paramNum; i++)
 				{
-					object view = objList[i];
+					object param = objList[i];
 					byte type = 0;
 
 					stream.Serialize(ref type);
 
-					stream.Serialize(ref view, (RPCparamType)type);
+					stream.Serialize(ref param, (RPCparamType)type);
 
-					objList[i] = view;
+					objList[i] = param;
 				}
 			}
 			return objList;
