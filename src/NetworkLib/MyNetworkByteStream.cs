@@ -8,20 +8,20 @@ namespace NetworkLib
 	internal class MyNetworkByteStream : MyNetworkStream
 	{
 
-		bool test;
+		bool dataMiss;
 		public bool isDataMiss {
 			get
 			{
-				return test;
+				return dataMiss;
 			}
 			private set
 			{
-				if (test != value)
+				if (dataMiss != value)
 				{
 					string typeName = index - 1 < data.Count ? data[index - 1].GetType().Name : string.Empty;
 					Debug.Log(string.Empty + index + typeName);
 				}
-				test = value;
+				dataMiss = value;
 			}
 		}
 
