@@ -514,12 +514,12 @@ namespace NetworkLib
         {
             if (write)
             {
-                int imagID = -1;
+                int internalID = -1;
                 int playerID = -1;
 
                 if( value != null )
                 {
-                    imagID = value.getInternalID();
+                    internalID = value.getInternalID();
 
                     if( value.owner != null )
                     {
@@ -527,7 +527,7 @@ namespace NetworkLib
                     }
                 }
 
-                Serialize( ref imagID );
+                Serialize( ref internalID );
                 Serialize( ref playerID );
             }
 
@@ -535,19 +535,19 @@ namespace NetworkLib
             {
                 if (readData.Length > currentByte)
                 {
-                    int imagID = -1;
+                    int internalID = -1;
                     int playerID = -1;
 
-                    Serialize( ref imagID );
+                    Serialize( ref internalID );
                     Serialize( ref playerID );
 
-                    if ( imagID < 0 )
+                    if ( internalID < 0 )
                     {
                         value = null;
                     }
                     else
                     {
-                        value = MyNetworkViewID.equalCreate( imagID, playerID, network );
+                        value = MyNetworkViewID.equalCreate( internalID, playerID, network );
                     }
                 }
             }
@@ -611,11 +611,9 @@ namespace NetworkLib
             {
                 if (readData.Length > currentByte)
                 {
-                    int getValue = 0;
+                    int length = 0;
 
-                    Serialize( ref getValue );
-
-                    int length = getValue;
+                    Serialize( ref length );
 
                     if ( length == -1)
                     {
@@ -671,11 +669,9 @@ namespace NetworkLib
             {
                 if (readData.Length > currentByte)
                 {
-                    int getValue = 0;
+                    int length = 0;
 
-                    Serialize( ref getValue );
-
-                    int length = getValue;
+                    Serialize( ref length );
 
                     if ( length == -1)
                     {
