@@ -101,20 +101,18 @@ namespace NetworkLib
 			{
 				if (Type == ViewType.Allocated)
 				{
-					int sendInternalID = internalID;
-
 					if (owner == null)
 					{
-						return sendInternalID;
+						return internalID;
 					}
 					if (owner.isServer)
 					{
-						return MAX_SCENE_VIEW + sendInternalID;
+						return MAX_SCENE_VIEW + internalID;
 					}
 					else
 					{
 						return MAX_SCENE_VIEW + MAX_SERVER_VIEW + (owner.ID - 2)
-							* MAX_CLIENT_VIEW + sendInternalID;
+							* MAX_CLIENT_VIEW + internalID;
 					}
 				}
 				else
