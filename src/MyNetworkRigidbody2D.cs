@@ -114,21 +114,21 @@ public class MyNetworkRigidbody2D : Observed
                 info.timestamp);
             //情報の格納場所は時刻変数を元に決める
             //どの状態より古いものは末尾に入れる
-            int sendNum = Mathf.Min(m_BufferCount, m_BufferedState.Length - 1);
+            int insertIndex = Mathf.Min(m_BufferCount, m_BufferedState.Length - 1);
             for (int i = 0; i < m_BufferCount; i++)
             {
                 if (sendState.timestamp >= m_BufferedState[i].timestamp)
                 {
-                    sendNum = i;
+                    insertIndex = i;
                     break;
                 }
             }
 
-            for (int i = m_BufferedState.Length - 1; i > sendNum; i--)
+            for (int i = m_BufferedState.Length - 1; i > insertIndex; i--)
             {
                 m_BufferedState[i] = m_BufferedState[i - 1];
             }
-            m_BufferedState[sendNum] = sendState;
+            m_BufferedState[insertIndex] = sendState;
             //Bufferが追加していくときに、Count以下でしか参照しないので、実質有効なのは
             //Count以下の値で検索する
             m_BufferCount = Mathf.Min(m_BufferCount + 1, m_BufferedState.Length);
@@ -168,8 +168,7 @@ public class MyNetworkRigidbody2D : Observed
                         posGap = Vector3.Distance(transform.localPosition, pos);
                         if (posGap > m_PredictionThreshold)
                         {
-                            float myTestFix = fixPer;
-                            posFix = myTestFix * (pos - transform.localPosition);
+                            posFix = fixPer * (pos - transform.localPosition);
                             isFix = true;
                         }
                         else
