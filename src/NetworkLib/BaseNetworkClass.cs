@@ -143,9 +143,9 @@ namespace NetworkLib
                 }
                 MyNetworkViewID[] innerViewIDList = this.viewManager.CloneInnnerView(viewIDList);
 
-                MyNetworkView myNetworkView2 = this.DoInstantiate(instanceID, position + this.network.serverObjVec, rotation, modelID, param, innerViewIDList, info);
-                myNetworkView2.transform.parent = this.network.serverRootObj.transform;
-                return myNetworkView2;
+                MyNetworkView serverView = this.DoInstantiate(instanceID, position + this.network.serverObjVec, rotation, modelID, param, innerViewIDList, info);
+                serverView.transform.parent = this.network.serverRootObj.transform;
+                return serverView;
             }
             INetworkMessageInfo info2 = new BaseMessageInfo(this.network.MyPlayer, this.network.Time, this.network);
             return this.DoInstantiate(instanceID, position, rotation, modelID, param, viewIDList, info2);
@@ -250,15 +250,15 @@ namespace NetworkLib
                     return null;
                 }
                 INetworkMessageInfo info = new BaseMessageInfo(this.network.MyPlayer, this.network.Time, this.network);
-                GameObject gameObject2 = this.DoInstantiate(prefabName, position, rotation, viewIDList, info);
+                GameObject clientObj = this.DoInstantiate(prefabName, position, rotation, viewIDList, info);
                 if (isDelay)
                 {
-                    this.networkMono.InstantiateEnqueue(gameObject2, info.timestamp);
+                    this.networkMono.InstantiateEnqueue(clientObj, info.timestamp);
                 }
                 MyNetworkViewID[] innerViewIDList = this.viewManager.CloneInnnerView(viewIDList);
-                GameObject gameObject3 = this.DoInstantiate(prefabName, position + this.network.serverObjVec, rotation, innerViewIDList, info);
-                gameObject3.transform.parent = this.network.serverRootObj.transform;
-                return gameObject3;
+                GameObject serverObj = this.DoInstantiate(prefabName, position + this.network.serverObjVec, rotation, innerViewIDList, info);
+                serverObj.transform.parent = this.network.serverRootObj.transform;
+                return serverObj;
             }
             INetworkMessageInfo info2 = new BaseMessageInfo(this.network.MyPlayer, this.network.Time, this.network);
             return this.DoInstantiate(prefabName, position, rotation, viewIDList, info2);
@@ -635,11 +635,11 @@ namespace NetworkLib
                 this.network.serverRootObj = robj;
                 robj.transform.position = this.network.serverObjVec;
                 robj.name = "_ServerObject";
-                foreach (GameObject @object in GameObject.FindGameObjectsWithTag(network.serverObjTag))
+                foreach (GameObject original in GameObject.FindGameObjectsWithTag(network.serverObjTag))
                 {
-                    GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(@object);
-                    gameObject.transform.position += network.serverObjVec;
-                    gameObject.transform.parent = network.serverRootObj.transform;
+                    GameObject copy = (GameObject)UnityEngine.Object.Instantiate(original);
+                    copy.transform.position += network.serverObjVec;
+                    copy.transform.parent = network.serverRootObj.transform;
                 }
             }
             yield return 0;
@@ -658,11 +658,11 @@ namespace NetworkLib
             this.network.serverRootObj = robj;
             robj.transform.position = this.network.serverObjVec;
             robj.name = "_ServerObject";
-            foreach (GameObject @object in GameObject.FindGameObjectsWithTag(this.network.serverObjTag))
+            foreach (GameObject original in GameObject.FindGameObjectsWithTag(this.network.serverObjTag))
             {
-                GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(@object);
-                gameObject.transform.position += this.network.serverObjVec;
-                gameObject.transform.parent = this.network.serverRootObj.transform;
+                GameObject copy = (GameObject)UnityEngine.Object.Instantiate(original);
+                copy.transform.position += this.network.serverObjVec;
+                copy.transform.parent = this.network.serverRootObj.transform;
             }
         }
         public void CurrentLevelLoad(bool isloadScene)
