@@ -77,12 +77,7 @@ namespace VALRAVIO.NetworkGame
                 status.setHP((int)(eData.Status["hp"] * AG06Lib.GrowArray[GrowNum]));
                 status.isBoss = eData.isBoss;
                 status.id = id;
-                int model;
-                
-                
-                model=modelID;
-
-                status.SetModel(mData, model, position, rotation,false);                
+                status.SetModel(mData, modelID, position, rotation,false);                
                 NetworkManager.AddEnemy(status);
             }
             return outList;
@@ -121,7 +116,7 @@ namespace VALRAVIO.NetworkGame
             stream.Serialize(ref id);
 
             PlayerData pData = PlayerData.getPlayerData(byte_stream);
-            modelID = (int)pData.ModelID;
+            modelID = pData.ModelID;
 
 
             CEnemy enemy = NetworkManager.GetMySelf();
@@ -153,7 +148,7 @@ namespace VALRAVIO.NetworkGame
             if (isClient)
             {
                 g.renderer.enabled = false;
-                mData = AG06Lib.modelDB[(int)pData.ModelID];
+                mData = AG06Lib.modelDB[pData.ModelID];
                 if (!mData.isJoint)
                 {
                     GameObject original = (GameObject)Resources.Load(mData.modelPath);
