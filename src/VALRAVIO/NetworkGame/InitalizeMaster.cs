@@ -106,13 +106,13 @@ namespace VALRAVIO.NetworkGame
             INetworkPlayer _owner = null;
             MyByteStream byte_stream = null;//PlayerDataのbytearray
             string _tag = string.Empty;
-            bool update = false;
+            bool isChangeWeapon = false;
             int id = 0;
             
             stream.Serialize(ref _owner);
             stream.Serialize(ref byte_stream);
             stream.Serialize(ref _tag);
-            stream.Serialize(ref update);
+            stream.Serialize(ref isChangeWeapon);
             stream.Serialize(ref id);
 
             PlayerData pData = PlayerData.getPlayerData(byte_stream);
@@ -195,7 +195,7 @@ namespace VALRAVIO.NetworkGame
                 player.SetStatus(
                         pData.HP, pData.Charge, pData.Stability, pData.wID1,
                         pData.wID2, pData.wID_charge,pData.Power);
-                if (update)
+                if (isChangeWeapon)
                 {
                     player.ChangeWeapon();
                 }
@@ -214,7 +214,7 @@ namespace VALRAVIO.NetworkGame
                     play.enabled = true;
                     play.Cplayer = player;
                     player.SetStatus(pData.HP, pData.Charge, pData.Stability, pData.wID1, pData.wID2, pData.wID_charge);
-                    if (update)
+                    if (isChangeWeapon)
                     {
                         player.ChangeWeapon();
                     }
@@ -283,11 +283,11 @@ namespace VALRAVIO.NetworkGame
         public override MyNetworkView[] CreateSyncObject(Vector3 position, Quaternion rotation, MyNetworkViewID[] viewIDList, int modelID, MyByteStream stream,bool isClient)
         {
             int _SoundNum = 0;
-            string tag1=null;
+            string tag=null;
 
 
             stream.Serialize(ref _SoundNum);
-            stream.Serialize(ref tag1);
+            stream.Serialize(ref tag);
 
             GameObject Origin = null;
 
@@ -307,9 +307,9 @@ namespace VALRAVIO.NetworkGame
                 model.transform.rotation = rotation;
                 model.transform.localScale = (data.modelsize * model.transform.localScale);
                 model.transform.parent = Origin.transform;
-                Vector3 newrot=model.transform.localPosition;
-                newrot.z = CEnemy.BulletPosZ;
-                model.transform.localPosition = newrot;
+                Vector3 newpos=model.transform.localPosition;
+                newpos.z = CEnemy.BulletPosZ;
+                model.transform.localPosition = newpos;
             }
 
             view.viewID = viewIDList[0];
@@ -361,7 +361,7 @@ namespace VALRAVIO.NetworkGame
 
                    if (NetworkGameManagerTeam.manager != null)
                    {
-                       SetTeam(Origin.transform, view, tag1);
+                       SetTeam(Origin.transform, view, tag);
                    }
                
             }
