@@ -424,10 +424,10 @@ namespace VALRAVIO.NetworkGame
             GameObject result = null;
             if (bulletModels.ContainsKey(modelID))
             {
-                Stack<GameObject> modelDB = bulletModels[modelID];
-                if (modelDB.Count > 0)
+                Stack<GameObject> pool = bulletModels[modelID];
+                if (pool.Count > 0)
                 {
-                    result = modelDB.Pop();
+                    result = pool.Pop();
                     result.SetActive(true);
                     return result;
                 }
@@ -440,18 +440,18 @@ namespace VALRAVIO.NetworkGame
 
         public static void setBulletModelPool(int modelID, GameObject gameObject)
         {
-            Stack<GameObject> modelDB = null;
+            Stack<GameObject> pool = null;
             gameObject.SetActive(false);
             if (!bulletModels.ContainsKey(modelID))
             {
-                modelDB = new Stack<GameObject>();
-                bulletModels.Add(modelID, modelDB);
+                pool = new Stack<GameObject>();
+                bulletModels.Add(modelID, pool);
             }
             else {
-                modelDB = bulletModels[modelID];
+                pool = bulletModels[modelID];
             }
 
-            modelDB.Push(gameObject);
+            pool.Push(gameObject);
         }
 
         public void SetTeam(Transform transform, MyNetworkView view, string tagname)
