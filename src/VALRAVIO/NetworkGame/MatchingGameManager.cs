@@ -71,7 +71,7 @@ namespace VALRAVIO.NetworkGame
             if (!main.IsConnected || main.IsHost)
             {
                 VALRAVIO.Data.PlayerData myData = SceneManager.MyplayerData;
-                mainView.RPCMode("spawnPlayer", MyRPCMode.Server, new object[] { main.MyPlayer, myData.getByteStream() });
+                mainView.RPCMode("spawnPlayer", MyRPCMode.Server, main.MyPlayer, myData.getByteStream());
                 main.MyPlayer.LoadLevelID = 100;
             }
             ScreenUtil.BlackScreenOut(null, false);
@@ -128,7 +128,7 @@ namespace VALRAVIO.NetworkGame
             }
             else
             {
-                gameManager.spawnPlayer(myPlayer, playerData_offline[myPlayer], (INetworkMessageInfo)null);
+                gameManager.spawnPlayer(myPlayer, playerData_offline[myPlayer], null);
             }
             gameManager.networkPlayerData = playerData_offline;
         }
@@ -145,7 +145,7 @@ namespace VALRAVIO.NetworkGame
                     gameManager.instantiateNPC(null, null, 5, 5, 5, Vector3.zero, 0);
                 }
             }
-            mainView.RPCMode("startCallBR", MyRPCMode.All, new object[0]);
+            mainView.RPCMode("startCallBR", MyRPCMode.All);
         }
 
         [MyRPC]
@@ -162,12 +162,12 @@ namespace VALRAVIO.NetworkGame
             CEnemy mySelf = NetworkManager.GetMySelf();
             if (isPositionMyBuffer)
             {
-                mainView.RPC("reciveSpwan", info.sender, new object[] { position, rotation.eulerAngles.z, isChangeWeapon });
+                mainView.RPC("reciveSpwan", info.sender, position, rotation.eulerAngles.z, isChangeWeapon);
                 isPositionMyBuffer = false;
             }
             else if (mySelf == null)
             {
-                mainView.RPC("reciveSpwan", info.sender, new object[0]);
+                mainView.RPC("reciveSpwan", info.sender);
             }
             else
             {
@@ -176,14 +176,14 @@ namespace VALRAVIO.NetworkGame
                 {
                     offline.Destroy(player.networkView);
                     NetworkManager.DelMySelf(mySelf);
-                    mainView.RPC("reciveSpwan", info.sender, new object[0]);
+                    mainView.RPC("reciveSpwan", info.sender);
                     return;
                 }
                 Vector2 pos = mySelf.transform.localPosition;
                 float angle = mySelf.transform.localRotation.eulerAngles.z;
                 bool isWeaponChange = player.WeaponID == 2;
                 player.reInit();
-                mainView.RPC("reciveSpwan", info.sender, new object[] { pos, angle, isWeaponChange });
+                mainView.RPC("reciveSpwan", info.sender, pos, angle, isWeaponChange);
             }
         }
 
@@ -200,7 +200,7 @@ namespace VALRAVIO.NetworkGame
         {
             INetworkPlayer sender = info.sender;
             MyByteStream data = playerData[sender];
-            gameManager.spawnPlayer(info.sender, data, (INetworkMessageInfo)null);
+            gameManager.spawnPlayer(info.sender, data, null);
         }
 
         private void EndEndless()
@@ -237,7 +237,7 @@ namespace VALRAVIO.NetworkGame
                 Transform playerTransform = player.transform;
                 Vector2 pos = playerTransform.localPosition;
                 float angle = playerTransform.localRotation.eulerAngles.z;
-                mainView.RPC("endCallBR", score.player, new object[] { playerPoint, pos, angle, player.isWeaponChange });
+                mainView.RPC("endCallBR", score.player, playerPoint, pos, angle, player.isWeaponChange);
                 main.Destroy(player.networkView);
             }
             foreach (enemy02 enemy in NetworkManager.GetEnemyUnits())
@@ -264,7 +264,7 @@ namespace VALRAVIO.NetworkGame
         {
             if (!isBR && !isLevelLoading && Time.time - startTime_room > waitTime)
             {
-                mainView.RPCMode("ChangeMode", MyRPCMode.All, new object[] { false });
+                mainView.RPCMode("ChangeMode", MyRPCMode.All, false);
             }
         }
 
@@ -321,17 +321,17 @@ namespace VALRAVIO.NetworkGame
             playerData.Add(owner, pDataStream);
             if (isBR)
             {
-                mainView.RPC("ChangeMode", info.sender, new object[] { false });
-                mainView.RPC("startCallBR", info.sender, new object[0]);
+                mainView.RPC("ChangeMode", info.sender, false);
+                mainView.RPC("startCallBR", info.sender);
                 return null;
             }
             if (main.PlayerList.Count >= MaxPlayerNum)
             {
-                mainView.RPCMode("ChangeMode", MyRPCMode.All, new object[] { false });
+                mainView.RPCMode("ChangeMode", MyRPCMode.All, false);
             }
             else
             {
-                mainView.RPC("ChangeMode", info.sender, new object[] { true });
+                mainView.RPC("ChangeMode", info.sender, true);
             }
             return null;
         }
@@ -394,7 +394,7 @@ namespace VALRAVIO.NetworkGame
             {
                 main.MyPlayer.LoadLevelID = 100;
                 VALRAVIO.Data.PlayerData myData = SceneManager.MyplayerData;
-                mainView.RPCMode("spawnPlayer", MyRPCMode.Server, new object[] { main.MyPlayer, myData.getByteStream() });
+                mainView.RPCMode("spawnPlayer", MyRPCMode.Server, main.MyPlayer, myData.getByteStream());
             }
         }
 
@@ -424,7 +424,7 @@ namespace VALRAVIO.NetworkGame
             }
             main.CurrentLevelLoad(false);
             VALRAVIO.Data.PlayerData pd = SceneManager.MyplayerData;
-            mainView.RPCMode("spawnPlayer", MyRPCMode.Server, new object[] { main.MyPlayer, pd.getByteStream() });
+            mainView.RPCMode("spawnPlayer", MyRPCMode.Server, main.MyPlayer, pd.getByteStream());
         }
 
         private IEnumerator levelLoad(float sec)
