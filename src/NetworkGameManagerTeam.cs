@@ -383,7 +383,7 @@ public class NetworkGameManagerTeam : GameManager {
 
     float getSearchScore(Vector2 distance, string targetTag, float hpPer, bool isAttacked, bool isPlayer)
     {
-        float score = ((Vector2)(distance)).sqrMagnitude;
+        float score = distance.sqrMagnitude;
         float value = score;
 
         if (isAttacked)
