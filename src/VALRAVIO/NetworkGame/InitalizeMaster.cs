@@ -77,12 +77,7 @@ namespace VALRAVIO.NetworkGame
                 status.setHP((int)(eData.Status["hp"] * AG06Lib.GrowArray[GrowNum]));
                 status.isBoss = eData.isBoss;
                 status.id = id;
-                int model;
-                
-                
-                model=modelID;
-
-                status.SetModel(mData, model, position, rotation,false);                
+                status.SetModel(mData, modelID, position, rotation,false);                
                 NetworkManager.AddEnemy(status);
             }
             return outList;
@@ -111,17 +106,17 @@ namespace VALRAVIO.NetworkGame
             INetworkPlayer _owner = null;
             MyByteStream byte_stream = null;//PlayerDataのbytearray
             string _tag = string.Empty;
-            bool update = false;
+            bool isChangeWeapon = false;
             int id = 0;
             
             stream.Serialize(ref _owner);
             stream.Serialize(ref byte_stream);
             stream.Serialize(ref _tag);
-            stream.Serialize(ref update);
+            stream.Serialize(ref isChangeWeapon);
             stream.Serialize(ref id);
 
             PlayerData pData = PlayerData.getPlayerData(byte_stream);
-            modelID = (int)pData.ModelID;
+            modelID = pData.ModelID;
 
 
             CEnemy enemy = NetworkManager.GetMySelf();
@@ -153,7 +148,7 @@ namespace VALRAVIO.NetworkGame
             if (isClient)
             {
                 g.renderer.enabled = false;
-                mData = AG06Lib.modelDB[(int)pData.ModelID];
+                mData = AG06Lib.modelDB[pData.ModelID];
                 if (!mData.isJoint)
                 {
                     GameObject original = (GameObject)Resources.Load(mData.modelPath);
@@ -200,7 +195,7 @@ namespace VALRAVIO.NetworkGame
                 player.SetStatus(
                         pData.HP, pData.Charge, pData.Stability, pData.wID1,
                         pData.wID2, pData.wID_charge,pData.Power);
-                if (update)
+                if (isChangeWeapon)
                 {
                     player.ChangeWeapon();
                 }
@@ -219,7 +214,7 @@ namespace VALRAVIO.NetworkGame
                     play.enabled = true;
                     play.Cplayer = player;
                     player.SetStatus(pData.HP, pData.Charge, pData.Stability, pData.wID1, pData.wID2, pData.wID_charge);
-                    if (update)
+                    if (isChangeWeapon)
                     {
                         player.ChangeWeapon();
                     }
@@ -288,11 +283,11 @@ namespace VALRAVIO.NetworkGame
         public override MyNetworkView[] CreateSyncObject(Vector3 position, Quaternion rotation, MyNetworkViewID[] viewIDList, int modelID, MyByteStream stream,bool isClient)
         {
             int _SoundNum = 0;
-            string tag1=null;
+            string tag=null;
 
 
             stream.Serialize(ref _SoundNum);
-            stream.Serialize(ref tag1);
+            stream.Serialize(ref tag);
 
             GameObject Origin = null;
 
@@ -312,9 +307,9 @@ namespace VALRAVIO.NetworkGame
                 model.transform.rotation = rotation;
                 model.transform.localScale = (data.modelsize * model.transform.localScale);
                 model.transform.parent = Origin.transform;
-                Vector3 newrot=model.transform.localPosition;
-                newrot.z = CEnemy.BulletPosZ;
-                model.transform.localPosition = newrot;
+                Vector3 newpos=model.transform.localPosition;
+                newpos.z = CEnemy.BulletPosZ;
+                model.transform.localPosition = newpos;
             }
 
             view.viewID = viewIDList[0];
@@ -366,7 +361,7 @@ namespace VALRAVIO.NetworkGame
 
                    if (NetworkGameManagerTeam.manager != null)
                    {
-                       SetTeam(Origin.transform, view, tag1);
+                       SetTeam(Origin.transform, view, tag);
                    }
                
             }
@@ -429,10 +424,10 @@ namespace VALRAVIO.NetworkGame
             GameObject result = null;
             if (bulletModels.ContainsKey(modelID))
             {
-                Stack<GameObject> modelDB = bulletModels[modelID];
-                if (modelDB.Count > 0)
+                Stack<GameObject> pool = bulletModels[modelID];
+                if (pool.Count > 0)
                 {
-                    result = modelDB.Pop();
+                    result = pool.Pop();
                     result.SetActive(true);
                     return result;
                 }
@@ -445,18 +440,18 @@ namespace VALRAVIO.NetworkGame
 
         public static void setBulletModelPool(int modelID, GameObject gameObject)
         {
-            Stack<GameObject> modelDB = null;
+            Stack<GameObject> pool = null;
             gameObject.SetActive(false);
             if (!bulletModels.ContainsKey(modelID))
             {
-                modelDB = new Stack<GameObject>();
-                bulletModels.Add(modelID, modelDB);
+                pool = new Stack<GameObject>();
+                bulletModels.Add(modelID, pool);
             }
             else {
-                modelDB = bulletModels[modelID];
+                pool = bulletModels[modelID];
             }
 
-            modelDB.Push(gameObject);
+            pool.Push(gameObject);
         }
 
         public void SetTeam(Transform transform, MyNetworkView view, string tagname)
