@@ -198,11 +198,11 @@ class ChrBehaviour : BaseBehaviour {
 	void selectChr(int number){
 		selectChrNumber = number;
 		for(int i = 1; i < chrs.Length; i++){
-			GameObject gg = chrs[i];
+			GameObject plate = chrs[i];
 			if(number == i){
-				gg.SetActive(true);
+				plate.SetActive(true);
 			}else {
-				gg.SetActive(false);
+				plate.SetActive(false);
 			}
 		}
 		if(pdata.isAvailableChr(number)){
@@ -260,10 +260,10 @@ class ChrBehaviour : BaseBehaviour {
 			float x = 0.0f;
 			float y = 0.0f;
 			for(int i = 0; i < body.Length; ++i){
-				int tmp = i/5;
-				int tmp2 = i - (5*tmp);
-				x = -20 + background.Rect.x + 70*tmp2;
-				y = -20 + background.Rect.y + 80*tmp;
+				int row = i/5;
+				int column = i - (5*row);
+				x = -20 + background.Rect.x + 70*column;
+				y = -20 + background.Rect.y + 80*row;
 				dress[i] = new Bitmap(new Rect(x, y, 150, 150), null);
 				string dressID = "_";
 				if(!pdata.IsAvailableDress(i)){
