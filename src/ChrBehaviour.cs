@@ -233,8 +233,7 @@ class ChrBehaviour : BaseBehaviour {
 	}
 	
 	void selectDress(string id, bool isAvailable){
-		string ID = id.Substring(1, id.Length-1);
-		selectDressNumber = int.Parse(ID);
+		selectDressNumber = int.Parse(id.Substring(1, id.Length-1));
 		Destroy(chr);
 		showChr (selectDressNumber);
 		if(isAvailable || pdata.IsAvailableDress(selectDressNumber)){
