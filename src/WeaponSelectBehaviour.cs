@@ -33,20 +33,20 @@ public class WeaponSelectBehaviour : BaseBehaviour {
 		base.setLayout();
 
 		float add_size = 60;
-		SpriteObject eq1o = spriteController.Get (e1key);
-		setButton(eq1o,5);
-		Equip1 = eq1o;
+		SpriteObject slot = spriteController.Get (e1key);
+		setButton(slot,5);
+		Equip1 = slot;
 
 
-		eq1 = new Rect(eq1o.Rect.x - add_size/2, eq1o.Rect.y - add_size/2 , eq1o.Rect.width + add_size, eq1o.Rect.height + add_size *1.5f);
+		eq1 = new Rect(slot.Rect.x - add_size/2, slot.Rect.y - add_size/2 , slot.Rect.width + add_size, slot.Rect.height + add_size *1.5f);
 		setButtonTexture (Equip1, BulletToImg [pdata.Weapon1]);
 
-		eq1o = spriteController.Get (e2key);
-		setButton (eq1o, 5);
-		Equip2 = eq1o;
+		slot = spriteController.Get (e2key);
+		setButton (slot, 5);
+		Equip2 = slot;
 
 
-		eq2 = new Rect (eq1o.Rect.x - add_size / 2, eq1o.Rect.y - add_size / 2, eq1o.Rect.width + add_size, eq1o.Rect.height + add_size *1.5f);
+		eq2 = new Rect (slot.Rect.x - add_size / 2, slot.Rect.y - add_size / 2, slot.Rect.width + add_size, slot.Rect.height + add_size *1.5f);
 		setButtonTexture (Equip2, BulletToImg [pdata.Weapon2]);
 
 		//embed weapon parts
@@ -63,8 +63,8 @@ public class WeaponSelectBehaviour : BaseBehaviour {
 			Rect uv = spriteController.GetLayoutUV (button.ID);
 			Rect rect = spriteController.GetLayoutRect (button.ID);
 
-			SpriteObject bob = new SpriteObject ("r_" + button.ID, rect, uv, button.Depth);
-			spriteController.AddSprite (bob);
+			SpriteObject icon = new SpriteObject ("r_" + button.ID, rect, uv, button.Depth);
+			spriteController.AddSprite (icon);
 
 			button.IsDrag = true;
 			button.IsMouseEnabled = true;
@@ -147,22 +147,22 @@ public class WeaponSelectBehaviour : BaseBehaviour {
 	}
 	
 	private void DragEnd(GUIObj sender, Vector2 pos) {
-		bool util = false;
+		bool changed = false;
 		if(eq1.Contains(pos)){
 			eid = 1;
-			util = changeEquip(ImgToBullet(sender.ID));
+			changed = changeEquip(ImgToBullet(sender.ID));
 			
 		}else if(eq2.Contains(pos)){
 			eid = 2;
-			util = changeEquip(ImgToBullet(sender.ID));
+			changed = changeEquip(ImgToBullet(sender.ID));
 		}
 		if((dragStart - pos).sqrMagnitude < 100){
 			//クリックで着せ替え
-			util = changeEquip(ImgToBullet(sender.ID));
+			changed = changeEquip(ImgToBullet(sender.ID));
 		}
 
 
-		if(util){
+		if(changed){
 			sound.playSE(OK_SE,1f,0f,0);
 		}else{
 			sound.playSE(CANCEL_SE,1f,0f,0);
