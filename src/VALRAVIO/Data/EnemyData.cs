@@ -21,14 +21,12 @@ namespace VALRAVIO.Data
         public static EnemyData read(Hash src, string ekey)
         {
             EnemyData data = new EnemyData();
-            var eidSt = ekey.Remove(0, 4); //キーの先頭4文字を除いた部分をIDとして取り出す
-            data.eid = int.Parse(eidSt);
+            data.eid = int.Parse(ekey.Remove(0, 4)); //キーの先頭4文字を除いた部分をIDとして取り出す
             int bty = 0;
             if (src.ContainsKey("bullet") == false) bty = data.eid;
             else
             {
-                string bt = src["bullet"] as string;
-                bty = int.Parse(bt);
+                bty = int.Parse(src["bullet"] as string);
             }
             data.bullet = AG06Lib.getBulletDic(bty);
             
@@ -41,39 +39,32 @@ namespace VALRAVIO.Data
                 }
                 else if (kvp.Key as string == "boss")
                 {
-                    string bo = kvp.Value as string;
-                    bool.TryParse(bo, out data.isBoss);
+                    bool.TryParse(kvp.Value as string, out data.isBoss);
                 }
                 else if (kvp.Key as string == "model")
                 {
-                    string mo = kvp.Value as string;
-                    data.model = int.Parse(mo);
+                    data.model = int.Parse(kvp.Value as string);
                 }
                 else if (kvp.Key as string == "colrad")
                 {
-                    string cl = kvp.Value as string;
-                    data.colrad = float.Parse(cl);
+                    data.colrad = float.Parse(kvp.Value as string);
                 }
                 else if (kvp.Key as string == "form_x")
                 {
-                    string fx = kvp.Value as string;
-                    data.form_x = float.Parse(fx);
+                    data.form_x = float.Parse(kvp.Value as string);
                 }
                 else if (kvp.Key as string == "form_y")
                 {
-                    string fy = kvp.Value as string;
-                    data.form_y = float.Parse(fy);
+                    data.form_y = float.Parse(kvp.Value as string);
                 }
                 else if (kvp.Key as string == "dead")
                 {
-                    string deadses = kvp.Value as string;
-                    data.deadSrc = deadses.Split(',');
+                    data.deadSrc = (kvp.Value as string).Split(',');
                 }
                 else
                 {
                     string bk = kvp.Key as string;
-                    string bv = kvp.Value as string;
-                    int biv = int.Parse(bv);
+                    int biv = int.Parse(kvp.Value as string);
                     data.Status.Add(bk, biv);
                     if (bk == "recoiler" && biv > 0)
                     {
