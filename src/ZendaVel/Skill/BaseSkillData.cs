@@ -277,11 +277,11 @@ namespace ZendaVel.Skill
 		/// </summary>
 		private bool setSkillEffects(XmlNode xmlNode)
 		{
-			int i2 = xmlNode.ChildNodes.Count;
-			this.rangeType   = new int[i2];
-			this.rangeOffset = new Vector3[i2];
-			this.rangeRotation = new Quaternion[i2];
-			this.maxSkillEffectTarget = new int[i2];
+			int effectCount = xmlNode.ChildNodes.Count;
+			this.rangeType   = new int[effectCount];
+			this.rangeOffset = new Vector3[effectCount];
+			this.rangeRotation = new Quaternion[effectCount];
+			this.maxSkillEffectTarget = new int[effectCount];
 			
 			var nodes = xmlNode.ChildNodes;
 			var sucess = true;
