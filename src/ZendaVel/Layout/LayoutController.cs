@@ -33,7 +33,7 @@ namespace ZendaVel.Layout{
             Center = new Vector2( Screen.width / 2, Screen.height / 2 );
             ScreenZeroPoint = new Vector2( Center.x * LengthByPixel, Center.y * LengthByPixel );
             
-            Debug.Log((LengthByPixel));
+            Debug.Log(LengthByPixel);
         }
 
         public static UICamera GetUICamera(UICamera cam=null){
