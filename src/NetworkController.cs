@@ -77,8 +77,8 @@ public class NetworkController : MyMonoBehaviour {
 
 					MyByteStream stream = createStream ('c');
 					stream.Serialize(ref dir);
-					bool chageslow = true;
-					stream.Serialize (ref chageslow);
+					bool teleport = true;
+					stream.Serialize (ref teleport);
 
 					networkView.RPCMode ("m", MyRPCMode.Server, MyRPCDelayMode.Controller, stream);
 
